@@ -14,7 +14,7 @@ namespace DHM
             {
                 //print correct gebruik
                 Console.WriteLine("Fout aantal argumenten (" + args.Length + ")" + Environment.NewLine + Environment.NewLine +
-                    @"Correct gebruik: " + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + " <inFile> <inType: XYZ|GML> <outFile> <outType: XYZ|GML|SHAPE|ASCIIGRID|TIFF> {nodatareplace <VALUE|MEAN> <replaceValue>}" +
+                    @"Correct gebruik: " + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + " <inFile> <inType: XYZ|GML> <outFile> <outType: XYZ|GML|SHAPE|ESRIASCIIGRID|TIFF> {nodatareplace <VALUE|MEAN> <replaceValue>}" +
                     Environment.NewLine + Environment.NewLine + @"-<inFile>: volledig pad naar het input bestand (te converteren)" + Environment.NewLine + Environment.NewLine +
                     @"-<inType>: datatype van het inputbestand (keuze uit ASCII (XYZ formaat) en GML)" + Environment.NewLine + Environment.NewLine +
                     @"-<OutFile>: volledig pad naar het output bestand (geconverteerd)" + Environment.NewLine + Environment.NewLine +
@@ -110,7 +110,7 @@ namespace DHM
             }
 
             //check input/output types
-            if ((inType == DEM.demInputDataTypes.UNKNOWN) || (outType == DEM.demOutputDataTypes.UNKNOWN))
+            if ((inType == DEM.demInputDataTypes.DEMIDTundefined) || (outType == DEM.demOutputDataTypes.DEMODTundefined))
             {
                 Console.WriteLine("Onbekend input of output type");
                 return;
@@ -124,7 +124,7 @@ namespace DHM
 
             //build DEM
             DEM dem = new DEM();
-            // UNKNOWN was rejected above, so exactly one reader runs.
+            // An undefined type was rejected above, so exactly one reader runs.
             if (inType == DEM.demInputDataTypes.XYZ)
             {
                 dem.readFromXYZ(inFile, ref l);

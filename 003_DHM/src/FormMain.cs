@@ -437,10 +437,10 @@ namespace DHM
 				return DEM.demOutputDataTypes.TIFF;
 			case "XYZ":
 				return DEM.demOutputDataTypes.XYZ;
-			// Unmatched codes are mapped to DTNOTYETSUPPORTED, which comConvert_Click rejects
+			// Unmatched codes are mapped to DEMODTundefined, which comConvert_Click rejects
 			// before it reads anything.
 			default:
-				return DEM.demOutputDataTypes.DTNOTYETSUPPORTED;
+				return DEM.demOutputDataTypes.DEMODTundefined;
 			}
 		}
 
@@ -452,7 +452,7 @@ namespace DHM
 				return DEM.demInputDataTypes.XYZ;
 			}  else if ( dataTypeCode.ToUpper() == "GML"){
 				return DEM.demInputDataTypes.GML;
-			} else return DEM.demInputDataTypes.DTNOTYETSUPPORTED;
+			} else return DEM.demInputDataTypes.DEMIDTundefined;
 		}
 
 		private void comCancel_Click(object sender, System.EventArgs e)
@@ -509,8 +509,8 @@ namespace DHM
 			// can start another conversion. The checks before the try must re-enable the form
 			// themselves. Returns inside the try are re-enabled by the finally.
 			Enabled						= false;
-			if ( (inDataType == DEM.demInputDataTypes.DTNOTYETSUPPORTED) ||
-				(outDataType == DEM.demOutputDataTypes.DTNOTYETSUPPORTED) )
+			if ( (inDataType == DEM.demInputDataTypes.DEMIDTundefined) ||
+				(outDataType == DEM.demOutputDataTypes.DEMODTundefined) )
 			{
 				MessageBox.Show("Unknown datatype","Error",
 					System.Windows.Forms.MessageBoxButtons.OK,
@@ -607,17 +607,17 @@ namespace DHM
 						// constructor adds them. Only the constant method reads the up-down value.
 						if (comboNodataReplaceMethods.SelectedIndex == 0)
 						{
-							inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.Mean;
+							inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.MEAN;
 						} 
 						else if (comboNodataReplaceMethods.SelectedIndex == 1)
 						{
-							inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.Constant;
+							inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.VALUE;
 							inDem.noDataReplaceValue	= (double)numUpDownReplaceValue.Value;
 						}
 					} 
 					else
 					{
-						inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.None;
+						inDem.noDataReplaceMethod	= DEM.nodataReplaceMethod.NONE;
 					}
 					result	= inDem.writeToTIFF(txtFileOut.Text,ref lblStatus);
 				}

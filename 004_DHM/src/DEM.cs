@@ -574,7 +574,7 @@ namespace DHM
 
             ndatapoints = 0;
             zmean = 0;
-            for (i=0; i<npoints-1; i++)
+            for (i=0; i<npoints; i++)
             {
                 if (Z[i] != nodata)
                 {
@@ -724,7 +724,7 @@ namespace DHM
             Console.WriteLine("Calculating Z mean...");
             ndatapoints = 0;
             zmean = 0;
-            for (i=0; i<npoints-1; i++)
+            for (i=0; i<npoints; i++)
             {
                 if (Z[i] != nodata)
                 {
@@ -1405,7 +1405,7 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.StripOffsets;
                 DirArray[i].fieldType       = (short)FieldTypes.FTlong;
                 DirArray[i].fieldCount      = num_strips;           // one per strip
-                DirArray[i].value_offset.iVal = m.offset + 260;
+                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_offset[0] : m.offset + 260;
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.Orientation;
@@ -1430,7 +1430,7 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.StripByteCounts;
                 DirArray[i].fieldType       = (short)FieldTypes.FTlong;
                 DirArray[i].fieldCount      = num_strips;
-                DirArray[i].value_offset.iVal = m.offset + 260 + num_strips*4;
+                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_bytes[0] : m.offset + 260 + num_strips*4;
                                             // number of bytes per strip
                 
                 i++;

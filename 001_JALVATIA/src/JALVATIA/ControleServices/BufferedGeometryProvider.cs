@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using GisSharpBlog.NetTopologySuite.Geometries;
-using GisSharpBlog.NetTopologySuite.Operation.Buffer;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Operation.Buffer;
 
 namespace JALVATIA.ControleServices
 {
@@ -34,7 +34,7 @@ namespace JALVATIA.ControleServices
                 if (bufferedGeometriesA.TryGetValue(geometry, out g))
                     return g;
 
-                Geometry result = FDTFunctions.AddBuffer(geometry, buffer, BufferStyles.CapRound);
+                Geometry result = FDTFunctions.AddBuffer(geometry, buffer, EndCapStyle.Round);
 
                 try
                 {
@@ -55,7 +55,7 @@ namespace JALVATIA.ControleServices
                 if (bufferedGeometriesB.TryGetValue(geometry, out g))
                     return g;
 
-                Geometry result = FDTFunctions.AddBuffer(geometry, buffer, BufferStyles.CapRound);
+                Geometry result = FDTFunctions.AddBuffer(geometry, buffer, EndCapStyle.Round);
 
                 if (!geometry.Equals(result))
                     bufferedGeometriesB.Add(geometry, result);
@@ -63,7 +63,7 @@ namespace JALVATIA.ControleServices
                 return result;
             }
             else
-                return FDTFunctions.AddBuffer(geometry, buffer, BufferStyles.CapRound);
+                return FDTFunctions.AddBuffer(geometry, buffer, EndCapStyle.Round);
         }
 
         public static BufferedGeometryProvider Instance

@@ -8,7 +8,7 @@ using SharpMap.Data;
 using SharpMap.Geometries;
 using System.IO;
 using System.Data.OleDb;
-using GisSharpBlog.NetTopologySuite.IO;
+using NetTopologySuite.IO;
 using JALVATIA.MIRO.DataAccess;
 using JALVATIA.MIRO.Business;
 using System.Xml.Linq;
@@ -408,7 +408,7 @@ namespace JALVATIA.ControleServices
                 // returned text and does not stop the others; an empty string means everything was
                 // written.
                 FDTFunctions.WriteFeatureDataTableToShape(filePath, "PolygonLot", PolygonSample,
-                                      GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
+                                      NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
             }
             catch
             {
@@ -418,7 +418,7 @@ namespace JALVATIA.ControleServices
             try
             {
                 FDTFunctions.WriteFeatureDataTableToShape(filePath, "LineLot", LineSample,
-                                          GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.LineString);
+                                          NetTopologySuite.IO.ShapeGeometryTypes.LineString);
             }
             catch
             {
@@ -427,7 +427,7 @@ namespace JALVATIA.ControleServices
             try
             {
                 FDTFunctions.WriteFeatureDataTableToShape(filePath, "PointLot", PointSample,
-                                          GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Point);
+                                          NetTopologySuite.IO.ShapeGeometryTypes.Point);
             }
             catch
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Collections.ObjectModel;
 
-using MiroServices;
 
 
 
@@ -254,8 +253,8 @@ namespace JALVATIA.ControleServices
 
       public override string ToString()
       {
-         // N means no quality test applies, so only the quality type is shown.
-         if (kwaliteitstoets == KwaliteitsToetsen.N)
+         // None means no quality test applies, so only the quality type is shown.
+         if (kwaliteitstoets == KwaliteitsToetsen.None)
          {
             return kwaliteitstype.GetStringValue();
          }

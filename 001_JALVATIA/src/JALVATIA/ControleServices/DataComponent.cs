@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
-using JALVATIA.Miox;
 using SharpMap.Data;
 
 namespace JALVATIA.ControleServices

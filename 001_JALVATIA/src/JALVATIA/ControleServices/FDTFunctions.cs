@@ -10,7 +10,7 @@ using SharpMap.Data;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;
 
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace JALVATIA.ControleServices
 {
@@ -617,7 +617,7 @@ namespace JALVATIA.ControleServices
 
             FeatureDataTable intersectingDataRows;
 
-            GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp gOverlay;
+            NetTopologySuite.Operation.Overlay.OverlayOp gOverlay;
 
             foreach (FeatureDataRow fdrOrig in fdt1)
             {
@@ -631,10 +631,10 @@ namespace JALVATIA.ControleServices
                     geomNear = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drNear.Geometry, GeometryFactory.Default);
                     if (geomSelf.Intersects(geomNear))
                     {
-                        gOverlay = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(geomSelf, geomNear);
+                        gOverlay = new NetTopologySuite.Operation.Overlay.OverlayOp(geomSelf, geomNear);
 
                         geomInter = gOverlay.GetResultGeometry(
-                            GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Intersection);
+                            NetTopologySuite.Operation.Overlay.SpatialFunction.Intersection);
 
                         fdr = fdt.NewRow();
                         fdr.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(geomInter);
@@ -791,7 +791,7 @@ namespace JALVATIA.ControleServices
             Geometry geomWvb, geomWvbAccuBuff, geomSwvb;
 
             FeatureDataTable fdtSwvbNear;
-            GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp go;
+            NetTopologySuite.Operation.Overlay.OverlayOp go;
 
             //for each wvb      
             foreach (FeatureDataRow fdrWvb in fdtWvb)
@@ -807,11 +807,11 @@ namespace JALVATIA.ControleServices
                 for (int i = 0; i < fdtSwvbNear.Rows.Count; i++)
                 {
                     geomSwvb = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdtSwvbNear[i].Geometry, new GeometryFactory());
-                    go = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(geomWvbAccuBuff, geomSwvb);
+                    go = new NetTopologySuite.Operation.Overlay.OverlayOp(geomWvbAccuBuff, geomSwvb);
 
                     // Each nearby swvb buffer is subtracted from the running result in turn. The
                     // remainder is what lies outside every swvb buffer.
-                    geomWvbAccuBuff = go.GetResultGeometry(GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Difference);
+                    geomWvbAccuBuff = go.GetResultGeometry(NetTopologySuite.Operation.Overlay.SpatialFunction.Difference);
                 }
                 // Length is the perimeter or line length. Remainders of 10 units or less are
                 // dropped as too short to form a zone.
@@ -836,8 +836,8 @@ namespace JALVATIA.ControleServices
                 Geometry geomTelzone = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(MergeFeatures(fdt)[0].Geometry, GeometryFactory.Default);
                 Geometry geomTcz = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(MergeFeatures(fdtTcz)[0].Geometry, GeometryFactory.Default);
 
-                intersection = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(geomTelzone, geomTcz).GetResultGeometry(
-                    GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Intersection);
+                intersection = new NetTopologySuite.Operation.Overlay.OverlayOp(geomTelzone, geomTcz).GetResultGeometry(
+                    NetTopologySuite.Operation.Overlay.SpatialFunction.Intersection);
 
                 fdt = new FeatureDataTable();
                 fdt.Columns.Add("IDN");
@@ -906,7 +906,7 @@ namespace JALVATIA.ControleServices
                 double distance = geomWvb.Distance(geomWbn);
 
                 newRowWBN = fdtTelzones.NewRow();
-                newRowWBN.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(geomWvb.Buffer(20 + distance, GisSharpBlog.NetTopologySuite.Operation.Buffer.BufferStyles.CapSquare));
+                newRowWBN.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(geomWvb.Buffer(20 + distance, NetTopologySuite.Operation.Buffer.EndCapStyle.Square));
                 // The table built in GenerateTelzones has only the IDN column, so the row holds a
                 // single value, 0.
                 newRowWBN.ItemArray = new object[] { 0 };
@@ -966,31 +966,31 @@ namespace JALVATIA.ControleServices
             {
                 geomSelf = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdrSelf.Geometry, GeometryFactory.Default);
 
-                if (geomSelf is GisSharpBlog.NetTopologySuite.Geometries.Point)
+                if (geomSelf is NetTopologySuite.Geometries.Point)
                     break;
 
-                if (geomSelf is GisSharpBlog.NetTopologySuite.Geometries.LineString)
+                if (geomSelf is NetTopologySuite.Geometries.LineString)
                 {
                     newRow = fdtResult.NewRow();
                     newRow.ItemArray = fdrSelf.ItemArray;
                     newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(
-                        (Geometry)((GisSharpBlog.NetTopologySuite.Geometries.LineString)geomSelf).
+                        (Geometry)((NetTopologySuite.Geometries.LineString)geomSelf).
                         StartPoint);
                     fdtResult.AddRow(newRow);
 
                     newRow = fdtResult.NewRow();
                     newRow.ItemArray = fdrSelf.ItemArray;
                     newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(
-                        (Geometry)((GisSharpBlog.NetTopologySuite.Geometries.LineString)geomSelf).
+                        (Geometry)((NetTopologySuite.Geometries.LineString)geomSelf).
                         EndPoint);
                     fdtResult.AddRow(newRow);
                 }
                 else
-                    if (geomSelf is GisSharpBlog.NetTopologySuite.Geometries.Polygon)
+                    if (geomSelf is NetTopologySuite.Geometries.Polygon)
                     {
                         newRow = fdtResult.NewRow();
                         newRow.ItemArray = fdrSelf.ItemArray;
-                        newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(new GisSharpBlog.NetTopologySuite.Geometries.LineString(((GisSharpBlog.NetTopologySuite.Geometries.Polygon)geomSelf).Boundary.Coordinates));
+                        newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(new NetTopologySuite.Geometries.LineString(((NetTopologySuite.Geometries.Polygon)geomSelf).Boundary.Coordinates));
                         fdtResult.AddRow(newRow);
                     }
             }
@@ -1069,7 +1069,7 @@ namespace JALVATIA.ControleServices
             }
             catch
             {
-                return myDissolveFeatures(fdt, typeof(GisSharpBlog.NetTopologySuite.Geometries.Polygon), allowAddNTSProblemGeoms);
+                return myDissolveFeatures(fdt, typeof(NetTopologySuite.Geometries.Polygon), allowAddNTSProblemGeoms);
             }
         }
 
@@ -1093,7 +1093,7 @@ namespace JALVATIA.ControleServices
 
             if (collection != null)
             {
-                foreach (Geometry part in collection)
+                foreach (Geometry part in new GeometryCollectionEnumerator(collection))
                 {
                     if (first)
                         first = false;
@@ -1125,7 +1125,7 @@ namespace JALVATIA.ControleServices
         private static FeatureDataTable myDissolveFeatures(FeatureDataTable fdt, Type target, bool allowAddNTSProblemGeoms)
         {
             FeatureDataTable result = fdt.Clone();
-            GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp overlay;
+            NetTopologySuite.Operation.Overlay.OverlayOp overlay;
             Geometry union = null;
             Geometry accumulated, next;
             List<int> problemRows = new List<int>();
@@ -1141,8 +1141,8 @@ namespace JALVATIA.ControleServices
                 try
                 {
                     next = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdt[i + 1].Geometry, GeometryFactory.Default);
-                    overlay = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(accumulated, next);
-                    union = overlay.GetResultGeometry(GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+                    overlay = new NetTopologySuite.Operation.Overlay.OverlayOp(accumulated, next);
+                    union = overlay.GetResultGeometry(NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
                     accumulated = union;
                 }
                 catch
@@ -1172,9 +1172,9 @@ namespace JALVATIA.ControleServices
                     {
                         try
                         {
-                            simplified = GisSharpBlog.NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(next, tolerances[toleranceIndex]);
-                            overlay = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(accumulated, simplified);
-                            union = overlay.GetResultGeometry(GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+                            simplified = NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(next, tolerances[toleranceIndex]);
+                            overlay = new NetTopologySuite.Operation.Overlay.OverlayOp(accumulated, simplified);
+                            union = overlay.GetResultGeometry(NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
                             accumulated = union;
                             solved = true;
                         }
@@ -1197,7 +1197,7 @@ namespace JALVATIA.ControleServices
             bool first = true;
             if (union is GeometryCollection)
             {
-                foreach (Geometry part in (GeometryCollection)union)
+                foreach (Geometry part in new GeometryCollectionEnumerator((GeometryCollection)union))
                 {
                     if (first)
                         first = false;
@@ -1274,7 +1274,7 @@ namespace JALVATIA.ControleServices
         #region geometry functions
         public static Geometry AddBuffer(Geometry geom, double buffer)
         {
-            return AddBuffer(geom, buffer, GisSharpBlog.NetTopologySuite.Operation.Buffer.BufferStyles.CapRound);
+            return AddBuffer(geom, buffer, NetTopologySuite.Operation.Buffer.EndCapStyle.Round);
         }
 
         /// <summary>
@@ -1283,7 +1283,7 @@ namespace JALVATIA.ControleServices
         /// the offset is built. The copy is cloned so the closing-point nudge below never changes
         /// the caller's geometry.
         /// </summary>
-        public static Geometry AddBuffer(Geometry originalGeometry, double buffer, GisSharpBlog.NetTopologySuite.Operation.Buffer.BufferStyles bufferstyle)
+        public static Geometry AddBuffer(Geometry originalGeometry, double buffer, NetTopologySuite.Operation.Buffer.EndCapStyle bufferstyle)
         {
             //try creating buffers in parts as from a certain bufferor length the bufferaction will fail
             //we increase the amount of parts by factor 2. This divides the distance with wich the buffer is increased by 2, so increasing the chance the buffering will succeed
@@ -1292,12 +1292,12 @@ namespace JALVATIA.ControleServices
 
             if (buffer > 2)
             {
-                geomToBuffer = GisSharpBlog.NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(originalGeometry, 1e-3);
+                geomToBuffer = NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(originalGeometry, 1e-3);
             }
             else
                 geomToBuffer = originalGeometry;
 
-            Geometry geomCopy = (Geometry)geomToBuffer.Clone();
+            Geometry geomCopy = (Geometry)geomToBuffer.Copy();
 
             if (geomCopy is LineString)
             {
@@ -1308,7 +1308,7 @@ namespace JALVATIA.ControleServices
                 if (((Geometry)ls.StartPoint).Equals((Geometry)ls.EndPoint))
                     ls.EndPoint.X += 0.0000001;
             }
-            if (geomCopy is GisSharpBlog.NetTopologySuite.Geometries.Polygon)
+            if (geomCopy is NetTopologySuite.Geometries.Polygon)
             {
                 // Polygons are buffered once here and their first three coordinates are then
                 // checked. The loop reads cc[0] to cc[2], so the buffered result must have at
@@ -1332,7 +1332,7 @@ namespace JALVATIA.ControleServices
                 // the first buffered result is returned as it stands.
                 if (allcoordsAreMeter)
                 {
-                    geomCopy = GisSharpBlog.NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(
+                    geomCopy = NetTopologySuite.Simplify.TopologyPreservingSimplifier.Simplify(
                         originalGeometry, 1e-4);
                 }
                 else 
@@ -1348,7 +1348,7 @@ namespace JALVATIA.ControleServices
         /// four attempts throw, the input comes back unbuffered, so callers can get a geometry that
         /// is no larger than the one they passed in.
         /// </summary>
-        private static Geometry AddBufferInParts(Geometry geomCopy, double buffer, GisSharpBlog.NetTopologySuite.Operation.Buffer.BufferStyles bufferstyle)
+        private static Geometry AddBufferInParts(Geometry geomCopy, double buffer, NetTopologySuite.Operation.Buffer.EndCapStyle bufferstyle)
         {
             bool succeeded = false;
             int noParts = 1;
@@ -1475,7 +1475,7 @@ namespace JALVATIA.ControleServices
             {
                 Geometry geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdr.Geometry, GeometryFactory.Default);
 
-                if (geom is GisSharpBlog.NetTopologySuite.Geometries.Point || geom is GisSharpBlog.NetTopologySuite.Geometries.LineString)
+                if (geom is NetTopologySuite.Geometries.Point || geom is NetTopologySuite.Geometries.LineString)
                 {
                     geomTest = AddBuffer(geom, bufferSize);
                 }
@@ -1495,30 +1495,30 @@ namespace JALVATIA.ControleServices
 
         public static FeatureDataTable InnerBuffer(FeatureDataTable fdt, double bufferSize)
         {
-            return buffer(fdt, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Intersection);
+            return buffer(fdt, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Intersection);
         }
 
         public static FeatureDataTable OuterBuffer(FeatureDataTable fdt, double bufferSize)
         {
-            return buffer(fdt, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Difference);
+            return buffer(fdt, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Difference);
         }
 
         /// <summary>
         /// The band around each feature is overlaid with the feature itself. Intersection gives the
         /// part of the band inside the feature, and Difference gives the part outside.
         /// </summary>
-        private static FeatureDataTable buffer(FeatureDataTable fdt, double bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions spatialFunction)
+        private static FeatureDataTable buffer(FeatureDataTable fdt, double bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction spatialFunction)
         {
             Geometry geomTest = null;
             FeatureDataTable fdt2 = fdt.Clone();
             FeatureDataRow fdrNew;
-            GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp go;
+            NetTopologySuite.Operation.Overlay.OverlayOp go;
 
             foreach (FeatureDataRow drui in fdt)
             {
                 Geometry geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, GeometryFactory.Default);
 
-                if (geom is GisSharpBlog.NetTopologySuite.Geometries.Point || geom is GisSharpBlog.NetTopologySuite.Geometries.LineString)
+                if (geom is NetTopologySuite.Geometries.Point || geom is NetTopologySuite.Geometries.LineString)
                 {
                     geomTest = AddBuffer(geom, bufferSize);
                 }
@@ -1528,7 +1528,7 @@ namespace JALVATIA.ControleServices
                 }
                 else continue;
 
-                go = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(geomTest, geom);
+                go = new NetTopologySuite.Operation.Overlay.OverlayOp(geomTest, geom);
 
                 fdrNew = fdt2.NewRow();
                 fdrNew.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(go.GetResultGeometry(
@@ -1567,15 +1567,15 @@ namespace JALVATIA.ControleServices
             return output;
         }
 
-        public static string WriteFdtToShapeUsingEasyGis(string filePath, string shapeFileName, FeatureDataTable fdt, GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes shapetype)
+        public static string WriteFdtToShapeUsingEasyGis(string filePath, string shapeFileName, FeatureDataTable fdt, NetTopologySuite.IO.ShapeGeometryTypes shapetype)
         {
             switch (shapetype)
             {
-                case GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Point:
+                case NetTopologySuite.IO.ShapeGeometryTypes.Point:
                     return WriteFdtToShapeUsingEasyGis(filePath, shapeFileName, fdt, EGIS.ShapeFileLib.ShapeType.Point);
-                case GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.LineString:
+                case NetTopologySuite.IO.ShapeGeometryTypes.LineString:
                     return WriteFdtToShapeUsingEasyGis(filePath, shapeFileName, fdt, EGIS.ShapeFileLib.ShapeType.PolyLine);
-                case GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Polygon:
+                case NetTopologySuite.IO.ShapeGeometryTypes.Polygon:
                     return WriteFdtToShapeUsingEasyGis(filePath, shapeFileName, fdt, EGIS.ShapeFileLib.ShapeType.Polygon);
                 default:
                     return "unknown geometry type";
@@ -1650,11 +1650,11 @@ namespace JALVATIA.ControleServices
                     //point deel
                     System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]> gd = new System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]>();
 
-                    GisSharpBlog.NetTopologySuite.Geometries.Geometry geom;
+                    NetTopologySuite.Geometries.Geometry geom;
                     geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, GeometryFactory.Default);
 
                     if (shapeType == EGIS.ShapeFileLib.ShapeType.Polygon)
-                            geom = (Geometry)((GisSharpBlog.NetTopologySuite.Geometries.Polygon)geom).ExteriorRing;
+                            geom = (Geometry)((NetTopologySuite.Geometries.Polygon)geom).ExteriorRing;
 
                     EGIS.ShapeFileLib.PointD[] pList = new EGIS.ShapeFileLib.PointD[geom.Coordinates.Length];
                     for (int j = 0; j < geom.Coordinates.Length; j++)
@@ -1683,21 +1683,21 @@ namespace JALVATIA.ControleServices
         public static bool WriteFeatureDataTableToShape(string FilePath, string fileName,
             FeatureDataTable fdt)
         {
-            return WriteFeatureDataTableToShape(FilePath, fileName, fdt, GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.NullShape);
+            return WriteFeatureDataTableToShape(FilePath, fileName, fdt, NetTopologySuite.IO.ShapeGeometryTypes.NullShape);
         }
 
         public static bool WriteFeatureDataTableToShape(string FilePath, string fileName,
-            FeatureDataTable fdt, GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes shapetype)
+            FeatureDataTable fdt, NetTopologySuite.IO.ShapeGeometryTypes shapetype)
         {
             // A NullShape request on an empty table writes nothing and returns false. With an
             // explicit shape type, an empty file is written.
-            if (fdt.Count == 0 && shapetype == GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
+            if (fdt.Count == 0 && shapetype == NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
             char type = 'C';
 
             // The writer expects the base name without ".shp". A trailing extension is removed.
             if (fileName.EndsWith(".shp")) fileName = fileName.Substring(0, fileName.Length - 4);
 
-            GisSharpBlog.NetTopologySuite.IO.ShapefileDataWriter dw = new GisSharpBlog.NetTopologySuite.IO.ShapefileDataWriter(FilePath + "\\" + fileName);
+            NetTopologySuite.IO.ShapefileDataWriter dw = new NetTopologySuite.IO.ShapefileDataWriter(FilePath + "\\" + fileName);
 
             int[] fieldDecimal = new int[fdt.Columns.Count];
 
@@ -1720,8 +1720,8 @@ namespace JALVATIA.ControleServices
                 }
                 else fieldDecimal[i] = 0;
 
-            GisSharpBlog.NetTopologySuite.IO.DbaseFileHeader dbH =
-                new GisSharpBlog.NetTopologySuite.IO.DbaseFileHeader();
+            NetTopologySuite.IO.DbaseFileHeader dbH =
+                new NetTopologySuite.IO.DbaseFileHeader();
             for (int i = 0; i < fdt.Columns.Count; i++)
             {
                 object extPropLeng = fdt.Columns[i].ExtendedProperties["Length"];
@@ -1769,11 +1769,11 @@ namespace JALVATIA.ControleServices
             ArrayList aa = new ArrayList();
             foreach (FeatureDataRow drui in fdt)
             {
-                GisSharpBlog.NetTopologySuite.Geometries.Geometry geom;
+                NetTopologySuite.Geometries.Geometry geom;
                 geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, new GeometryFactory());
 
-                GisSharpBlog.NetTopologySuite.Features.AttributesTable attr =
-                    new GisSharpBlog.NetTopologySuite.Features.AttributesTable();
+                NetTopologySuite.Features.AttributesTable attr =
+                    new NetTopologySuite.Features.AttributesTable();
 
                 for (int i = 0; i < drui.ItemArray.Length; i++)
                 {
@@ -1786,38 +1786,38 @@ namespace JALVATIA.ControleServices
                         case "Double":
                             // A DBNull number is written as an empty string, not as 0.
                             if (drui.ItemArray[i] is DBNull)
-                                attr.AddAttribute(drui.Table.Columns[i].ColumnName.ToLower(),"");
+                                attr.Add(drui.Table.Columns[i].ColumnName.ToLower(),"");
                             else
-                                attr.AddAttribute(drui.Table.Columns[i].ColumnName.ToLower(), Convert.ToDouble(drui.ItemArray[i]));
+                                attr.Add(drui.Table.Columns[i].ColumnName.ToLower(), Convert.ToDouble(drui.ItemArray[i]));
                             break;
                         default:
-                            attr.AddAttribute(drui.Table.Columns[i].ColumnName.ToLower(), drui.ItemArray[i].ToString());
+                            attr.Add(drui.Table.Columns[i].ColumnName.ToLower(), drui.ItemArray[i].ToString());
 
                             break;
                     }
                 }
 
-                GisSharpBlog.NetTopologySuite.Features.Feature feat;
+                NetTopologySuite.Features.Feature feat;
                 // Single LineStrings are wrapped as MultiLineString so that every line record has
                 // the same geometry type.
-                if (geom is GisSharpBlog.NetTopologySuite.Geometries.LineString)
+                if (geom is NetTopologySuite.Geometries.LineString)
                 {
-                    GisSharpBlog.NetTopologySuite.Geometries.MultiLineString mls =
-                        GisSharpBlog.NetTopologySuite.Geometries.GeometryFactory.Default.CreateMultiLineString(
-                            new GisSharpBlog.NetTopologySuite.Geometries.LineString[] { 
-                                (GisSharpBlog.NetTopologySuite.Geometries.LineString)geom });
+                    NetTopologySuite.Geometries.MultiLineString mls =
+                        NetTopologySuite.Geometries.GeometryFactory.Default.CreateMultiLineString(
+                            new NetTopologySuite.Geometries.LineString[] { 
+                                (NetTopologySuite.Geometries.LineString)geom });
 
-                    feat = new GisSharpBlog.NetTopologySuite.Features.Feature(mls,
+                    feat = new NetTopologySuite.Features.Feature(mls,
                         attr);
 
                 }
                 else
-                feat = new GisSharpBlog.NetTopologySuite.Features.Feature(geom,
+                feat = new NetTopologySuite.Features.Feature(geom,
                     attr);
 
                 aa.Add(feat);
             }
-            if (aa.Count==0 && shapetype==GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
+            if (aa.Count==0 && shapetype==NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
             dw.Write(aa, shapetype);
             return true;
         }
@@ -1869,8 +1869,8 @@ namespace JALVATIA.ControleServices
             FeatureDataTable trn = FDTFunctions.SelectByAttributes
                 (FilePath + "\\trn", ItemType.Shape, "");
 
-            FeatureDataTable wbnBuffered = GeometryFunctions.Buffer(wbn, standardSpoorBuffer, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
-            FeatureDataTable trnBuffered = GeometryFunctions.Buffer(trn, smalSpoorBuffer, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+            FeatureDataTable wbnBuffered = GeometryFunctions.Buffer(wbn, standardSpoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
+            FeatureDataTable trnBuffered = GeometryFunctions.Buffer(trn, smalSpoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
 
             FeatureDataTable fdtNear;
             FeatureDataTable sanoBuffered = null;
@@ -1904,7 +1904,7 @@ namespace JALVATIA.ControleServices
                 fdtNear = FindIntersectingFeatures(wbnBuffered, fdrSano);
                 if (fdtNear.Rows.Count > 0)
                 {
-                    sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+                    sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
                     // Only the overlap of the sano buffer with the nearby wbn buffers is kept, not
                     // the whole buffer.
                     fdtResult = AddFeatureDataTables(IntersectFeatures(sanoBuffered, fdtNear), fdtResult);
@@ -1915,7 +1915,7 @@ namespace JALVATIA.ControleServices
                 {
                     // The sano buffer is reused when the wbn step already built it.
                     if (sanoBuffered == null)
-                        sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+                        sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
                     fdtResult = AddFeatureDataTables(IntersectFeatures(sanoBuffered, fdtNear), fdtResult);
                 }
 
@@ -1924,7 +1924,7 @@ namespace JALVATIA.ControleServices
                 if (isSmalSpoor && sanoBuffered != null)
                 {
                     spoorBuffer = precisionDistance;
-                    sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+                    sanoBuffered = GeometryFunctions.Buffer(ToFeatureDataTable(new FeatureDataRow[] { fdrSano }), spoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
                     foreach (FeatureDataRow fdrBuffered in sanoBuffered)
                     {
                         emptyRow = new FeatureDataTable().NewRow();
@@ -1944,7 +1944,7 @@ namespace JALVATIA.ControleServices
                 fdtDissolved.Columns.Add("IDN");
                 for (int w = 0; w < fdtDissolved.Rows.Count; w++)
                     fdtDissolved[w]["IDN"] = w;
-                FDTFunctions.WriteFeatureDataTableToShape(FilePath, "sanobuf", fdtDissolved, GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
+                FDTFunctions.WriteFeatureDataTableToShape(FilePath, "sanobuf", fdtDissolved, NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
             }
             return true;
         }
@@ -1972,7 +1972,7 @@ namespace JALVATIA.ControleServices
             outerBuffer = FDTFunctions.OuterBuffer(grz, outerBufferSize);
 
             gevarenZone = FDTFunctions.AddFeatureDataTables (innerBuffer, outerBuffer);
-            FDTFunctions.WriteFeatureDataTableToShape(FilePath, "grz-gevarenzone", gevarenZone, GisSharpBlog.NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
+            FDTFunctions.WriteFeatureDataTableToShape(FilePath, "grz-gevarenzone", gevarenZone, NetTopologySuite.IO.ShapeGeometryTypes.Polygon);
             return null;
         }
 

@@ -2,20 +2,19 @@ using System;
 using System.Collections.Generic;
 using SharpMap.Converters.NTS;
 using SharpMap.Data;
-using SharpMap.Utilities;
-using GisSharpBlog.NetTopologySuite.Geometries;
-using GisSharpBlog.NetTopologySuite.Geometries.Utilities;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries.Utilities;
 using System.Data;
 using SharpMapNTS = SharpMap.Converters.NTS;
-using GisSharpBlog.NetTopologySuite.Operation.Buffer;
+using NetTopologySuite.Operation.Buffer;
 using System.Collections;
 using System.Collections.ObjectModel;
-using GisSharpBlog.NetTopologySuite.Operation.Overlay;
-using GisSharpBlog.NetTopologySuite.Algorithm;
+using NetTopologySuite.Operation.Overlay;
+using NetTopologySuite.Algorithm;
 using System.IO;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;
-using GisSharpBlog.NetTopologySuite.IO;
+using NetTopologySuite.IO;
 
 namespace JALVATIA.ControleServices
 {
@@ -618,7 +617,7 @@ namespace JALVATIA.ControleServices
                 // rebuilt. Members that collapse to null are dropped, so the result can have fewer
                 // polygons. This branch returns early, so the other geometry is only changed
                 // through the recursive calls.
-                IList list = PolygonExtracter.GetPolygons(snapToGeometry);
+                IList list = (IList)PolygonExtracter.GetPolygons(snapToGeometry);
                 ArrayList p = new ArrayList();
                 for (int j = 0; j < list.Count; j++)
                 {
@@ -683,7 +682,7 @@ namespace JALVATIA.ControleServices
                 // This mirrors the multi-polygon case for the second argument. Recursion passes
                 // snapToGeometry by ref, so the first geometry can be changed again once for each
                 // nearby member.
-                IList list = PolygonExtracter.GetPolygons(snappingGeometry);
+                IList list = (IList)PolygonExtracter.GetPolygons(snappingGeometry);
                 ArrayList p = new ArrayList();
                 for (int j = 0; j < list.Count; j++)
                 {
@@ -1160,24 +1159,24 @@ namespace JALVATIA.ControleServices
             ArrayList alException = null;
             IntersectionMatrix imRelationCompleteGeometry = g0.Relate(g1);
             IntersectionMatrix imCodeFromTopologyErrors;
-            Locations[] lc0 = new Locations[] { Locations.Interior, Locations.Boundary, Locations.Exterior };
-            Locations[] lc1 = new Locations[] { Locations.Interior, Locations.Boundary, Locations.Exterior };
-            foreach (Locations l0 in lc0)
+            Location[] lc0 = new Location[] { Location.Interior, Location.Boundary, Location.Exterior };
+            Location[] lc1 = new Location[] { Location.Interior, Location.Boundary, Location.Exterior };
+            foreach (Location l0 in lc0)
             {
-                foreach (Locations l1 in lc1)
+                foreach (Location l1 in lc1)
                 {
                     bool isException = false;
                     alException = new ArrayList();
-                    Dimensions dRelationCompleteGeometry = imRelationCompleteGeometry.Get(l0, l1);
+                    Dimension dRelationCompleteGeometry = imRelationCompleteGeometry.Get(l0, l1);
                     for (int i = 0; i < intersectionMatrices.Length; i++)
                     {
                         imCodeFromTopologyErrors = new IntersectionMatrix(intersectionMatrices[i]);
-                        Dimensions dCodeFromTopologyErrors = imCodeFromTopologyErrors.Get(l0, l1);
-                        if (dCodeFromTopologyErrors == Dimensions.Dontcare ||
-                             (dCodeFromTopologyErrors == Dimensions.True &&
-                             (dRelationCompleteGeometry == Dimensions.Point ||
-                             dRelationCompleteGeometry == Dimensions.Curve ||
-                             dRelationCompleteGeometry == Dimensions.Surface))
+                        Dimension dCodeFromTopologyErrors = imCodeFromTopologyErrors.Get(l0, l1);
+                        if (dCodeFromTopologyErrors == Dimension.Dontcare ||
+                             (dCodeFromTopologyErrors == Dimension.True &&
+                             (dRelationCompleteGeometry == Dimension.Point ||
+                             dRelationCompleteGeometry == Dimension.Curve ||
+                             dRelationCompleteGeometry == Dimension.Surface))
                              || dRelationCompleteGeometry == dCodeFromTopologyErrors)
                         {
                             isException = true;
@@ -1189,10 +1188,10 @@ namespace JALVATIA.ControleServices
                     {
                         switch (l1)
                         {
-                            case Locations.Interior:
-                                if (l0 == Locations.Interior)
+                            case Location.Interior:
+                                if (l0 == Location.Interior)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1201,9 +1200,9 @@ namespace JALVATIA.ControleServices
                                         alErrorGeometries = getIntersectionInteriorTwoGeometries(g0, g1);
                                     }
                                 }
-                                else if (l0 == Locations.Boundary)
+                                else if (l0 == Location.Boundary)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1214,7 +1213,7 @@ namespace JALVATIA.ControleServices
                                 }
                                 else
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1225,10 +1224,10 @@ namespace JALVATIA.ControleServices
                                 }
                                 break;
 
-                            case Locations.Boundary:
-                                if (l0 == Locations.Interior)
+                            case Location.Boundary:
+                                if (l0 == Location.Interior)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1237,9 +1236,9 @@ namespace JALVATIA.ControleServices
                                         alErrorGeometries = getIntersectionInteriorFirstGeometryWithBoundarySecondGeometry(g0, g1);
                                     }
                                 }
-                                else if (l0 == Locations.Boundary)
+                                else if (l0 == Location.Boundary)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1250,7 +1249,7 @@ namespace JALVATIA.ControleServices
                                 }
                                 else
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1261,10 +1260,10 @@ namespace JALVATIA.ControleServices
                                 }
                                 break;
 
-                            case Locations.Exterior:
-                                if (l0 == Locations.Interior)
+                            case Location.Exterior:
+                                if (l0 == Location.Interior)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1273,9 +1272,9 @@ namespace JALVATIA.ControleServices
                                         alErrorGeometries = getIntersectionInteriorFirstGeometryWithExteriorSecondGeometry(g0, g1);
                                     }
                                 }
-                                else if (l0 == Locations.Boundary)
+                                else if (l0 == Location.Boundary)
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1286,7 +1285,7 @@ namespace JALVATIA.ControleServices
                                 }
                                 else
                                 {
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alErrorGeometries = addGeometry(g0);
                                     }
@@ -1310,22 +1309,22 @@ namespace JALVATIA.ControleServices
 
                             if (!notLegal)
                             {
-                                if (dRelationCompleteGeometry == Dimensions.False)
+                                if (dRelationCompleteGeometry == Dimension.False)
                                 {
                                     alDone.Add(errorGeometry);
                                 }
                                 else if (errorGeometry is Point &&
-                                    (!alException.Contains(Dimensions.Point)))
+                                    (!alException.Contains(Dimension.Point)))
                                 {
                                     alDone.Add(errorGeometry);
                                 }
                                 else if (errorGeometry is LineString &&
-                                    (!alException.Contains(Dimensions.Curve)))
+                                    (!alException.Contains(Dimension.Curve)))
                                 {
                                     alDone.Add(errorGeometry);
                                 }
                                 else if (errorGeometry is Polygon &&
-                                    (!alException.Contains(Dimensions.Surface)))
+                                    (!alException.Contains(Dimension.Surface)))
                                 {
                                     alDone.Add(errorGeometry);
                                 }
@@ -1353,28 +1352,28 @@ namespace JALVATIA.ControleServices
             // change per iteration.
             IntersectionMatrix imRelationCompleteGeometry = g0.Relate(g1);
             IntersectionMatrix imCodeFromTopologyErrors;
-            Locations[] lc0 = new Locations[] { Locations.Interior, Locations.Boundary, Locations.Exterior };
-            Locations[] lc1 = new Locations[] { Locations.Interior, Locations.Boundary, Locations.Exterior };
+            Location[] lc0 = new Location[] { Location.Interior, Location.Boundary, Location.Exterior };
+            Location[] lc1 = new Location[] { Location.Interior, Location.Boundary, Location.Exterior };
 
             for (int i = 0; i < intersectionMatrices.Length; i++)                
             {
                 imCodeFromTopologyErrors = new IntersectionMatrix(intersectionMatrices[i]);
-                foreach (Locations l0 in lc0)
+                foreach (Location l0 in lc0)
                 {
-                    foreach (Locations l1 in lc1)
+                    foreach (Location l1 in lc1)
                     {
                         bool isException = false;
                         // alException holds only the pattern dimension of the current cell. It is
                         // used below to hide error parts of the very dimension the pattern asked
                         // for.
                         alException = new ArrayList();
-                        Dimensions dRelationCompleteGeometry = imRelationCompleteGeometry.Get(l0, l1);
-                        Dimensions dCodeFromTopologyErrors = imCodeFromTopologyErrors.Get(l0, l1);
-                        if (dCodeFromTopologyErrors == Dimensions.Dontcare ||
-                             (dCodeFromTopologyErrors == Dimensions.True &&
-                             (dRelationCompleteGeometry == Dimensions.Point ||
-                             dRelationCompleteGeometry == Dimensions.Curve ||
-                             dRelationCompleteGeometry == Dimensions.Surface))
+                        Dimension dRelationCompleteGeometry = imRelationCompleteGeometry.Get(l0, l1);
+                        Dimension dCodeFromTopologyErrors = imCodeFromTopologyErrors.Get(l0, l1);
+                        if (dCodeFromTopologyErrors == Dimension.Dontcare ||
+                             (dCodeFromTopologyErrors == Dimension.True &&
+                             (dRelationCompleteGeometry == Dimension.Point ||
+                             dRelationCompleteGeometry == Dimension.Curve ||
+                             dRelationCompleteGeometry == Dimension.Surface))
                              || dRelationCompleteGeometry == dCodeFromTopologyErrors)
                         {
                             isException = true;
@@ -1387,10 +1386,10 @@ namespace JALVATIA.ControleServices
                         {
                             switch (l1)
                             {
-                                case Locations.Interior:
-                                    if (l0 == Locations.Interior)
+                                case Location.Interior:
+                                    if (l0 == Location.Interior)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1399,9 +1398,9 @@ namespace JALVATIA.ControleServices
                                             alErrorGeometries = getIntersectionInteriorTwoGeometries(g0, g1);
                                         }
                                     }
-                                    else if (l0 == Locations.Boundary)
+                                    else if (l0 == Location.Boundary)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1412,7 +1411,7 @@ namespace JALVATIA.ControleServices
                                     }
                                     else
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1423,10 +1422,10 @@ namespace JALVATIA.ControleServices
                                     }
                                     break;
 
-                                case Locations.Boundary:
-                                    if (l0 == Locations.Interior)
+                                case Location.Boundary:
+                                    if (l0 == Location.Interior)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1435,9 +1434,9 @@ namespace JALVATIA.ControleServices
                                             alErrorGeometries = getIntersectionInteriorFirstGeometryWithBoundarySecondGeometry(g0, g1);
                                         }
                                     }
-                                    else if (l0 == Locations.Boundary)
+                                    else if (l0 == Location.Boundary)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1448,7 +1447,7 @@ namespace JALVATIA.ControleServices
                                     }
                                     else
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1459,10 +1458,10 @@ namespace JALVATIA.ControleServices
                                     }
                                     break;
 
-                                case Locations.Exterior:
-                                    if (l0 == Locations.Interior)
+                                case Location.Exterior:
+                                    if (l0 == Location.Interior)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1471,9 +1470,9 @@ namespace JALVATIA.ControleServices
                                             alErrorGeometries = getIntersectionInteriorFirstGeometryWithExteriorSecondGeometry(g0, g1);
                                         }
                                     }
-                                    else if (l0 == Locations.Boundary)
+                                    else if (l0 == Location.Boundary)
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1484,7 +1483,7 @@ namespace JALVATIA.ControleServices
                                     }
                                     else
                                     {
-                                        if (dRelationCompleteGeometry == Dimensions.False)
+                                        if (dRelationCompleteGeometry == Dimension.False)
                                         {
                                             alErrorGeometries = addGeometry(g0);
                                         }
@@ -1512,22 +1511,22 @@ namespace JALVATIA.ControleServices
                                 {
                                     // When the cell is empty in the actual relation, g0 itself is
                                     // the error, whatever its dimension.
-                                    if (dRelationCompleteGeometry == Dimensions.False)
+                                    if (dRelationCompleteGeometry == Dimension.False)
                                     {
                                         alDone.Add(errorGeometry);
                                     }
                                     else if (errorGeometry is Point &&
-                                        (!alException.Contains(Dimensions.Point)))
+                                        (!alException.Contains(Dimension.Point)))
                                     {
                                         alDone.Add(errorGeometry);
                                     }
                                     else if (errorGeometry is LineString &&
-                                        (!alException.Contains(Dimensions.Curve)))
+                                        (!alException.Contains(Dimension.Curve)))
                                     {
                                         alDone.Add(errorGeometry);
                                     }
                                     else if (errorGeometry is Polygon &&
-                                        (!alException.Contains(Dimensions.Surface)))
+                                        (!alException.Contains(Dimension.Surface)))
                                     {
                                         alDone.Add(errorGeometry);
                                     }
@@ -1551,69 +1550,69 @@ namespace JALVATIA.ControleServices
         ArrayList getIntersectionInteriorTwoGeometries(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0, g1,
-                SpatialFunctions.Intersection);
+                SpatialFunction.Intersection);
             Geometry[] geomsArray;
             // Subtracting the boundaries keeps only the interior-interior part. Without it,
             // boundary contact would be reported as interior overlap.
             Geometry[] errorGeometries = new Geometry[] { g0.Boundary, g1.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
         ArrayList getIntersectionInteriorFirstGeometryWithBoundarySecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0, g1.Boundary,
-                SpatialFunctions.Intersection);
+                SpatialFunction.Intersection);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g0.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
         ArrayList getIntersectionInteriorFirstGeometryWithExteriorSecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0, g1,
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g0.Boundary, g1.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
         ArrayList getIntersectionBoundaryFirstGeometryWithInteriorSecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0.Boundary, g1,
-                SpatialFunctions.Intersection);
+                SpatialFunction.Intersection);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g1.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
         ArrayList getIntersectionBoundaryFirstWithBoundarySecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0.Boundary, g1.Boundary,
-                SpatialFunctions.Intersection);
+                SpatialFunction.Intersection);
             return geometries;
         }
 
         ArrayList getIntersectionBoundaryFirstGeometryWithExteriorSecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g0.Boundary, g1,
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g1.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
@@ -1624,24 +1623,24 @@ namespace JALVATIA.ControleServices
         ArrayList getIntersectionExteriorFirstGeometryWithInteriorSecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g1, g0,
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g0.Boundary, g1.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
         ArrayList getIntersectionExteriorFirstGeometryWithBoundarySecondGeometry(Geometry g0, Geometry g1)
         {
             ArrayList geometries = getResultGeometry(g1.Boundary, g0,
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             Geometry[] geomsArray;
             Geometry[] errorGeometries = new Geometry[] { g0.Boundary };
             geomsArray = (Geometry[])geometries.ToArray(typeof(Geometry));
             geometries = getResultGeometry(new GeometryCollection(geomsArray), new GeometryCollection(errorGeometries),
-                SpatialFunctions.Difference);
+                SpatialFunction.Difference);
             return geometries;
         }
 
@@ -1659,7 +1658,7 @@ namespace JALVATIA.ControleServices
         /// grown band is then cut back out of the result, so the slivers it adds do not appear as
         /// errors. The last attempt is not guarded, so its exception reaches the caller.
         /// </summary>
-        ArrayList getResultGeometry(Geometry g0, Geometry g1, SpatialFunctions spatialFunction)
+        ArrayList getResultGeometry(Geometry g0, Geometry g1, SpatialFunction spatialFunction)
         {
             ArrayList alResultGeometry = new ArrayList();
             Geometry resultGeometry = null;
@@ -2378,7 +2377,7 @@ namespace JALVATIA.ControleServices
         /// </summary>
         public static Geometry AddBuffer(Geometry geom, double buffer)
         {
-            return FDTFunctions.AddBuffer(geom, buffer, BufferStyles.CapRound);
+            return FDTFunctions.AddBuffer(geom, buffer, EndCapStyle.Round);
         }
     }
 }

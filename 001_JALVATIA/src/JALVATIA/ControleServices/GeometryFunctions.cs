@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 using SharpMap.Converters.NTS;
-using GisSharpBlog.NetTopologySuite.Operation.Buffer;
-using GisSharpBlog.NetTopologySuite.Features;
-using GisSharpBlog.NetTopologySuite.IO;
+using NetTopologySuite.Operation.Buffer;
+using NetTopologySuite.Features;
+using NetTopologySuite.IO;
 
 namespace JALVATIA.ControleServices
 {
@@ -25,10 +25,10 @@ namespace JALVATIA.ControleServices
 
             Geometry bg1 = geom1.Buffer(bufferSize);
             if (geom1 is LineString && bg1.Area > 1)
-                bg1 = geom1.Buffer(bufferSize, BufferStyles.CapSquare);
+                bg1 = geom1.Buffer(bufferSize, EndCapStyle.Square);
             Geometry bg2 = geom2.Buffer(bufferSize);
             if (geom2 is LineString && bg2.Area > 1)
-                bg2 = geom2.Buffer(bufferSize, BufferStyles.CapSquare);
+                bg2 = geom2.Buffer(bufferSize, EndCapStyle.Square);
 
             if (!geom1.Within(bg2))
                 return false;
@@ -55,10 +55,10 @@ namespace JALVATIA.ControleServices
 
             Geometry bg1 = geom1.Buffer(buffer);
             if (geom1 is LineString && bg1.Area > 1)
-                bg1 = geom1.Buffer(buffer, BufferStyles.CapSquare);
+                bg1 = geom1.Buffer(buffer, EndCapStyle.Square);
             Geometry bg2 = geom2.Buffer(buffer);
             if (geom2 is LineString && bg2.Area > 1)
-                bg2 = geom2.Buffer(buffer, BufferStyles.CapSquare);
+                bg2 = geom2.Buffer(buffer, EndCapStyle.Square);
 
             if (!geom1.Within(bg2))
                 return false;
@@ -116,33 +116,33 @@ namespace JALVATIA.ControleServices
         /// <param name="buffer"></param>
         /// <param name="bufferstyle"></param>
         /// <returns></returns>
-        public static Geometry AddBuffer(Geometry geom, double buffer, BufferStyles bufferstyle)
+        public static Geometry AddBuffer(Geometry geom, double buffer, EndCapStyle bufferstyle)
         {
             return FDTFunctions.AddBuffer(geom, buffer, bufferstyle);
         }
 
         public static SharpMap.Data.FeatureDataTable PlusBuffer(SharpMap.Data.FeatureDataTable fdt, double bufferSize)
         {
-            return Buffer(fdt, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+            return Buffer(fdt, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
         }
 
         public static SharpMap.Data.FeatureDataTable InnerBuffer(SharpMap.Data.FeatureDataTable fdt, double bufferSize)
         {
-            return Buffer(fdt, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Intersection);
+            return Buffer(fdt, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Intersection);
         }
 
         public static SharpMap.Data.FeatureDataTable OuterBuffer(SharpMap.Data.FeatureDataTable fdt, double bufferSize)
         {
-            return Buffer(fdt, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Difference);
+            return Buffer(fdt, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Difference);
         }
 
-        public static SharpMap.Data.FeatureDataTable Buffer(SharpMap.Data.FeatureDataTable fdt, double bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions spatialFunction)
+        public static SharpMap.Data.FeatureDataTable Buffer(SharpMap.Data.FeatureDataTable fdt, double bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction spatialFunction)
         {
             // polygon or polyline
             Geometry polygon;
             Geometry bufferPolygon = null;
 
-            GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp overlayOp;
+            NetTopologySuite.Operation.Overlay.OverlayOp overlayOp;
 
             // create a new FDT
             SharpMap.Data.FeatureDataTable myFdt = fdt.Clone();
@@ -160,7 +160,7 @@ namespace JALVATIA.ControleServices
                 else
                     continue;
 
-                overlayOp = new GisSharpBlog.NetTopologySuite.Operation.Overlay.OverlayOp(bufferPolygon, polygon);
+                overlayOp = new NetTopologySuite.Operation.Overlay.OverlayOp(bufferPolygon, polygon);
                 myFeature = myFdt.NewRow();
                 try
                 {
@@ -179,20 +179,20 @@ namespace JALVATIA.ControleServices
 
         public static SharpMap.Data.FeatureDataTable PlusBuffer(string fileName, ItemType itemType, string selectExpression, double bufferSize)
         {
-            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Union);
+            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
         }
 
         public static SharpMap.Data.FeatureDataTable InnerBuffer(string fileName, ItemType itemType, string selectExpression, double bufferSize)
         {
-            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Intersection);
+            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Intersection);
         }
 
         public static SharpMap.Data.FeatureDataTable OuterBuffer(string fileName, ItemType itemType, string selectExpression, double bufferSize)
         {
-            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions.Difference);
+            return PolygonBuffer(fileName, itemType, selectExpression, bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction.Difference);
         }
 
-        private static SharpMap.Data.FeatureDataTable PolygonBuffer(string fileName, ItemType itemType, string selectExpression, double bufferSize, GisSharpBlog.NetTopologySuite.Operation.Overlay.SpatialFunctions spatialFunction)
+        private static SharpMap.Data.FeatureDataTable PolygonBuffer(string fileName, ItemType itemType, string selectExpression, double bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction spatialFunction)
         {
             SharpMap.Data.FeatureDataTable fdt = FDTFunctions.SelectByAttributes(fileName, itemType, selectExpression);
 

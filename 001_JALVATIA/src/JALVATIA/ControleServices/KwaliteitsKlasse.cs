@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JALVATIA.ControleServices.Types;
 using JALVATIA.ControleServices;
 
 namespace JALVATIA.ControleServices

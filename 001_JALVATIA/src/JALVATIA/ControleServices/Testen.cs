@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
-using JALVATIA.ControleServices.Types;
 
 namespace JALVATIA.ControleServices
 {

@@ -7,7 +7,7 @@ using System.Collections;
 using System.Xml;
 using System.IO;
 using System.Data.OleDb;
-using GisSharpBlog.NetTopologySuite.IO;
+using NetTopologySuite.IO;
 
 namespace JALVATIA.ControleServices
 {
