@@ -259,19 +259,19 @@ namespace ControleServices
                     new Run(
                         new RunProperties(new RunFonts() { Ascii = "Arial-BoldMT", HighAnsi = "Arial-BoldMT" }, new Bold(), new BoldComplexScript()),
                         new Text(title)) { RsidRunProperties = "00AE02D8" },
-                    new Run(new Text(" • ") { Space = "preserve" }) { RsidRunProperties = "00AE02D8" },
+                    new Run(new Text(" • ") { Space = SpaceProcessingModeValues.Preserve }) { RsidRunProperties = "00AE02D8" },
                     new SimpleField(
                         new Run(new RunProperties(new NoProof()), new Text(filename)) { RsidRunAddition = "001A63D3" }) { Instruction = " FILENAME  \\* MERGEFORMAT " },
                     new Run(new RunProperties(new NoProof()), new TabChar()) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new NoProof()), new TabChar()) { RsidRunProperties = "008F6572", RsidRunAddition = "005F1221" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.Begin }) { RsidRunAddition = "00196403" },
-                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldCode(" PAGE ") { Space = "preserve" }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
+                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldCode(" PAGE ") { Space = SpaceProcessingModeValues.Preserve }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.Separate }) { RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }, new NoProof()), new Text("4")) { RsidRunAddition = "001A63D3" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.End }) { RsidRunAddition = "00196403" },
-                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new Text(" / ") { Space = "preserve" }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
+                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new Text(" / ") { Space = SpaceProcessingModeValues.Preserve }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.Begin }) { RsidRunAddition = "00196403" },
-                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldCode(" NUMPAGES ") { Space = "preserve" }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
+                    new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldCode(" NUMPAGES ") { Space = SpaceProcessingModeValues.Preserve }) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.Separate }) { RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }, new NoProof()), new Text("4")) { RsidRunAddition = "001A63D3" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.End }) { RsidRunAddition = "00196403" })
@@ -327,7 +327,7 @@ namespace ControleServices
             // header rId11, first footer rId12. Changing any of those ids means changing both
             // places. The page is 11906×16838 twips, which is A4.
             body1.Append(new OpenXmlElement[]
-            {new SectionProperties(new OpenXmlElement[] {   new HeaderReference(){ Type = HeaderFooterValues.Even, Id = "rId8" },   new FooterReference(){ Type = HeaderFooterValues.Even, Id = "rId9" },   new FooterReference(){ Type = HeaderFooterValues.Default, Id = "rId10" },   new HeaderReference(){ Type = HeaderFooterValues.First, Id = "rId11" },   new FooterReference(){ Type =  HeaderFooterValues.First, Id = "rId12" },   new PageSize(){ Width = (UInt32Value)11906U, Height = (UInt32Value)16838U, Code = (UInt16Value)9 },   new PageMargin(){ Top = 1525, Right = (UInt32Value)1418U, Bottom = 1701, Left = (UInt32Value)1701U, Header = (UInt32Value)737U, Footer = (UInt32Value)822U, Gutter = (UInt32Value)0U },   new Columns(){ Space = (UInt32Value)720U },   new DocGrid(){ LinePitch = 360 }})    { RsidRPr = "00BF7D5E", RsidR = "004176B7", RsidSect = "00B25718" } });
+            {new SectionProperties(new OpenXmlElement[] {   new HeaderReference(){ Type = HeaderFooterValues.Even, Id = "rId8" },   new FooterReference(){ Type = HeaderFooterValues.Even, Id = "rId9" },   new FooterReference(){ Type = HeaderFooterValues.Default, Id = "rId10" },   new HeaderReference(){ Type = HeaderFooterValues.First, Id = "rId11" },   new FooterReference(){ Type =  HeaderFooterValues.First, Id = "rId12" },   new PageSize(){ Width = (UInt32Value)11906U, Height = (UInt32Value)16838U, Code = (UInt16Value)9 },   new PageMargin(){ Top = 1525, Right = (UInt32Value)1418U, Bottom = 1701, Left = (UInt32Value)1701U, Header = (UInt32Value)737U, Footer = (UInt32Value)822U, Gutter = (UInt32Value)0U },   new Columns(){ Space = "720" },   new DocGrid(){ LinePitch = 360 }})    { RsidRPr = "00BF7D5E", RsidR = "004176B7", RsidSect = "00B25718" } });
 
             // The order of these calls is the order of the sections in the document, because every
             // helper appends to the end of the body.
@@ -544,7 +544,7 @@ namespace ControleServices
                 text += " - DRAFT";
             #region title paragraph
             Paragraph title = new Paragraph(new ParagraphProperties(new ParagraphStyleId() { Val = "documenttype" }), new Run(
-                new Drawing(new Anchor(new SimplePosition() { X = 0L, Y = 0L },
+                new Drawing(new DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor(new SimplePosition() { X = 0L, Y = 0L },
                                 new HorizontalPosition(new PositionOffset("4314825")) { RelativeFrom = HorizontalRelativePositionValues.Column },
                                 new VerticalPosition(new PositionOffset("-347980")) { RelativeFrom = VerticalRelativePositionValues.Paragraph },
                                 new Extent() { Cx = 1285875L, Cy = 606425L },
@@ -606,8 +606,8 @@ namespace ControleServices
                 para.Elements<ParagraphProperties>().First().AppendChild(
                     new SpacingBetweenLines()
                     {
-                        After = (UInt32Value)0U,
-                        Line = 240,
+                        After = "0",
+                        Line = "240",
                         LineRule = LineSpacingRuleValues.Auto
                     });
             }
@@ -681,7 +681,7 @@ namespace ControleServices
                 },
                 new FontSize()
                 {
-                    Val = (UInt32Value)14U
+                    Val = "14"
                 },
                 new Bold()
                 );
@@ -693,7 +693,7 @@ namespace ControleServices
                         new TableCellWidth()
                         {
                             Type = TableWidthUnitValues.Pct,
-                            Width = headers[headerfield]
+                            Width = headers[headerfield].ToString()
                         }),
                     new Paragraph(
                         new ParagraphProperties(
@@ -711,8 +711,8 @@ namespace ControleServices
                             },
                             new SpacingBetweenLines()
                             {
-                                After = (UInt32Value)0U,
-                                Line = 240,
+                                After = "0",
+                                Line = "240",
                                 LineRule = LineSpacingRuleValues.Auto
                             }),
                         new Run(
@@ -732,7 +732,7 @@ namespace ControleServices
                 },
                 new FontSize()
                 {
-                    Val = (UInt32Value)14U
+                    Val = "14"
                 });
            
             foreach (DataRow dr in dt.Rows)
@@ -745,7 +745,7 @@ namespace ControleServices
                             new TableCellWidth()
                             {
                                 Type = TableWidthUnitValues.Pct,
-                                Width = headers[headerfield]
+                                Width = headers[headerfield].ToString()
                             }),
                         new Paragraph(
                             new ParagraphProperties(
@@ -763,8 +763,8 @@ namespace ControleServices
                                 },
                                 new SpacingBetweenLines()
                                 {
-                                    After = (UInt32Value)0U,
-                                    Line = 240,
+                                    After = "0",
+                                    Line = "240",
                                     LineRule = LineSpacingRuleValues.Auto
                                 }),
                             new Run(
@@ -846,13 +846,13 @@ namespace ControleServices
         /// are always 0 here. The extent is the pixel size times 9525. WrapTopBottom keeps the body
         /// text above and below the picture, never beside it.
         /// </summary>
-        private Anchor GetAnchorForRect(Rectangle rect)
+        private DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor GetAnchorForRect(Rectangle rect)
         {
             Int64Value cx = (Int64Value)(pixelToEmuFactor * rect.X);
             Int64Value cy = (Int64Value)(pixelToEmuFactor * rect.Y);
             Int64Value w = (Int64Value)(pixelToEmuFactor * rect.Width);
             Int64Value h = (Int64Value)(pixelToEmuFactor * rect.Height);
-            return new Anchor(new SimplePosition() { X = 0L, Y = 0L },
+            return new DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor(new SimplePosition() { X = 0L, Y = 0L },
                 new HorizontalPosition(new PositionOffset(cx.ToString())) { RelativeFrom = HorizontalRelativePositionValues.Column },
                 new VerticalPosition(new PositionOffset(cy.ToString())) { RelativeFrom = VerticalRelativePositionValues.Line },
                 new Extent() { Cx = w, Cy = h },
