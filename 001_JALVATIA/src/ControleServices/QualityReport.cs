@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using JALVATIA.ControleServices;
-using JALVATIA.Miox;
-using MiroServices.Contact;
 
 namespace ControleServices
 {

@@ -6,7 +6,7 @@ using System.Xml;
 using JALVATIA.ControleServices;
 using System.ComponentModel;
 using System.Data;
-using MiroServices;
+using Test = JALVATIA.MIRO.Business.Test;
 
 namespace ControleServices
 {
@@ -513,7 +513,7 @@ namespace ControleServices
             #region Ontvankelijkheidscontrole
 
 
-            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).id == 14; });
+            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 14; });
             foreach (Resultaat fout in foutenOntvankelijk)
             {
                 if (fout.fk_ResultaatControleStatus != (int)ResultaatControleStatus.Fout || uniqueFouten.Contains(fout.Id))
@@ -525,14 +525,14 @@ namespace ControleServices
                     }
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).id == 14; });
+            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 14; });
             bgWorker.ReportProgress(25);
 
             #endregion
 
             #region Niet toegelaten fouten
 
-            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).id == 13; });
+            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 13; });
             foreach (Resultaat fout in foutenNietToegelaten)
             {
                 if (fout.fk_ResultaatControleStatus == (int)ResultaatControleStatus.Fout && uniqueFouten.Contains(fout.Id))
@@ -546,7 +546,7 @@ namespace ControleServices
                     report.NietToegelatenFoutenBemerkingen.Rows.Add(AddRow(report.NietToegelatenFoutenBemerkingen.NewRow(), fout, ref report));
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).id == 13; });
+            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 13; });
             bgWorker.ReportProgress(35);
 
             #endregion

@@ -4,8 +4,6 @@ using System.Data;
 using System.Windows;
 using System.Xml;
 using JALVATIA.ControleServices;
-using JALVATIA.Miox;
-using MiroServices.Contact;
 
 namespace ControleServices
 {

@@ -907,9 +907,8 @@ namespace JALVATIA.ControleServices
                 {
                     if (dataComponent.Entiteit != null)
                     {
-                        // Entity names are written in lower case. When reading back,
-                        // getCurrentDataComponent compares case-sensitively, so entities with
-                        // upper-case names do not match.
+                        // Entity names are written in lower case; getCurrentDataComponent
+                        // compares them ignoring case when reading back.
                         dataComponentValuesSegments[0] = dataComponent.Entiteit.ToString().ToLower();
                     }
                     else { dataComponentValuesSegments[0] = null; }
@@ -1555,7 +1554,7 @@ namespace JALVATIA.ControleServices
         {
             foreach(DataComponent dataComponent in currentKwaliteitsklasse.DataComponents)
             {
-                if (dataComponent.Entiteit == entiteit)
+                if (string.Equals(dataComponent.Entiteit, entiteit, StringComparison.OrdinalIgnoreCase))
                 { return dataComponent; }
             }
             return null;
