@@ -249,9 +249,9 @@ namespace ControleServices
                                 {
                                     report.KwaliteitsTypes[kwT][kwToets].AantalGecontroleerdeItems = report.KwaliteitsTypes[kwT][kwToets].LotGrootte;
                                 }
-                                string herberekendAanvaardingsgetal = xmlStats.SelectSingleNode("HerberekendAanvaardingsGetal").InnerText;
+                                string herberekendAanvaardingsgetal = xmlStats.SelectSingleNode("HerberekendAanvaardingsGetal") == null ? "" : xmlStats.SelectSingleNode("HerberekendAanvaardingsGetal").InnerText;
                                 // A recalculated acceptance number takes precedence. The original
-                                // is used only when the recalculated one is empty or -999999.
+                                // is used only when the recalculated one is missing, empty or -999999.
                                 if (string.IsNullOrEmpty(herberekendAanvaardingsgetal) || herberekendAanvaardingsgetal == "-999999")
                                 {
                                     report.KwaliteitsTypes[kwT][kwToets].Aanvaardingsgetal = Int32.Parse(xmlStats.SelectSingleNode("AanvaardingsGetal").InnerText);
