@@ -1,7 +1,9 @@
 // Stand-in for the NTS 1.x shapefile writer (GisSharpBlog.NetTopologySuite.IO, not served): the members
 // FDTFunctions.WriteFeatureDataTableToShape and GeometryFunctions.WriteToShape call, handing the writing
-// on to NetTopologySuite.IO.Esri.Shapefile.
+// on to NetTopologySuite.IO.Esri.Shapefile. Like the writer it replaces, it makes the .shp, .shx and .dbf
+// only (no .cpg), the files GRBFeatureDataTable deletes again after its temporary shapefile.
 using System.Collections;
+using System.IO;
 using System.Linq;
 using NetTopologySuite.Features;
 using NetTopologySuite.IO.Esri;
@@ -48,7 +50,10 @@ namespace NetTopologySuite.IO
                 : (ShapeType)(int)geometryType;
             var columns = Header.Fields;
             var fields = columns.Select(c => c.ToDbfField()).ToArray();
-            using (var writer = Shapefile.OpenWrite(basePath + ".shp", new ShapefileWriterOptions(shapeType, fields)))
+            using (var shp = File.Create(basePath + ".shp"))
+            using (var shx = File.Create(basePath + ".shx"))
+            using (var dbf = File.Create(basePath + ".dbf"))
+            using (var writer = Shapefile.OpenWrite(shp, shx, dbf, null, new ShapefileWriterOptions(shapeType, fields)))
                 foreach (var feature in features)
                 {
                     writer.Geometry = feature.Geometry;

@@ -45,7 +45,9 @@ namespace SharpMap.Data.Providers
         public ShapeFile(string filename, bool fileBasedIndex)
         {
             _filename = filename;
-            using (ShapefileReader reader = Shapefile.OpenRead(filename))
+            // Own options for each file: the library writes the file's record count into the options
+            // it reads with, so reads sharing its default options disturb each other across threads.
+            using (ShapefileReader reader = Shapefile.OpenRead(filename, new ShapefileReaderOptions()))
             {
                 foreach (DbfField field in reader.Fields)
                     _table.Columns.Add(field.Name, ColumnType(field)).ExtendedProperties["Length"] = field.Length;

@@ -278,13 +278,13 @@ namespace JALVATIA.ControleServices
         }
 
         /// <summary>
-        /// Returns null when the .shp file does not exist. This check looks for the .shp name even
-        /// for the DXF and XML types. It also returns null when the source has no features or the
-        /// expression is invalid.
+        /// Returns null when the file of the type (.shp, .dxf or .xml) does not exist. It also
+        /// returns null when the source has no features or the expression is invalid.
         /// </summary>
         public static FeatureDataTable SelectByAttributes(string fileName, ItemType itemType, string selectExpression)
         {
-            if (!File.Exists(fileName.EndsWith (".shp") ? fileName : fileName + ".shp"))
+            string extension = itemType == ItemType.DXF ? ".dxf" : itemType == ItemType.FoutenXML ? ".xml" : ".shp";
+            if (!File.Exists(fileName.EndsWith (extension) ? fileName : fileName + extension))
                 return null;
             FeatureDataRow newRow;
             FeatureDataTable fdtSelection = null;
@@ -465,7 +465,7 @@ namespace JALVATIA.ControleServices
                     // The directory is taken as entityA up to the last occurrence of entityB,
                     // minus the separator before it. entityA must therefore contain entityB's
                     // name.
-                    string directoryNameA = entityA.Substring(0, entityA.LastIndexOf(entityB) - 1).Trim(); 
+                    string directoryNameA = entityA.Substring(0, entityA.ToLower().LastIndexOf(entityB) - 1).Trim(); 
 
                     //restrict using attr=value expression
                     FeatureDataTable fdtB =
@@ -967,7 +967,7 @@ namespace JALVATIA.ControleServices
                 geomSelf = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdrSelf.Geometry, GeometryFactory.Default);
 
                 if (geomSelf is NetTopologySuite.Geometries.Point)
-                    break;
+                    continue;
 
                 if (geomSelf is NetTopologySuite.Geometries.LineString)
                 {
@@ -1132,10 +1132,11 @@ namespace JALVATIA.ControleServices
             FeatureDataRow newRow;
 
             accumulated = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdt[0].Geometry, GeometryFactory.Default);
+            union = accumulated;
 
             int lastIndex = fdt.Rows.Count - 1;
             // The loop runs to Count-1 because it reads row i+1. A table with one row never enters
-            // it, so union stays null.
+            // it, so union stays row 0's geometry.
             for (int i = 0; i < lastIndex; i++)
             {
                 try

@@ -1084,15 +1084,15 @@ namespace JALVATIA.ControleServices
             }
             else if (Array.Find(drArrayPolygon, delegate(DataRow d)
                                 {
-                                    return ((FeatureDataRow)d).Geometry.Equals(g0);
+                                    return GeometryConverter.ToNTSGeometry(((FeatureDataRow)d).Geometry, grbGeometryFactory).Equals(g0);
                                 })==null &&
                  Array.Find(drArrayLine, delegate(DataRow d)
                                 {
-                                    return ((FeatureDataRow)d).Geometry.Equals(g0);
+                                    return GeometryConverter.ToNTSGeometry(((FeatureDataRow)d).Geometry, grbGeometryFactory).Equals(g0);
                                 })==null &&
                  Array.Find(drArrayPoint, delegate(DataRow d)
                                 {
-                                    return ((FeatureDataRow)d).Geometry.Equals(g0);
+                                    return GeometryConverter.ToNTSGeometry(((FeatureDataRow)d).Geometry, grbGeometryFactory).Equals(g0);
                                 })==null)
             {
                 addError(g0, thisIdn, thisEnt, thisTpc, "", "", "");
