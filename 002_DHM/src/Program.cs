@@ -56,8 +56,7 @@ namespace DHM
             //check output type
             DEM.demOutputDataTypes outType;
             // GML is accepted by Enum.Parse only if it is a member of demOutputDataTypes; the
-            // branches below write nothing for any output type besides SHAPE, ESRIASCIIGRID, TIFF
-            // and XYZ.
+            // branches below write SHAPE, ESRIASCIIGRID, TIFF, XYZ and GML.
             try { outType = (DEM.demOutputDataTypes)Enum.Parse(typeof(DEM.demOutputDataTypes), args[3].ToUpper()); }
             catch { Console.WriteLine("Verkeerd output type: " + args[3]); return; }
 
@@ -154,6 +153,10 @@ namespace DHM
             else if (outType == DEM.demOutputDataTypes.XYZ)
             {
                 dem.writeToXYZ(outFile, ref l);
+            }
+            else if (outType == DEM.demOutputDataTypes.GML)
+            {
+                dem.writeToGML(outFile, ref l);
             }
 
             //done

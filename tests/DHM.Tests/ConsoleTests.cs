@@ -49,6 +49,16 @@ namespace DHM.Tests
             Assert.Equal("120 200 18", lines[8]);
         }
 
+        [Fact]
+        public void GmlToGmlKeepsTheGridAndReadsBack()
+        {
+            string dir = DhmFiles.NewFolder(), gml = DhmFiles.Gml(dir), output = Path.Combine(dir, "out.gml"), asc = Path.Combine(dir, "out.asc");
+            DhmFiles.Run(gml, "GML", output, "GML");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "dem.grd")), File.ReadAllBytes(Path.Combine(dir, "out.grd")));
+            DhmFiles.Run(output, "GML", asc, "ESRIASCIIGRID");
+            Assert.Equal(new[] { "10.000 11.000 12.000", "13.000 -999.990 15.000", "16.000 17.000 18.000" }, File.ReadAllLines(asc).Skip(6).Select(line => line.Trim()));
+        }
+
         [Theory]
         [InlineData("GML", 9, 18.0)]
         [InlineData("XYZ", 8, 26.0)]
