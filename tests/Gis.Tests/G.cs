@@ -8,6 +8,9 @@ using SharpMap.Data;
 using NG = NetTopologySuite.Geometries;
 using SG = SharpMap.Geometries;
 
+// One test at a time: Debian's Mono 6.8 crashed once loading assemblies on parallel test threads.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Gis.Tests
 {
     /// <summary>Small hand-made geometry, feature tables and files (shapefile, DXF, error XML) for the tests.</summary>

@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
+// One test at a time: Debian's Mono 6.8 crashed once loading assemblies on parallel test threads.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Quality.Tests
 {
     /// <summary>Hand-made inputs (tests catalogue, control file, dBase file) in a temporary folder.</summary>

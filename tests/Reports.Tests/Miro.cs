@@ -7,6 +7,9 @@ using MControle = JALVATIA.MIRO.Business.Controle;
 using MKlasse = JALVATIA.MIRO.Business.KwaliteitsKlasse;
 using MTest = JALVATIA.MIRO.Business.Test;
 
+// One test at a time: Debian's Mono 6.8 crashed once loading assemblies on parallel test threads.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Reports.Tests
 {
     /// <summary>
