@@ -180,6 +180,9 @@ namespace Configuratie.Tests
             int n;
             Assert.Equal(7, Ac(c, "Normaal", 1000, 4.0, out n));
             Assert.Equal(80, n);
+            // the AQL 4.0 of LotGroottes.xml reads the same under a comma culture
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("nl-BE");
+            Assert.Equal(new[] { 13, 0, 32 }, Nieuw().Kwaliteitsklassen.Cast<Kwaliteitsklasse>().Select(k => k.SampleSize));
         }
 
         [Fact]

@@ -59,6 +59,16 @@ namespace Gis.Tests
 
             Assert.False(FDTFunctions.CreateSanobuf(G.Folder(), ref error));
             Assert.EndsWith("sano.shp bestaat niet", error);
+
+            // a sano layer without features, and a road layer without rails, give no zones
+            string empty = G.Folder(), roadOnly = G.Folder();
+            FDTFunctions.WriteFeatureDataTableToShape(empty, "sano", G.Table(), ShapeGeometryTypes.Polygon);
+            G.Shp(empty, "wbn", "IDN=1|LINESTRING (-300 30, 60 30)");
+            Assert.True(FDTFunctions.CreateSanobuf(empty, ref error));
+            G.Shp(roadOnly, "sano", "IDN=1;gvc=3|" + sano1);
+            G.Shp(roadOnly, "wbn", "IDN=1|LINESTRING (-300 30, 60 30)");
+            Assert.True(FDTFunctions.CreateSanobuf(roadOnly, ref error));
+            Assert.Equal(new[] { road }, Read(roadOnly, "sanobuf").Rows.Cast<FeatureDataRow>().Select(r => G.Nts(r.Geometry).Area), new Tolerance(1));
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Gis.Tests
 
             zones = FDTFunctions.GenerateTelzones(wvb, swvb, wbn, G.Table("TCZ 1|POLYGON ((0 -30, 200 -30, 200 30, 0 30, 0 -30))"));
             Assert.Equal(8000, G.Area(zones[0].Geometry));
+            Assert.Equal(0, FDTFunctions.GenerateTelzones(G.Table("WVB 3|LINESTRING (0 900, 200 900)"), swvb, wbn, G.Table("TCZ 1|POLYGON ((0 -30, 200 -30, 200 30, 0 30, 0 -30))")).Count);
         }
     }
 }

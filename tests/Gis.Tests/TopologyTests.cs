@@ -76,6 +76,11 @@ namespace Gis.Tests
             Assert.Equal(new[] { "", "", "" }, Errors(g));
             g.GrbTestTillMatchDissolve(Halves(), new[] { Touch });
             Assert.Equal("1 GBG   POLYGON ((0 0, 10 0, 10 10, 0 10, 0 0))", Errors(g)[0]);
+
+            // against its own layer a feature is left out of its neighbours' union: GBG 1 touches GBG 2
+            var row = new GRBFeatureDataTable(Row());
+            row.GrbTestTillMatchDissolve(Row(), new[] { Touch });
+            Assert.Equal("2 GBG   POLYGON ((10 0, 20 0, 20 10, 10 10, 10 0)) / 3 GBG   POLYGON ((19 0, 30 0, 30 10, 19 10, 19 0))", Errors(row)[0]);
         }
 
         [Fact]

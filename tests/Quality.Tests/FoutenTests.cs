@@ -27,7 +27,7 @@ namespace Quality.Tests
         [InlineData(TestTypes.TestOpDeellevering, "FoutOpDeellevering", "")]
         [InlineData(TestTypes.TestOpEntiteit, "FoutOpEntiteit", "Entiteit=Gbg TPC=T1")]
         [InlineData(TestTypes.TestOpTabel, "FoutOpTabel", "Tabel=Gbg")]
-        [InlineData(TestTypes.TestOpAttribuut, "FoutOpAttribuut", "Attribuut=T1")]
+        [InlineData(TestTypes.TestOpAttribuut, "FoutOpAttribuut", "Attribuut=T1 Tabel=Gbg")]
         [InlineData(TestTypes.TestOpExemplaar, "FoutOpExemplaar", "Entiteit=Gbg IDN=5 TPC=T1")]
         [InlineData(TestTypes.TestOpRecord, "FoutOpRecord", "IDN=5 Tabel=Gbg TPC=T1")]
         [InlineData(TestTypes.TestOpLogischeRelatie, "FoutOpLogischeRelatie", "")]
@@ -86,7 +86,7 @@ namespace Quality.Tests
             Fouten.AddOrUpdateFout(xml, NewFout(6, TestTypes.TestOpTabel), controle);
 
             Assert.Equal(new[] {
-                "5|FTC|Codering|FoutOpAttribuut|True|Fout ingevoerd|Overlap||||||nagekeken|Niet van toepassing|2",
+                "5|FTC|Codering|FoutOpAttribuut|True|Fout ingevoerd|Overlap|Gbg|||||nagekeken|Niet van toepassing|2",
                 "6|FTC|Codering|FoutOpTabel|True|Foutmelding niet geëvalueerd|Overlap|Gbg|||||fout 6|Niet van toepassing|2" }, ReadBack(xml));
         }
 

@@ -256,12 +256,12 @@ namespace JALVATIA.ControleServices
                 goedkeurCriteriumNode = kwaliteitsklasseNode.SelectSingleNode("GoedkeurCriterium");
                 if (aqlNode != null)
                 {
-                    kwaliteitsklasse.AQL = Double.Parse(aqlNode.InnerText);
+                    kwaliteitsklasse.AQL = Double.Parse(aqlNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (goedkeurCriteriumNode != null)
                 {
-                   kwaliteitsklasse.GoedkeurCriterium =  Double.Parse(goedkeurCriteriumNode.InnerText);
+                   kwaliteitsklasse.GoedkeurCriterium =  Double.Parse(goedkeurCriteriumNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                    // This assignment is always overwritten by the KeuringsNiveau parsing below;
                    // when that node is missing, the catch sets the same value.
                    kwaliteitsklasse.KeuringsNiveau = KeuringsNiveaus.NietVanToepassing;

@@ -828,11 +828,11 @@ namespace JALVATIA.ControleServices
             }
             #region plakken telzones en fdtTcz
             Geometry intersection;
-            if (fdtTcz != null)
+            if (fdtTcz != null && fdt.Count > 0)
             {
                 // Both sides are merged into one geometry so that a single intersection clips all
                 // zones to tcz. The table is then rebuilt as one row with IDN 0. MergeFeatures
-                // reads row 0, so with no zones this line would fail.
+                // reads row 0, so this is skipped when there are no zones.
                 Geometry geomTelzone = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(MergeFeatures(fdt)[0].Geometry, GeometryFactory.Default);
                 Geometry geomTcz = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(MergeFeatures(fdtTcz)[0].Geometry, GeometryFactory.Default);
 
@@ -1837,7 +1837,7 @@ namespace JALVATIA.ControleServices
                 return false;
             }
             FeatureDataTable fdtSano = FDTFunctions.SelectByAttributes
-                (FilePath + "\\sano", ItemType.Shape, "");
+                (FilePath + "\\sano", ItemType.Shape, "") ?? new FeatureDataTable();
 
             bool ErrorMessageExists = false;
             foreach (FeatureDataRow fdr in fdtSano)
@@ -1865,10 +1865,10 @@ namespace JALVATIA.ControleServices
             FeatureDataRow emptyRow;
 
             FeatureDataTable wbn = FDTFunctions.SelectByAttributes
-                    (FilePath + "\\wbn", ItemType.Shape, "");
+                    (FilePath + "\\wbn", ItemType.Shape, "") ?? new FeatureDataTable();
 
             FeatureDataTable trn = FDTFunctions.SelectByAttributes
-                (FilePath + "\\trn", ItemType.Shape, "");
+                (FilePath + "\\trn", ItemType.Shape, "") ?? new FeatureDataTable();
 
             FeatureDataTable wbnBuffered = GeometryFunctions.Buffer(wbn, standardSpoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
             FeatureDataTable trnBuffered = GeometryFunctions.Buffer(trn, smalSpoorBuffer, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);

@@ -532,15 +532,15 @@ namespace JALVATIA.ControleServices
         public static Fout NewAutomatischeFout(Test test, string verduidelijking, string entiteitoftabel, string idn, string tpcofattribuut, int foutid, int versie)
         {
             // Each case fills only the subclass fields that match its test type: entiteitoftabel
-            // becomes Entiteit or Tabel, and tpcofattribuut becomes TPC or Attribuut. For an
-            // attribute error, Tabel stays empty, and the two relation types get none of the three
-            // location arguments.
+            // becomes Entiteit or Tabel, and tpcofattribuut becomes TPC or Attribuut. The two
+            // relation types get none of the three location arguments.
             Fout newFout = null;
             switch (test.TestType)
             {
                 case TestTypes.TestOpAttribuut:
                     newFout = new FoutOpAttribuut();
                     ((FoutOpAttribuut)newFout).Attribuut = tpcofattribuut;
+                    ((FoutOpAttribuut)newFout).Tabel = entiteitoftabel;
                     break;
                 case TestTypes.TestOpDeellevering:
                     newFout = new FoutOpDeellevering();
@@ -884,11 +884,8 @@ namespace JALVATIA.ControleServices
                 if (((FoutOpEntiteit)fout).Locatie != null) {
                     newFout.ChildNodes[19].AppendChild(doc.CreateElement("X"));
                     newFout.ChildNodes[19].AppendChild(doc.CreateElement("Y"));
-                    // With the "#.00" format the integer part can be empty and the output follows
-                    // the current culture. For example, 0.5 gives ".50", and under a comma culture
-                    // 12.345 gives "12,35".
-                    newFout.ChildNodes[19].ChildNodes[0].InnerText = ((FoutOpEntiteit)fout).Locatie.Value.X.ToString("#.00");
-                    newFout.ChildNodes[19].ChildNodes[1].InnerText = ((FoutOpEntiteit)fout).Locatie.Value.Y.ToString("#.00");
+                    newFout.ChildNodes[19].ChildNodes[0].InnerText = ((FoutOpEntiteit)fout).Locatie.Value.X.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+                    newFout.ChildNodes[19].ChildNodes[1].InnerText = ((FoutOpEntiteit)fout).Locatie.Value.Y.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             else if (fout is FoutOpTabel)

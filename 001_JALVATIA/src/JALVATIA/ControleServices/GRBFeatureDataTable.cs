@@ -271,11 +271,14 @@ namespace JALVATIA.ControleServices
                         }else
                         {
                             // winners keeps only the candidates that really intersect the buffer
-                            // and not just its bounding box.
+                            // and not just its bounding box, leaving out the feature itself as
+                            // grbTest does.
                             FeatureDataTable winners = fds.Tables[0].Clone();
                             for (int i = 0; i < fds.Tables[0].Rows.Count; i++)
                             {
                                 Geometry candidateGeom = GeometryConverter.ToNTSGeometry(((FeatureDataRow) fds.Tables[0].Rows[i]).Geometry, grbGeometryFactory);
+                                if (thisRow["ENT"].ToString() == fds.Tables[0].Rows[i]["ENT"].ToString() && thisRow["IDN"].ToString() == fds.Tables[0].Rows[i]["IDN"].ToString() && g0.Equals(candidateGeom))
+                                    continue;
                                 if (g0Buffer.Intersects(candidateGeom))
                                 {
                                     FeatureDataRow cuprite = winners.NewRow();
@@ -1686,7 +1689,7 @@ namespace JALVATIA.ControleServices
                 }
                 catch
                 {
-                    OverlayOp op = new OverlayOp(g1.Buffer(0.0001), g0);
+                    OverlayOp op = new OverlayOp(g0, g1.Buffer(0.0001));
                     resultGeometry = op.GetResultGeometry(spatialFunction);
                     if (g1 is Polygon)
                     {

@@ -205,7 +205,7 @@ namespace JALVATIA.ControleServices
                 return;
 
             if (outPath.EndsWith(".shp"))
-                outPath = outPath.Replace(".shp", "");
+                outPath = outPath.Substring(0, outPath.Length - ".shp".Length);
 
             ShapefileDataWriter shapeWriter = new ShapefileDataWriter(outPath);
             DbaseFileHeader header = new DbaseFileHeader();

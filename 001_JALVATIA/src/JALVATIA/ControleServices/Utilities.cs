@@ -319,6 +319,7 @@ namespace JALVATIA.ControleServices
             }
             catch
             {
+                throw;
             }
 
             return dBaseDataTable;
