@@ -489,10 +489,14 @@ namespace DHM
 			}
 			else
 			{
-				// A path that does not exist is cleared. Clearing it raises TextChanged again,
-				// which lands in the empty-text branch above and disables both buttons.
-				MessageBox.Show("Input file " + txtFileIn.Text + " does not exist!");
-				txtFileIn.Text		= "";
+				// A path that does not exist is cleared once the input box no longer has the
+				// focus, so a path can be typed. Clearing it raises TextChanged again, which lands
+				// in the empty-text branch above and disables both buttons.
+				if ( !txtFileIn.Focused )
+				{
+					MessageBox.Show("Input file " + txtFileIn.Text + " does not exist!");
+					txtFileIn.Text		= "";
+				}
 				comInfo.Enabled		= false;
 				comConvert.Enabled	= false;
 			}
@@ -746,12 +750,12 @@ namespace DHM
 			{
 				inDataTypeName		=	"???";
 			}
-			// The handler is detached so that clearing the path does not run
-			// checkEnableConvertInfo, which would also show its missing-file check. The path is
-			// cleared because a file chosen with the old filter may not match the new type.
+			// The path is cleared because a file chosen with the old filter may not match the new
+			// type. checkEnableConvertInfo then disables the buttons and marks the input changed.
 			txtFileIn.TextChanged	-=	new EventHandler(this.txtFileIn_TextChanged);
 			txtFileIn.Text			=	"";
 			txtFileIn.TextChanged	+=	new EventHandler(this.txtFileIn_TextChanged);
+			checkEnableConvertInfo();
 		}
 
 		private void comboBoxDataTypeOut_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -769,6 +773,7 @@ namespace DHM
 			txtFileOut.TextChanged	-=	new EventHandler(this.txtFileOut_TextChanged);
 			txtFileOut.Text			=	"";
 			txtFileOut.TextChanged	+=	new EventHandler(this.txtFileOut_TextChanged);
+			checkEnableConvertInfo();
 
 		}
 

@@ -18,7 +18,9 @@ namespace DHM.Tests
             (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(form);
 
         /// <summary>Clicks the button and closes every message box it opens, returning their captions.</summary>
-        static List<string> Click(Form form, string button)
+        static List<string> Click(Form form, string button) => Boxes(() => Get<Button>(form, button).PerformClick());
+
+        static List<string> Boxes(Action action)
         {
             List<string> captions = new List<string>();
             Timer timer = new Timer { Interval = 50 };
@@ -28,7 +30,7 @@ namespace DHM.Tests
                     if (f.GetType().Name == "MessageBoxForm") { captions.Add(f.Text); f.Close(); }
             };
             timer.Start();
-            Get<Button>(form, button).PerformClick();
+            action();
             timer.Stop();
             return captions;
         }
@@ -98,6 +100,25 @@ namespace DHM.Tests
             Get<NumericUpDown>(form, "numUpDownReplaceValue").Value = 3;
             Assert.Equal(new[] { "Conversion done..." }, Click(form, "comConvert"));
             Assert.Equal(centre, DhmFiles.TiffPixels(tif, out int w, out int h)[4]);
+            form.Close();
+        }
+
+        [Fact]
+        public void ATypedPathIsKeptAndATypeChangeDisablesTheButtons()
+        {
+            string dir = DhmFiles.NewFolder(), gml = DhmFiles.Gml(dir);
+            FormMain form = Open("", 1, Path.Combine(dir, "out.asc"), 3);
+            TextBox input = Get<TextBox>(form, "txtFileIn");
+            input.Focus();
+            Assert.Empty(Boxes(() => input.Text = gml.Substring(0, 4)));
+            Assert.Equal(gml.Substring(0, 4), input.Text);
+            Assert.False(Get<Button>(form, "comInfo").Enabled);
+            input.Text = gml;
+            Assert.True(Get<Button>(form, "comInfo").Enabled);
+
+            Get<ComboBox>(form, "comboBoxDataTypeIn").SelectedIndex = 0;
+            Assert.Equal("", input.Text);
+            Assert.False(Get<Button>(form, "comInfo").Enabled);
             form.Close();
         }
 
