@@ -120,7 +120,8 @@ namespace DHM
             line = sr.ReadLine();
             if (line == null) { sr.Close(); return 1; }
 
-            if (parseXYZ(line, ref x, ref y, ref z, nfi) == false) { sr.Close(); return 1; }
+            try { if (parseXYZ(line, ref x, ref y, ref z, nfi) == false) { sr.Close(); return 1; } }
+            catch (FormatException) { sr.Close(); return 1; }
             
             sr.Close();
             return 0;
@@ -210,6 +211,7 @@ namespace DHM
                     }
                 }
             }
+            reader.Close();
 
             // === CHECK COMPLETENESS ===
             if (gridName == "")         return 1;
@@ -354,6 +356,7 @@ namespace DHM
                     }
                 }
             }
+            reader.Close();
 
             // === CHECK COMPLETENESS ===
             if (gridName == "")         return 1;
@@ -480,6 +483,7 @@ namespace DHM
                 }
             }
             sr.Close();
+            npoints = i;
 
             // === THIRD PASS: FIND OUT IF DATA IS GRIDDED ===
             verbose.Text = "Calculating cel sizes...";
@@ -599,6 +603,7 @@ namespace DHM
 
             StreamReader sr = new StreamReader(fileName);
             nfi.NumberDecimalSeparator = ".";
+            initDEM();
             sourcefilename = fileName;
 
             // === FIRST PASS: COUNT RECORDS ===
@@ -634,9 +639,10 @@ namespace DHM
                 }
             }
             sr.Close();
+            npoints = i;
 
             // === THIRD PASS: FIND OUT IF DATA IS GRIDDED ===
-            Console.WriteLine("Calculating cel sizes...");
+            if (verbose == true) Console.WriteLine("Calculating cel sizes...");
 
             Xtemp = new double[npoints];
             Array.Copy(X,Xtemp,npoints);
@@ -697,7 +703,7 @@ namespace DHM
             {
                 ncolumns = 1 + (int)((xmax - xmin) / celsizex);
                 nrows = 1 + (int)((ymax - ymin) / celsizey);
-                Console.WriteLine("Arranging height data...");
+                if (verbose == true) Console.WriteLine("Arranging height data...");
                 
                 heights = new double[ncolumns,nrows];
                 for (i=0; i<ncolumns; i++)
@@ -721,7 +727,7 @@ namespace DHM
             }
             
             // === FIFTH PASS: Z MEAN ===
-            Console.WriteLine("Calculating Z mean...");
+            if (verbose == true) Console.WriteLine("Calculating Z mean...");
             ndatapoints = 0;
             zmean = 0;
             for (i=0; i<npoints; i++)
@@ -746,7 +752,7 @@ namespace DHM
             int                     pos1, pos2, i;
 
             // REMOVE SPACES FROM THE STING EXTREMITIES
-            line.Trim();
+            line = line.Trim();
             char[] arr = line.ToCharArray();
             int length = line.Length;
             if (length < 10) return false;
@@ -914,7 +920,7 @@ namespace DHM
                 }
                 for (i=0; i<ncolumns; i++)
                 {
-                    dataOut.Write((int)(heights[i,j] * 100.0));
+                    dataOut.Write(Convert.ToInt32(heights[i,j] * 100.0));
                 }
             }
             dataOut.Close();
@@ -937,7 +943,7 @@ namespace DHM
                 if (verbose==true && j % 100 == 0)    Console.WriteLine("Writing data: line {0} of {1}...",j,nrows);
                 for (i=0; i<ncolumns; i++)
                 {
-                    dataOut.Write((int)(heights[i,j] * 100.0));
+                    dataOut.Write(Convert.ToInt32(heights[i,j] * 100.0));
                 }
             }
             dataOut.Close();
@@ -1156,7 +1162,7 @@ namespace DHM
             {
                 for (i=0; i<ncolumns; i++)
                 {
-                    wtr.Write(String.Format("{0:0.000}", heights[i,j]));
+                    wtr.Write(String.Format(nfi, "{0:0.000}", heights[i,j]));
 
                     wtr.Write(" ");
                     noatil++;
@@ -1198,7 +1204,7 @@ namespace DHM
             {
                 for (i=0; i<ncolumns; i++)
                 {
-                    wtr.Write(String.Format("{0:0.000}", heights[i,j]));
+                    wtr.Write(String.Format(nfi, "{0:0.000}", heights[i,j]));
                     wtr.Write(" ");
                     if (verbose==true && noatil % 10000 == 0) Console.WriteLine("Writing data: point {0} of {1}...",noatil,npoints);
                     noatil++;

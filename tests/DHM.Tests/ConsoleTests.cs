@@ -53,10 +53,12 @@ namespace DHM.Tests
         public void GmlToGmlKeepsTheGridAndReadsBack()
         {
             string dir = DhmFiles.NewFolder(), gml = DhmFiles.Gml(dir), output = Path.Combine(dir, "out.gml"), asc = Path.Combine(dir, "out.asc");
+            using (BinaryWriter w = new BinaryWriter(File.OpenWrite(Path.Combine(dir, "dem.grd"))))
+                w.Write(1003); // 10.03 m, which is 1002.99... cm as a double
             DhmFiles.Run(gml, "GML", output, "GML");
             Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "dem.grd")), File.ReadAllBytes(Path.Combine(dir, "out.grd")));
             DhmFiles.Run(output, "GML", asc, "ESRIASCIIGRID");
-            Assert.Equal(new[] { "10.000 11.000 12.000", "13.000 -999.990 15.000", "16.000 17.000 18.000" }, File.ReadAllLines(asc).Skip(6).Select(line => line.Trim()));
+            Assert.Equal(new[] { "10.030 11.000 12.000", "13.000 -999.990 15.000", "16.000 17.000 18.000" }, File.ReadAllLines(asc).Skip(6).Select(line => line.Trim()));
         }
 
         [Theory]
