@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using JALVATIA.ControleServices;
 using SharpMap.Data;
@@ -55,6 +56,17 @@ namespace Gis.Tests
             Assert.Equal("POINT (80 40)", insert.Geometry.AsText());
             Assert.Equal("LINESTRING (60 0, 70 0, 70 10)", dxf.GetFeature(3).Geometry.AsText());
             Assert.Null(dxf.GetFeature(4).Geometry);
+
+            // a circle closes; a closed polyline whose last vertex bulges arcs back to its first
+            string arcs = Path.Combine(G.Folder(), "bogen.dxf");
+            File.WriteAllText(arcs, string.Join("\r\n", "0", "SECTION", "2", "ENTITIES", "0", "CIRCLE", "8", "C", "10", "5", "20", "5", "40", "1",
+                "0", "POLYLINE", "8", "P", "66", "1", "70", "1", "0", "VERTEX", "8", "P", "10", "0", "20", "0", "0", "VERTEX", "8", "P", "10", "2", "20", "0", "42", "1",
+                "0", "SEQEND", "0", "ENDSEC", "0", "EOF") + "\r\n");
+            var bogen = new DxfProvider(arcs);
+            Assert.True(((NetTopologySuite.Geometries.LineString)G.Nts(bogen.GetFeature(0).Geometry)).IsClosed);
+            var arc = G.Nts(bogen.GetFeature(1).Geometry);
+            Assert.True(arc.NumPoints > 20);
+            Assert.All(arc.Coordinates.Skip(1), c => Assert.Equal(1, c.Distance(new NetTopologySuite.Geometries.Coordinate(1, 0)), 9));
         }
 
         [Fact]
@@ -68,6 +80,16 @@ namespace Gis.Tests
             Assert.Equal("LINESTRING (5 6, 7 8)", t[1].Geometry.AsText());
             Assert.Equal("TAB", t[2]["Entiteit"]);
             Assert.Null(t[2].Geometry);
+
+            // a Polygon element's coordinates read the same under a comma culture
+            string xml = G.FoutenXml(G.Folder());
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("POLYGON ((0 0, 4 0, 4 4, 0 4, 0 0))", "<Polygon><outerBoundaryIs><LinearRing>" +
+                string.Concat(new[] { "0.5 0", "4.5 0", "4.5 4", "0.5 0" }.Select(p => "<P><X>" + p.Split(' ')[0] + "</X><Y>" + p.Split(' ')[1] + "</Y></P>")) + "</LinearRing></outerBoundaryIs></Polygon>"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("nl-BE");
+            try { t = new FoutXmlProvider(xml).Features; }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal("POLYGON ((0.5 0, 4.5 0, 4.5 4, 0.5 0))", t[0].Geometry.AsText());
         }
     }
 }

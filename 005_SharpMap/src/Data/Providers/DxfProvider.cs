@@ -127,7 +127,7 @@ namespace SharpMap.Data.Providers
                     points_.Add(new Point(vtx.X, vtx.Y));
                     if (vtx.Bulge != 0)
                     {
-                        DxfVertex2D vtx_next = dxp.Vertices[i + 1];
+                        DxfVertex2D vtx_next = dxp.Vertices[(i + 1) % dxp.Vertices.Count];
                         double chord = Math.Sqrt(Math.Pow(vtx_next.X - vtx.X, 2) + Math.Pow(vtx_next.Y - vtx.Y, 2));
                         double sagitta = Math.Atan(vtx.Bulge) * 4;
                         double radius = Math.Abs(chord / 2 / Math.Sin(sagitta / 2));
@@ -201,6 +201,7 @@ namespace SharpMap.Data.Providers
                 double radius = dxa.Radius;
                 for (double angle = 0; angle < Math.PI*2; angle += Math.PI*2/100)
                     points_.Add(new Point(xc + Math.Cos(angle) * radius, yc + Math.Sin(angle) * radius));
+                points_.Add(new Point(xc + radius, yc));
                 LineString linestring = new LineString(points_);
                 geom = linestring;        
             }

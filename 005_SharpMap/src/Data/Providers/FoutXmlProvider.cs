@@ -84,6 +84,7 @@ namespace SharpMap.Data.Providers
 
             foreach (XmlNode ControlesXml in feCollectionDoc.SelectSingleNode("/ControleDeellevering/Controles").ChildNodes)
             {
+                if (ControlesXml.NodeType != XmlNodeType.Element) continue;
                 // Every check must carry both attributes, even one without errors, or this throws.
                 string KwaliteitsType = ControlesXml.Attributes["KwaliteitsType"].Value;
                 string KwaliteitsToets = ControlesXml.Attributes["KwaliteitsToets"].Value;
@@ -167,7 +168,7 @@ namespace SharpMap.Data.Providers
                                     Collection<SharpMap.Geometries.Point> verts = new Collection<SharpMap.Geometries.Point>();
                                     //Get coordinates from gml-file.
                                     foreach (XmlNode ic in geomXml.SelectSingleNode("Polygon/outerBoundaryIs/LinearRing"))
-                                        verts.Add(new SharpMap.Geometries.Point(double.Parse(ic.SelectSingleNode("X").InnerText), double.Parse(ic.SelectSingleNode("Y").InnerText)));
+                                        verts.Add(new SharpMap.Geometries.Point(double.Parse(ic.SelectSingleNode("X").InnerText, System.Globalization.CultureInfo.InvariantCulture), double.Parse(ic.SelectSingleNode("Y").InnerText, System.Globalization.CultureInfo.InvariantCulture)));
 
                                     LinearRing outerRing = new LinearRing(verts);
                                     geom = new SharpMap.Geometries.Polygon(outerRing);
