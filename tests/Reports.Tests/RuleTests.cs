@@ -88,6 +88,7 @@ namespace Reports.Tests
         [InlineData(false, "<Entiteit>Gbg</Entiteit><IDN>1</IDN>", "<Entiteit>Gbg</Entiteit><IDN>1</IDN>", 2, 2)]
         [InlineData(true, "<Tabel>T</Tabel><IDN>1</IDN>", "<Tabel>T</Tabel><IDN>1</IDN>", 1, 0)]
         [InlineData(true, "<Entiteit>Gbg</Entiteit>", "<Entiteit>Gbg</Entiteit>", 2, 0)]
+        [InlineData(true, "<Entiteit>Gbg</Entiteit><IDN1>1</IDN1>", "<Entiteit>Gbg</Entiteit><IDN1>1</IDN1>", 1, 0)]
         [InlineData(true, "<Entiteit1>A</Entiteit1><IDN1>1</IDN1><Entiteit2>B</Entiteit2><IDN2>2</IDN2>",
             "<Entiteit1>B</Entiteit1><IDN1>2</IDN1><Entiteit2>A</Entiteit2><IDN2>1</IDN2>", 1, 0)]
         [InlineData(true, "<Tabel1>A</Tabel1><IDN1>1</IDN1><Tabel2>B</Tabel2><IDN2>2</IDN2>", "<Tabel1>A</Tabel1><IDN1>1</IDN1>", 2, 2)]

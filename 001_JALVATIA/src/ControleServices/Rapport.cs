@@ -91,6 +91,7 @@ namespace ControleServices
             FileStream fs = new FileStream(VeltenorPdfTemplate, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs);
             sjabloonData = br.ReadBytes((int)numBytes);
+            br.Close();
         }
 
         /// <summary>
@@ -133,6 +134,7 @@ namespace ControleServices
             // The template is flattened before Append so that each appended page is fixed content.
             theDoc.Flatten();
             theFinalDoc.Append(theDoc);
+            theDoc.Clear();
             theFinalDoc.PageNumber = theFinalDoc.PageCount;
 
             if (theFinalDoc.PageNumber == 1)
@@ -313,7 +315,9 @@ namespace ControleServices
                 }
 
 
+                Bitmap original = img;
                 img = (Bitmap)img.GetThumbnailImage((int)Math.Round(img.Width * ratio), (int)Math.Round(img.Height * ratio), null, IntPtr.Zero);
+                original.Dispose();
             }
 
 
@@ -340,6 +344,7 @@ namespace ControleServices
             yPos = theFinalDoc.Pos.Y;
 
             theFinalDoc.Rect.String = orgRect;
+            img.Dispose();
         }
 
         /// <summary>

@@ -394,8 +394,6 @@ namespace ControleServices
                 return;
             }
 
-            // The Bitmap is never disposed, so the image file may stay locked until the object is
-            // finalized.
             Bitmap bmp = new Bitmap(path);
 
             // The output format follows the file extension and falls back to PNG when it is not
@@ -420,6 +418,7 @@ namespace ControleServices
             }
 
             doc.PutImage(bmp, format);
+            bmp.Dispose();
         }
 
         public void Show()

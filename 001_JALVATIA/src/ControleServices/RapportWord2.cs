@@ -550,7 +550,7 @@ namespace ControleServices
                                 new Extent() { Cx = 1285875L, Cy = 606425L },
                                 new EffectExtent() { LeftEdge = 19050L, TopEdge = 0L, RightEdge = 9525L, BottomEdge = 0L },
                                 new WrapNone(),
-                                new DocProperties() { Id = (UInt32Value)42U, Name = "Afbeelding 42", Description = "VELTENOR_POS_RGB200" },
+                                new DocProperties() { Id = (UInt32Value)1U, Name = "Afbeelding 42", Description = "VELTENOR_POS_RGB200" },
                                 new NonVisualGraphicFrameDrawingProperties(
                                     new GraphicFrameLocks() { NoChangeAspect = true }),
                                 new Graphic(
@@ -783,7 +783,7 @@ namespace ControleServices
         {
             // picCounter goes up before the file check, so a skipped image still uses up a number.
             // The value becomes the DocProperties Id and the picture name. The title logo uses Id
-            // 42, so that value can repeat once 41 images have been added.
+            // 1, which picCounter never gives an image.
             picCounter++;
             ImagePartType pt = ImagePartType.Tiff;
             // The image type is chosen from the last three characters of the path, lower-cased.
@@ -827,6 +827,7 @@ namespace ControleServices
             {
                 BitmapImage bitmap = new BitmapImage(stream);
                 rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+                bitmap.Dispose();
             }
 
             if (rect.Width > 550)

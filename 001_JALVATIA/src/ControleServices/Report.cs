@@ -817,7 +817,7 @@ namespace ControleServices
                             // A key has the form "entity|identifier". Only the first non-empty
                             // source among Entiteit, Entiteit1, Tabel and Tabel1 is used, in that
                             // order. Only the Entiteit1 and Tabel1 branches build an idn2.
-                            idn1 = errorDoc.SelectSingleNode("/Fout/Entiteit").InnerText + "|" + errorDoc.SelectSingleNode("/Fout/IDN").InnerText;
+                            idn1 = errorDoc.SelectSingleNode("/Fout/Entiteit").InnerText + "|" + (errorDoc.SelectSingleNode("/Fout/IDN") ?? errorDoc.SelectSingleNode("/Fout/IDN1")).InnerText;
                         }
                         else if (errorDoc.SelectSingleNode("/Fout/Entiteit1") != null && errorDoc.SelectSingleNode("/Fout/Entiteit1").InnerText.Length > 0)
                         {
@@ -836,11 +836,11 @@ namespace ControleServices
                         }
                         else if (errorDoc.SelectSingleNode("/Fout/Tabel") != null && errorDoc.SelectSingleNode("/Fout/Tabel").InnerText.Length > 0)
                         {
-                            idn1 = errorDoc.SelectSingleNode("/Fout/Tabel").InnerText + "|" + errorDoc.SelectSingleNode("/Fout/IDN").InnerText;
+                            idn1 = errorDoc.SelectSingleNode("/Fout/Tabel").InnerText + "|" + (errorDoc.SelectSingleNode("/Fout/IDN") ?? errorDoc.SelectSingleNode("/Fout/IDN1")).InnerText;
                         }
                         else if (errorDoc.SelectSingleNode("/Fout/Tabel1") != null && errorDoc.SelectSingleNode("/Fout/Tabel1").InnerText.Length > 0)
                         {
-                            idn1 = errorDoc.SelectSingleNode("/Fout/Tabel1").InnerText + "|" + errorDoc.SelectSingleNode("/Fout/IDN1").InnerText;
+                            idn1 = errorDoc.SelectSingleNode("/Fout/Tabel1").InnerText + "|" + (errorDoc.SelectSingleNode("/Fout/IDN1") ?? errorDoc.SelectSingleNode("/Fout/IDN")).InnerText;
 
                             if (errorDoc.SelectSingleNode("/Fout/Tabel2") != null && errorDoc.SelectSingleNode("/Fout/Tabel2").InnerText.Length > 0 && errorDoc.SelectSingleNode("/Fout/IDN2") != null && errorDoc.SelectSingleNode("/Fout/IDN2").InnerText.Length > 0)
                             {
