@@ -31,19 +31,17 @@ namespace JALVATIA.ControleServices
         public static FeatureDataTable SelectByAttributesAndByLocation(string entityA, string selectExpression, string locationExpression)
         {
             double bufferSize;
-            FeatureDataTable result, fdtAComplete, fdtBComplete;
-            string[] exp = locationExpression.Split(';');
-            if (exp.Length != 3) return null;
-            string relateType = exp[0], entityB = exp[1];
-            bufferSize = Double.Parse(exp[2]);
+            FeatureDataTable fdtAComplete, fdtBComplete;
+            string[] parts = locationExpression.Split(';');
+            if (parts.Length != 3) return null;
+            string relateType = parts[0], entityB = parts[1];
+            bufferSize = Double.Parse(parts[2]);
 
             fdtAComplete = SelectByAttributes (entityA, ItemType.Shape, selectExpression);
             if (fdtAComplete == null) return null;
             fdtBComplete = FDTFunctions.SelectByAttributes(entityB, ItemType.Shape, "");
 
-            result = SelectByLocation(fdtAComplete, fdtBComplete, relateType, bufferSize);
-
-            return result;
+            return SelectByLocation(fdtAComplete, fdtBComplete, relateType, bufferSize);
         }
         #endregion
         #region select
@@ -85,10 +83,10 @@ namespace JALVATIA.ControleServices
 
                 if (completeFdtB != null)
                 {
-                    VectorLayer VB = new VectorLayer("otherVectorlayer");
+                    VectorLayer layerB = new VectorLayer("otherVectorlayer");
                     FeatureDataTableProvider ftableprovDetails = new FeatureDataTableProvider(completeFdtB);
-                    VB.DataSource = ftableprovDetails;
-                    VB.DataSource.ExecuteIntersectionQuery(bufferedGeomSharpMap.GetBoundingBox(), fds);
+                    layerB.DataSource = ftableprovDetails;
+                    layerB.DataSource.ExecuteIntersectionQuery(bufferedGeomSharpMap.GetBoundingBox(), fds);
                     
                     //empty feature set
                     if (fds.Tables[0].Count == 0)
@@ -370,7 +368,7 @@ namespace JALVATIA.ControleServices
         {
             if (fdtA == null) return null;
             FeatureDataTable fdtSelection;
-            GRBFeatureDataTable yaksA = new GRBFeatureDataTable(fdtA);
+            GRBFeatureDataTable grbA = new GRBFeatureDataTable(fdtA);
 
             // Matrices are upper-cased and split on ','. For example, "t*****fF*" becomes
             // "T*****FF*".
@@ -379,9 +377,9 @@ namespace JALVATIA.ControleServices
             fdtSelection = fdtA.Clone();
 
             if (relateType == "relate")
-                fdtSelection = AddFeatureDataTables(fdtSelection, yaksA.SelectByTopology(workingDirectory, fdtB, relations));
+                fdtSelection = AddFeatureDataTables(fdtSelection, grbA.SelectByTopology(workingDirectory, fdtB, relations));
             else
-                fdtSelection = AddFeatureDataTables(fdtSelection, yaksA.SelectInverseByTopology(workingDirectory, fdtB, relations));
+                fdtSelection = AddFeatureDataTables(fdtSelection, grbA.SelectInverseByTopology(workingDirectory, fdtB, relations));
 
             return fdtSelection;
         }
@@ -390,16 +388,16 @@ namespace JALVATIA.ControleServices
         {
             if (fdtA == null) return null;
             FeatureDataTable fdtSelection;
-            GRBFeatureDataTable yaksA = new GRBFeatureDataTable(fdtA);
+            GRBFeatureDataTable grbA = new GRBFeatureDataTable(fdtA);
 
             string[] relations = intersectionMatrices.ToUpper().Split(',');
 
             fdtSelection = fdtA.Clone();
 
             if (relateType == "relate")
-                fdtSelection = AddFeatureDataTables(fdtSelection, yaksA.SelectByTopology(null, fdtB, relations));
+                fdtSelection = AddFeatureDataTables(fdtSelection, grbA.SelectByTopology(null, fdtB, relations));
             else
-                fdtSelection = AddFeatureDataTables(fdtSelection, yaksA.SelectInverseByTopology(null, fdtB, relations));
+                fdtSelection = AddFeatureDataTables(fdtSelection, grbA.SelectInverseByTopology(null, fdtB, relations));
 
             return fdtSelection;
         }
@@ -415,33 +413,33 @@ namespace JALVATIA.ControleServices
         {
             FeatureDataTable fdtResult = null;
             string relationType, entityB, attrExprB, attrExprRelation, matrices;
-            string[] rules, strArr;
+            string[] rules, parts;
             
-            string[] matrStrings = topologyExpressions.Split(';');
-            char[] charArr = new char[2]{'=', '.'};
-            for (int i = 0; i < matrStrings.Length; i++)    //per entityB
+            string[] expressions = topologyExpressions.Split(';');
+            char[] separators = new char[2]{'=', '.'};
+            for (int i = 0; i < expressions.Length; i++)    //per entityB
             {
-                int firstQuoteIndex = matrStrings[i].IndexOf("'");
+                int firstQuoteIndex = expressions[i].IndexOf("'");
                 if (firstQuoteIndex != -1)
                 {
-                    int lastQuoteIndex = matrStrings[i].LastIndexOf("'");
+                    int lastQuoteIndex = expressions[i].LastIndexOf("'");
                     // The text between the first and last quote is the comma-separated list of
                     // DE-9IM matrices.
-                    matrices = matrStrings[i].Substring(firstQuoteIndex + 1, lastQuoteIndex - firstQuoteIndex - 1).Trim();
+                    matrices = expressions[i].Substring(firstQuoteIndex + 1, lastQuoteIndex - firstQuoteIndex - 1).Trim();
 
-                    if (matrStrings[i].ToLower().Contains(".relate"))
+                    if (expressions[i].ToLower().Contains(".relate"))
                     {
-                        entityB = matrStrings[i].ToLower().Substring(0, matrStrings[i].ToLower().IndexOf(".relate")).Trim();
+                        entityB = expressions[i].ToLower().Substring(0, expressions[i].ToLower().IndexOf(".relate")).Trim();
                         // The relation name runs from one character past ".relate" up to the
                         // character before the first quote. This skips one delimiter on each side.
                         // Paths and names are lower-cased here.
-                        relationType = matrStrings[i].ToLower().Substring(matrStrings[i].ToLower().IndexOf(".relate") + ".relate".Length + 1, firstQuoteIndex - matrStrings[i].ToLower().IndexOf(".relate") - ".relate".Length - 2).Trim();
+                        relationType = expressions[i].ToLower().Substring(expressions[i].ToLower().IndexOf(".relate") + ".relate".Length + 1, firstQuoteIndex - expressions[i].ToLower().IndexOf(".relate") - ".relate".Length - 2).Trim();
                     }
                     else
                     {
-                        if (!matrStrings[i].ToLower().Contains(".inverse_relate")) continue;
-                        entityB = matrStrings[i].ToLower().Substring(0, matrStrings[i].ToLower().IndexOf(".inverse_relate")).Trim();
-                        relationType = matrStrings[i].ToLower().Substring(matrStrings[i].ToLower().IndexOf(".inverse_relate") + ".inverse_relate".Length + 1, firstQuoteIndex - matrStrings[i].ToLower().IndexOf(".inverse_relate") - ".inverse_relate".Length - 2).Trim();
+                        if (!expressions[i].ToLower().Contains(".inverse_relate")) continue;
+                        entityB = expressions[i].ToLower().Substring(0, expressions[i].ToLower().IndexOf(".inverse_relate")).Trim();
+                        relationType = expressions[i].ToLower().Substring(expressions[i].ToLower().IndexOf(".inverse_relate") + ".inverse_relate".Length + 1, firstQuoteIndex - expressions[i].ToLower().IndexOf(".inverse_relate") - ".inverse_relate".Length - 2).Trim();
                     }
 
                     //split off attr=value expressions
@@ -451,16 +449,16 @@ namespace JALVATIA.ControleServices
                         // The split is on both '=' and '.'. For example, "wbn=type.1,2" gives
                         // entity "wbn" and the filter "type in (1,2)". A name that itself contains
                         // '.' or '=' splits differently.
-                        strArr = entityB.Split(charArr);
-                        entityB = strArr[0];
-                        attrExprB = strArr[1] + " in (" + strArr[2] + ")";
+                        parts = entityB.Split(separators);
+                        entityB = parts[0];
+                        attrExprB = parts[1] + " in (" + parts[2] + ")";
                     }
                     attrExprRelation = "";
                     if (relationType.Contains("="))
                     {
-                        strArr = relationType.Split(charArr);
-                        relationType = strArr[0];
-                        attrExprRelation = strArr[1] + " in (" + strArr[2] + ")";
+                        parts = relationType.Split(separators);
+                        relationType = parts[0];
+                        attrExprRelation = parts[1] + " in (" + parts[2] + ")";
                     }
                     // The directory is taken as entityA up to the last occurrence of entityB,
                     // minus the separator before it. entityA must therefore contain entityB's
@@ -483,7 +481,7 @@ namespace JALVATIA.ControleServices
                     
                     // The entity B rows are the ones selected. They are filtered by their relation
                     // to the relation layer. entityA is only used to locate the directory.
-                    GRBFeatureDataTable yaksA = new GRBFeatureDataTable(fdtB);
+                    GRBFeatureDataTable grbB = new GRBFeatureDataTable(fdtB);
 
                      
                     rules = matrices.ToUpper().Split(',');
@@ -493,13 +491,13 @@ namespace JALVATIA.ControleServices
                         fdtResult = fdtB.Clone();
                     }
 
-                    if (matrStrings[i].ToLower().Contains(".relate"))
+                    if (expressions[i].ToLower().Contains(".relate"))
                     {
-                        fdtResult = AddFeatureDataTables(fdtResult, yaksA.SelectByTopology(new DirectoryInfo (directoryNameA), fdtRelation, rules));
+                        fdtResult = AddFeatureDataTables(fdtResult, grbB.SelectByTopology(new DirectoryInfo (directoryNameA), fdtRelation, rules));
                     }
                     else
                     {
-                        fdtResult = AddFeatureDataTables(fdtResult, yaksA.SelectInverseByTopology(new DirectoryInfo(directoryNameA), fdtRelation, rules));
+                        fdtResult = AddFeatureDataTables(fdtResult, grbB.SelectInverseByTopology(new DirectoryInfo(directoryNameA), fdtRelation, rules));
                     }
                  }   
              }
@@ -625,7 +623,7 @@ namespace JALVATIA.ControleServices
 
                 intersectingFeatures = new FeatureDataSet();
                 vl.DataSource.ExecuteIntersectionQuery(fdrOrig.Geometry.GetBoundingBox(), intersectingFeatures);
-                intersectingDataRows = (FeatureDataTable)intersectingFeatures.Tables[0];
+                intersectingDataRows = intersectingFeatures.Tables[0];
                 foreach (FeatureDataRow drNear in intersectingDataRows)
                 {
                     geomNear = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drNear.Geometry, GeometryFactory.Default);
@@ -894,7 +892,7 @@ namespace JALVATIA.ControleServices
         /// </summary>
         private static FeatureDataRow newFdrTelzone(FeatureDataTable fdtTelzones, FeatureDataTable fdtWbn, FeatureDataRow fdrWvb)
         {
-            FeatureDataRow newRowWBN = null;
+            FeatureDataRow newRowTelzone = null;
 
             FeatureDataTable fdtWbnNear = FDTFunctions.FindIntersectingFeatures(fdtWbn, fdrWvb);
 
@@ -905,13 +903,13 @@ namespace JALVATIA.ControleServices
 
                 double distance = geomWvb.Distance(geomWbn);
 
-                newRowWBN = fdtTelzones.NewRow();
-                newRowWBN.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(geomWvb.Buffer(20 + distance, NetTopologySuite.Operation.Buffer.EndCapStyle.Square));
+                newRowTelzone = fdtTelzones.NewRow();
+                newRowTelzone.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(geomWvb.Buffer(20 + distance, NetTopologySuite.Operation.Buffer.EndCapStyle.Square));
                 // The table built in GenerateTelzones has only the IDN column, so the row holds a
                 // single value, 0.
-                newRowWBN.ItemArray = new object[] { 0 };
+                newRowTelzone.ItemArray = new object[] { 0 };
             }
-            return newRowWBN;
+            return newRowTelzone;
         }
         #region eqt 3.1 joined methods
         /// <summary>
@@ -926,17 +924,17 @@ namespace JALVATIA.ControleServices
             VectorLayer vl_gvp = new VectorLayer("GvpTpcLayer"
                 ,new FeatureDataTableProvider(fdtGvp));
 
-            FeatureDataSet fdtInterectingFeatures;
+            FeatureDataSet fdsIntersectingFeatures;
             foreach (FeatureDataRow fdrGb in fdtGbg)
             {
                 geomGbg = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdrGb.Geometry, new GeometryFactory());
 
                 vl_gvp.DataSource.Open();
-                fdtInterectingFeatures = new FeatureDataSet();
-                vl_gvp.DataSource.ExecuteIntersectionQuery(fdrGb.Geometry.GetBoundingBox(), fdtInterectingFeatures);
+                fdsIntersectingFeatures = new FeatureDataSet();
+                vl_gvp.DataSource.ExecuteIntersectionQuery(fdrGb.Geometry.GetBoundingBox(), fdsIntersectingFeatures);
                 vl_gvp.DataSource.Close();
 
-                foreach (FeatureDataRow fdrGvp in ((FeatureDataTable)fdtInterectingFeatures.Tables[0]))
+                foreach (FeatureDataRow fdrGvp in fdsIntersectingFeatures.Tables[0])
                 {
                     geomGvp = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdrGvp.Geometry, new GeometryFactory());
 
@@ -974,14 +972,14 @@ namespace JALVATIA.ControleServices
                     newRow = fdtResult.NewRow();
                     newRow.ItemArray = fdrSelf.ItemArray;
                     newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(
-                        (Geometry)((NetTopologySuite.Geometries.LineString)geomSelf).
+                        ((NetTopologySuite.Geometries.LineString)geomSelf).
                         StartPoint);
                     fdtResult.AddRow(newRow);
 
                     newRow = fdtResult.NewRow();
                     newRow.ItemArray = fdrSelf.ItemArray;
                     newRow.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(
-                        (Geometry)((NetTopologySuite.Geometries.LineString)geomSelf).
+                        ((NetTopologySuite.Geometries.LineString)geomSelf).
                         EndPoint);
                     fdtResult.AddRow(newRow);
                 }
@@ -1298,7 +1296,7 @@ namespace JALVATIA.ControleServices
             else
                 geomToBuffer = originalGeometry;
 
-            Geometry geomCopy = (Geometry)geomToBuffer.Copy();
+            Geometry geomCopy = geomToBuffer.Copy();
 
             if (geomCopy is LineString)
             {
@@ -1306,7 +1304,7 @@ namespace JALVATIA.ControleServices
 
                 // A closed LineString, whose start equals its end, gets its end X moved by 1e-7.
                 // The ring is then no longer exactly closed when it is buffered as a line.
-                if (((Geometry)ls.StartPoint).Equals((Geometry)ls.EndPoint))
+                if (ls.StartPoint.Equals(ls.EndPoint))
                     ls.EndPoint.X += 0.0000001;
             }
             if (geomCopy is NetTopologySuite.Geometries.Polygon)
@@ -1401,9 +1399,9 @@ namespace JALVATIA.ControleServices
         {
             double fullTolerance = 0.0015;
 
-            FeatureDataTable fdtResultYak = findIntersectingFeatures(fdt, fdr, fullTolerance, true);
+            FeatureDataTable fdtResult = findIntersectingFeatures(fdt, fdr, fullTolerance, true);
 
-            if (fdtResultYak.Rows.Count > 0)
+            if (fdtResult.Rows.Count > 0)
             {
                 return true;
             }
@@ -1482,7 +1480,7 @@ namespace JALVATIA.ControleServices
                 }
                 else if (geom is Polygon)
                 {
-                    geomTest = AddBuffer((Geometry)((Polygon)geom).ExteriorRing, bufferSize);
+                    geomTest = AddBuffer(((Polygon)geom).ExteriorRing, bufferSize);
                 }
                 else continue;
 
@@ -1511,13 +1509,13 @@ namespace JALVATIA.ControleServices
         private static FeatureDataTable buffer(FeatureDataTable fdt, double bufferSize, NetTopologySuite.Operation.Overlay.SpatialFunction spatialFunction)
         {
             Geometry geomTest = null;
-            FeatureDataTable fdt2 = fdt.Clone();
+            FeatureDataTable result = fdt.Clone();
             FeatureDataRow fdrNew;
             NetTopologySuite.Operation.Overlay.OverlayOp go;
 
-            foreach (FeatureDataRow drui in fdt)
+            foreach (FeatureDataRow fdr in fdt)
             {
-                Geometry geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, GeometryFactory.Default);
+                Geometry geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdr.Geometry, GeometryFactory.Default);
 
                 if (geom is NetTopologySuite.Geometries.Point || geom is NetTopologySuite.Geometries.LineString)
                 {
@@ -1525,19 +1523,19 @@ namespace JALVATIA.ControleServices
                 }
                 else if (geom is Polygon)
                 {
-                    geomTest = AddBuffer((Geometry)((Polygon)geom).ExteriorRing, bufferSize);
+                    geomTest = AddBuffer(((Polygon)geom).ExteriorRing, bufferSize);
                 }
                 else continue;
 
                 go = new NetTopologySuite.Operation.Overlay.OverlayOp(geomTest, geom);
 
-                fdrNew = fdt2.NewRow();
+                fdrNew = result.NewRow();
                 fdrNew.Geometry = SharpMap.Converters.NTS.GeometryConverter.ToSharpMapGeometry(go.GetResultGeometry(
                     spatialFunction));
-                fdrNew.ItemArray = drui.ItemArray;
-                fdt2.AddRow(fdrNew);
+                fdrNew.ItemArray = fdr.ItemArray;
+                result.AddRow(fdrNew);
             }
-            return fdt2;
+            return result;
         }
 
         /// <summary>
@@ -1589,7 +1587,6 @@ namespace JALVATIA.ControleServices
         /// </summary>
         public static string WriteFdtToShapeUsingEasyGis(string filePath, string shapeFileName, FeatureDataTable fdt, EGIS.ShapeFileLib.ShapeType shapeType)
         {
-            string resultString = "";
             System.Collections.ArrayList fieldsAL = new ArrayList();
             EGIS.ShapeFileLib.DbfFieldDesc desc;
             EGIS.ShapeFileLib.DbfFieldType fieldType;
@@ -1641,21 +1638,21 @@ namespace JALVATIA.ControleServices
                 fieldsAL.Add(desc);
             }
 
-            EGIS.ShapeFileLib.ShapeFileWriter msw = EGIS.ShapeFileLib.ShapeFileWriter.CreateWriter(filePath, shapeFileName, shapeType, (EGIS.ShapeFileLib.DbfFieldDesc[])fieldsAL.ToArray(typeof(EGIS.ShapeFileLib.DbfFieldDesc)));
+            EGIS.ShapeFileLib.ShapeFileWriter shapeWriter = EGIS.ShapeFileLib.ShapeFileWriter.CreateWriter(filePath, shapeFileName, shapeType, (EGIS.ShapeFileLib.DbfFieldDesc[])fieldsAL.ToArray(typeof(EGIS.ShapeFileLib.DbfFieldDesc)));
 
             try
             {
                 //values
-                foreach (FeatureDataRow drui in fdt)
+                foreach (FeatureDataRow fdr in fdt)
                 {
                     //point deel
-                    System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]> gd = new System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]>();
+                    System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]> parts = new System.Collections.ObjectModel.Collection<EGIS.ShapeFileLib.PointD[]>();
 
                     NetTopologySuite.Geometries.Geometry geom;
-                    geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, GeometryFactory.Default);
+                    geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdr.Geometry, GeometryFactory.Default);
 
                     if (shapeType == EGIS.ShapeFileLib.ShapeType.Polygon)
-                            geom = (Geometry)((NetTopologySuite.Geometries.Polygon)geom).ExteriorRing;
+                            geom = ((NetTopologySuite.Geometries.Polygon)geom).ExteriorRing;
 
                     EGIS.ShapeFileLib.PointD[] pList = new EGIS.ShapeFileLib.PointD[geom.Coordinates.Length];
                     for (int j = 0; j < geom.Coordinates.Length; j++)
@@ -1663,21 +1660,21 @@ namespace JALVATIA.ControleServices
                         pList[j].X = geom.Coordinates[j].X;
                         pList[j].Y = geom.Coordinates[j].Y;
                     }
-                    gd.Add(pList);
+                    parts.Add(pList);
                             
                     //record deel
-                    string[] recData = new string[drui.ItemArray.Length];
-                    for (int j = 0; j < drui.ItemArray.Length; j++)
-                        recData[j] = drui.ItemArray[j].ToString();
+                    string[] recData = new string[fdr.ItemArray.Length];
+                    for (int j = 0; j < fdr.ItemArray.Length; j++)
+                        recData[j] = fdr.ItemArray[j].ToString();
 
 
                     // The writer is closed in finally, so the files are released even when a
                     // record fails partway.
-                    msw.AddRecord(pList, pList.Length, recData);
+                    shapeWriter.AddRecord(pList, pList.Length, recData);
                 }
             }
-            finally { msw.Close(); }
-            return resultString;
+            finally { shapeWriter.Close(); }
+            return "";
         }
 
         #endregion
@@ -1708,9 +1705,9 @@ namespace JALVATIA.ControleServices
             for (int i = 0; i < fdt.Columns.Count; i++)
                 if (fdt.Columns[i].DataType == typeof(float) || fdt.Columns[i].DataType == typeof(double))
                 {
-                    foreach (FeatureDataRow drui in fdt)
+                    foreach (FeatureDataRow fdr in fdt)
                     {
-                        string amount = drui[i].ToString();
+                        string amount = fdr[i].ToString();
                         int decimalAmount = 0;
                         if (amount.Contains("."))
                         {
@@ -1767,18 +1764,18 @@ namespace JALVATIA.ControleServices
 
             dw.Header = dbH;
             
-            ArrayList aa = new ArrayList();
-            foreach (FeatureDataRow drui in fdt)
+            ArrayList features = new ArrayList();
+            foreach (FeatureDataRow fdr in fdt)
             {
                 NetTopologySuite.Geometries.Geometry geom;
-                geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(drui.Geometry, new GeometryFactory());
+                geom = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdr.Geometry, new GeometryFactory());
 
                 NetTopologySuite.Features.AttributesTable attr =
                     new NetTopologySuite.Features.AttributesTable();
 
-                for (int i = 0; i < drui.ItemArray.Length; i++)
+                for (int i = 0; i < fdr.ItemArray.Length; i++)
                 {
-                    switch (drui.Table.Columns[i].DataType.Name)
+                    switch (fdr.Table.Columns[i].DataType.Name)
                     {
                         case "Int":
                         case "Int32":
@@ -1786,13 +1783,13 @@ namespace JALVATIA.ControleServices
                         case "Float":
                         case "Double":
                             // A DBNull number is written as an empty string, not as 0.
-                            if (drui.ItemArray[i] is DBNull)
-                                attr.Add(drui.Table.Columns[i].ColumnName.ToLower(),"");
+                            if (fdr.ItemArray[i] is DBNull)
+                                attr.Add(fdr.Table.Columns[i].ColumnName.ToLower(),"");
                             else
-                                attr.Add(drui.Table.Columns[i].ColumnName.ToLower(), Convert.ToDouble(drui.ItemArray[i]));
+                                attr.Add(fdr.Table.Columns[i].ColumnName.ToLower(), Convert.ToDouble(fdr.ItemArray[i]));
                             break;
                         default:
-                            attr.Add(drui.Table.Columns[i].ColumnName.ToLower(), drui.ItemArray[i].ToString());
+                            attr.Add(fdr.Table.Columns[i].ColumnName.ToLower(), fdr.ItemArray[i].ToString());
 
                             break;
                     }
@@ -1816,10 +1813,10 @@ namespace JALVATIA.ControleServices
                 feat = new NetTopologySuite.Features.Feature(geom,
                     attr);
 
-                aa.Add(feat);
+                features.Add(feat);
             }
-            if (aa.Count==0 && shapetype==NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
-            dw.Write(aa, shapetype);
+            if (features.Count==0 && shapetype==NetTopologySuite.IO.ShapeGeometryTypes.NullShape) return false;
+            dw.Write(features, shapetype);
             return true;
         }
 
@@ -2003,7 +2000,7 @@ namespace JALVATIA.ControleServices
                 MeetZonesLayer.DataSource.ExecuteIntersectionQuery(fdrGsl.Geometry.GetBoundingBox(), fdtMeetzones);
                 MeetZonesLayer.DataSource.Close();
 
-                foreach (FeatureDataRow fdrMeetzone in ((FeatureDataTable)fdtMeetzones.Tables[0]))
+                foreach (FeatureDataRow fdrMeetzone in fdtMeetzones.Tables[0])
                 {
                     geomMeetzone = SharpMap.Converters.NTS.GeometryConverter.ToNTSGeometry(fdrMeetzone.Geometry, new GeometryFactory());
 

@@ -281,10 +281,10 @@ namespace JALVATIA.ControleServices
                                     continue;
                                 if (g0Buffer.Intersects(candidateGeom))
                                 {
-                                    FeatureDataRow cuprite = winners.NewRow();
-                                    cuprite.Geometry = ((FeatureDataRow)fds.Tables[0].Rows[i]).Geometry;
-                                    cuprite.ItemArray = fds.Tables[0].Rows[i].ItemArray;
-                                    winners.AddRow(cuprite);
+                                    FeatureDataRow winnerRow = winners.NewRow();
+                                    winnerRow.Geometry = ((FeatureDataRow)fds.Tables[0].Rows[i]).Geometry;
+                                    winnerRow.ItemArray = fds.Tables[0].Rows[i].ItemArray;
+                                    winners.AddRow(winnerRow);
                                 }
                             }
                             if (winners.Rows.Count == 0)
@@ -292,10 +292,10 @@ namespace JALVATIA.ControleServices
                                 exactMatch = false;
                             }else
                             {
-                                ArrayList ll = new ArrayList();
+                                ArrayList entNames = new ArrayList();
                                 //start union
                                 Geometry unionGeom = GeometryConverter.ToNTSGeometry(((FeatureDataRow)winners.Rows[0]).Geometry, grbGeometryFactory);
-                                ll.Add(winners.Rows[0]["ENT"].ToString());
+                                entNames.Add(winners.Rows[0]["ENT"].ToString());
                                 for (int i = 1; i < winners.Rows.Count; i++)
                                 {
                                     Geometry withGeom = GeometryConverter.ToNTSGeometry(((FeatureDataRow)winners.Rows[i]).Geometry, grbGeometryFactory);
@@ -304,26 +304,26 @@ namespace JALVATIA.ControleServices
                                     // the union.
                                     snap(ref unionGeom, ref withGeom);
                                     unionGeom = unionGeom.Union(withGeom);
-                                    if (!ll.Contains(winners.Rows[i]["ENT"].ToString()))
+                                    if (!entNames.Contains(winners.Rows[i]["ENT"].ToString()))
                                     {
-                                        ll.Add(winners.Rows[i]["ENT"].ToString());
+                                        entNames.Add(winners.Rows[i]["ENT"].ToString());
                                     }
                                 }
                                 // The combined row carries a comma-separated list of the distinct
                                 // ENT values. IDN and TPC stay unset on this new row.
-                                FeatureDataRow fdfrNew = fds.Tables[0].NewRow();
+                                FeatureDataRow dissolvedRow = fds.Tables[0].NewRow();
                                 string nameOfEnts = "";
-                                foreach (string name in ll)
+                                foreach (string name in entNames)
                                 {
                                     nameOfEnts += name + ",";
                                 }
-                                // The trailing comma is removed. Example: "A,B," becomes "A,B". ll
+                                // The trailing comma is removed. Example: "A,B," becomes "A,B". entNames
                                 // always has at least one entry here, so LastIndexOf finds a
                                 // comma.
-                                fdfrNew["ENT"] = nameOfEnts.Remove(nameOfEnts.LastIndexOf(","),1);
+                                dissolvedRow["ENT"] = nameOfEnts.Remove(nameOfEnts.LastIndexOf(","),1);
                                 exactMatch = false;
                                 Geometry g1 = unionGeom;
-                                if ((thisRow["ENT"].ToString() == fdfrNew["ENT"].ToString() && thisRow["IDN"].ToString() == fdfrNew["IDN"].ToString()) && g0.Equals(g1))
+                                if ((thisRow["ENT"].ToString() == dissolvedRow["ENT"].ToString() && thisRow["IDN"].ToString() == dissolvedRow["IDN"].ToString()) && g0.Equals(g1))
                                 {
                                     // This continue skips the till-match check after the loop for
                                     // this feature.
@@ -355,7 +355,7 @@ namespace JALVATIA.ControleServices
                                     if (!exactMatch && typeTest == testType.Must_TestAll)
                                     {
                                         addErrors(g0Snap, thisRow["IDN"].ToString(), thisRow["ENT"].ToString(), thisRow["TPC"].ToString(),
-                                        g1Snap, fdfrNew["IDN"].ToString(),  fdfrNew["ENT"].ToString(), fdfrNew["TPC"].ToString(), intersectionMatrices);
+                                        g1Snap, dissolvedRow["IDN"].ToString(),  dissolvedRow["ENT"].ToString(), dissolvedRow["TPC"].ToString(), intersectionMatrices);
                                     }
                                                                        
                                 }
@@ -611,7 +611,7 @@ namespace JALVATIA.ControleServices
             {
                 oldCoordinates.Add(((Polygon)snapToGeometry).ExteriorRing.Coordinates);
                 for (int i = 0; i < ((Polygon)snapToGeometry).NumInteriorRings; i++)
-                    oldCoordinates.Add(((Geometry)((Polygon)snapToGeometry).InteriorRings[i]).Coordinates);
+                    oldCoordinates.Add(((Polygon)snapToGeometry).InteriorRings[i].Coordinates);
             }
             else if (snapToGeometry is MultiPolygon)
             {
@@ -635,7 +635,7 @@ namespace JALVATIA.ControleServices
                 return;
             }
             else if (snapToGeometry is LineString)
-                oldCoordinates.Add(((Geometry)((LineString)snapToGeometry)).Coordinates);
+                oldCoordinates.Add(snapToGeometry.Coordinates);
             else if (snapToGeometry is MultiLineString)
             {
                 // A line-like member is snapped against a local copy of the other geometry.
@@ -656,7 +656,7 @@ namespace JALVATIA.ControleServices
                 return;
             }
             else if (snapToGeometry is Point)
-                oldCoordinates.Add(((Geometry)snapToGeometry).Coordinates);
+                oldCoordinates.Add(snapToGeometry.Coordinates);
             else if (snapToGeometry is MultiPoint)
             {
                 // Point members are always kept. A single point cannot collapse in clean, so no
@@ -678,7 +678,7 @@ namespace JALVATIA.ControleServices
             {
                 newCoordinates.Add(((Polygon)snappingGeometry).ExteriorRing.Coordinates);
                 for (int i = 0; i < ((Polygon)snappingGeometry).NumInteriorRings; i++)
-                    newCoordinates.Add(((Geometry)((Polygon)snappingGeometry).InteriorRings[i]).Coordinates);
+                    newCoordinates.Add(((Polygon)snappingGeometry).InteriorRings[i].Coordinates);
             }
             else if (snappingGeometry is MultiPolygon)
             {
@@ -700,7 +700,7 @@ namespace JALVATIA.ControleServices
                 return;
             }
             else if (snappingGeometry is LineString)
-                newCoordinates.Add(((Geometry)((LineString)snappingGeometry)).Coordinates);
+                newCoordinates.Add(snappingGeometry.Coordinates);
             else if (snappingGeometry is MultiLineString)
             {
                 // This mirrors the multi-line case. The first geometry is snapped through a copy,
@@ -721,7 +721,7 @@ namespace JALVATIA.ControleServices
                 return;
             }
             else if (snappingGeometry is Point)
-                newCoordinates.Add(((Geometry)snappingGeometry).Coordinates);
+                newCoordinates.Add(snappingGeometry.Coordinates);
             else if (snappingGeometry is MultiPoint)
             {
                 IList list = PointExtracter.GetPoints(snappingGeometry);
@@ -803,7 +803,7 @@ namespace JALVATIA.ControleServices
                     if (snapToGeometry is LineString || snapToGeometry is Polygon)
                     {
                         LineString l1 = new LineString(ca[i]);
-                        LineSegment[] ls1Coordinates = ToLineSegments(l1);
+                        LineSegment[] segments = ToLineSegments(l1);
                         for (int k = 0; k < cb[j].Length; k++)
                         {
                             double minimum = 99999d;
@@ -816,19 +816,19 @@ namespace JALVATIA.ControleServices
                                 Coordinate closestcoordinate = null;
                                 int index = 0;
                                 minimum = d;
-                                for (int l = 0; l < ls1Coordinates.Length; l++)
+                                for (int l = 0; l < segments.Length; l++)
                                 {
-                                    d = System.Math.Round(ls1Coordinates[l].Distance(p1.Coordinate), 5);
+                                    d = System.Math.Round(segments[l].Distance(p1.Coordinate), 5);
                                     // The test uses <=, so on equal rounded distances the later
                                     // segment wins and the vertex is inserted after it.
                                     if (d <= minimum)
                                     {
                                         minimum = d;
-                                        closestcoordinate = ls1Coordinates[l].ClosestPoint(p1.Coordinate);
+                                        closestcoordinate = segments[l].ClosestPoint(p1.Coordinate);
                                         index = l;
                                     }
                                 }
-                                if (closestcoordinate != default(Coordinate))
+                                if (closestcoordinate != null)
                                 {
                                     cb[j][k] = closestcoordinate;
                                     // On a closed ring the first and last coordinate must stay
@@ -843,7 +843,7 @@ namespace JALVATIA.ControleServices
                                     // The segment index of the next vertex must refer to the
                                     // updated coordinate array.
                                     newGeom = insertVertex(newGeom, index, closestcoordinate);
-                                    ls1Coordinates = ToLineSegments(newGeom);
+                                    segments = ToLineSegments(newGeom);
                                     l1 = new LineString(newGeom);
                                 }
                             }
@@ -864,7 +864,7 @@ namespace JALVATIA.ControleServices
                     if (snappingGeometry is LineString || snappingGeometry is Polygon)
                     {
                         LineString l1 = new LineString(cb[j]);
-                        LineSegment[] ls1Coordinates = ToLineSegments(l1);
+                        LineSegment[] segments = ToLineSegments(l1);
                         for (int k = 0; k < ca[i].Length; k++)
                         {
                             double minimum = 99999d;
@@ -875,9 +875,9 @@ namespace JALVATIA.ControleServices
                                 Coordinate closestcoordinate = null;
                                 int index = 0;
                                 minimum = d;
-                                for (int l = 0; l < ls1Coordinates.Length; l++)
+                                for (int l = 0; l < segments.Length; l++)
                                 {
-                                    d = System.Math.Round(ls1Coordinates[l].Distance(p1.Coordinate), 5);
+                                    d = System.Math.Round(segments[l].Distance(p1.Coordinate), 5);
                                     if (d <= minimum)
                                     {
                                         minimum = d;
@@ -885,10 +885,10 @@ namespace JALVATIA.ControleServices
                                         index = l;
                                     }
                                 }
-                                if (closestcoordinate != default(Coordinate))
+                                if (closestcoordinate != null)
                                 {
                                     newGeom = insertVertex(newGeom, index, closestcoordinate);
-                                    ls1Coordinates = ToLineSegments(newGeom);
+                                    segments = ToLineSegments(newGeom);
                                     l1 = new LineString(newGeom);
                                 }
                             }
@@ -985,19 +985,19 @@ namespace JALVATIA.ControleServices
         /// </summary>
         Coordinate[] insertVertex(Coordinate[] coordinates, int j, Coordinate closestPoint)
         {
-            ArrayList l = ArrayList.Adapter(coordinates);
-            if (l.Contains(closestPoint))
+            ArrayList coordinateList = ArrayList.Adapter(coordinates);
+            if (coordinateList.Contains(closestPoint))
                 return coordinates;
-            ArrayList l1 = new ArrayList();
+            ArrayList result = new ArrayList();
             int index = 0;
-            foreach (Coordinate c in l)
+            foreach (Coordinate c in coordinateList)
             {
-                l1.Add(coordinates[index]);
+                result.Add(coordinates[index]);
                 if (index == j)
-                    l1.Add(closestPoint);
+                    result.Add(closestPoint);
                 index++;
             }
-            return (Coordinate[])l1.ToArray(typeof(Coordinate));
+            return (Coordinate[])result.ToArray(typeof(Coordinate));
         }
 
         /// <summary>
@@ -1007,24 +1007,24 @@ namespace JALVATIA.ControleServices
         LineSegment[] ToLineSegments(LineString lineString)
         {
             Coordinate[] coordinates = lineString.Coordinates;
-            ArrayList l = new ArrayList();
+            ArrayList segments = new ArrayList();
             for (int i = 0; i < coordinates.Length - 1; i++)
             {
                 LineSegment ls = new LineSegment(coordinates[i], coordinates[i + 1]);
-                l.Add(ls);
+                segments.Add(ls);
             }
-            return (LineSegment[])l.ToArray(typeof(LineSegment));
+            return (LineSegment[])segments.ToArray(typeof(LineSegment));
         }
 
         LineSegment[] ToLineSegments(Coordinate[] coordinates)
         {
-            ArrayList l = new ArrayList();
+            ArrayList segments = new ArrayList();
             for (int i = 0; i < coordinates.Length - 1; i++)
             {
                 LineSegment ls = new LineSegment(coordinates[i], coordinates[i + 1]);
-                l.Add(ls);
+                segments.Add(ls);
             }
-            return (LineSegment[])l.ToArray(typeof(LineSegment));
+            return (LineSegment[])segments.ToArray(typeof(LineSegment));
         }
 
         void newErrorFds()
@@ -1602,9 +1602,8 @@ namespace JALVATIA.ControleServices
 
         ArrayList getIntersectionBoundaryFirstWithBoundarySecondGeometry(Geometry g0, Geometry g1)
         {
-            ArrayList geometries = getResultGeometry(g0.Boundary, g1.Boundary,
+            return getResultGeometry(g0.Boundary, g1.Boundary,
                 SpatialFunction.Intersection);
-            return geometries;
         }
 
         ArrayList getIntersectionBoundaryFirstGeometryWithExteriorSecondGeometry(Geometry g0, Geometry g1)
@@ -1681,7 +1680,7 @@ namespace JALVATIA.ControleServices
                     // removed.
                     if (g0 is Polygon)
                     {
-                        resultGeometry = resultGeometry.Difference(((Polygon)(g0)).Boundary.Buffer(0.0001));
+                        resultGeometry = resultGeometry.Difference(((Polygon)g0).Boundary.Buffer(0.0001));
                     }else
                     {
                         resultGeometry = resultGeometry.Difference(g0.Buffer(0.0001));
@@ -1693,7 +1692,7 @@ namespace JALVATIA.ControleServices
                     resultGeometry = op.GetResultGeometry(spatialFunction);
                     if (g1 is Polygon)
                     {
-                        resultGeometry = resultGeometry.Difference(((Polygon)(g1)).Boundary.Buffer(0.0001));
+                        resultGeometry = resultGeometry.Difference(((Polygon)g1).Boundary.Buffer(0.0001));
                     }
                     else
                     {
@@ -1726,7 +1725,7 @@ namespace JALVATIA.ControleServices
             try
             {
                 if ((error is LineString && ((LineString)error).Length < buffersize) ||
-                    ((error is Polygon && ((Polygon)error).Area < (buffersize * buffersize))))
+                    (error is Polygon && ((Polygon)error).Area < (buffersize * buffersize)))
                 {
                     return;
                 }
@@ -1821,7 +1820,7 @@ namespace JALVATIA.ControleServices
             string[] idnEntsG1 = new string[OtherFeatureDataTable.Count];
             for (int i = 0; i < OtherFeatureDataTable.Count; i++)
             {
-                FeatureDataRow feature2 = (FeatureDataRow)OtherFeatureDataTable[i];
+                FeatureDataRow feature2 = OtherFeatureDataTable[i];
                 geomsG1[i] = GeometryConverter.ToNTSGeometry(feature2.Geometry, grbGeometryFactory);
                 string idnEnt = "";
                 if (feature2.Table.Columns.Contains("ENT"))
@@ -1918,16 +1917,16 @@ namespace JALVATIA.ControleServices
             Geometry bufferedG0;
             Geometry g0;
             Geometry g1;
-            ShapeGeometryTypes sg = 0;
+            ShapeGeometryTypes shapeType = ShapeGeometryTypes.NullShape;
             if (OtherFeatureDataTable[0].Geometry is SharpMap.Geometries.Point ||
                 OtherFeatureDataTable[0].Geometry is SharpMap.Geometries.Point3D)
-                sg = ShapeGeometryTypes.Point;
+                shapeType = ShapeGeometryTypes.Point;
             else if (OtherFeatureDataTable[0].Geometry is SharpMap.Geometries.LineString)
-                sg = ShapeGeometryTypes.LineString;
+                shapeType = ShapeGeometryTypes.LineString;
             else if (OtherFeatureDataTable[0].Geometry is SharpMap.Geometries.Polygon)
-                sg = ShapeGeometryTypes.Polygon;
+                shapeType = ShapeGeometryTypes.Polygon;
             string randomFile = Path.GetRandomFileName();
-            FDTFunctions.WriteFeatureDataTableToShape(workingDirectory.FullName, randomFile, OtherFeatureDataTable, sg);
+            FDTFunctions.WriteFeatureDataTableToShape(workingDirectory.FullName, randomFile, OtherFeatureDataTable, shapeType);
             ShapeFile otherShape = new ShapeFile(workingDirectory.FullName + @"\" +
                         randomFile + ".shp", true);
             otherShape.Open();
@@ -2216,16 +2215,14 @@ namespace JALVATIA.ControleServices
             FeatureDataTable topologyTargets = selectByTopology(
                 workingDirectory,
                 OtherFeatureDataTable, intersectionMatrices);
-            FeatureDataTable result = SubtractFeatureDataTables(fdt, topologyTargets);
-            return result;
+            return SubtractFeatureDataTables(fdt, topologyTargets);
         }
 
         FeatureDataTable selectInverseByTopology(FeatureDataTable OtherFeatureDataTable, string[] intersectionMatrices)
         {
             FeatureDataTable topologyTargets = selectByTopology(
                 OtherFeatureDataTable, intersectionMatrices);
-            FeatureDataTable result = SubtractFeatureDataTables(fdt, topologyTargets);
-            return result;
+            return SubtractFeatureDataTables(fdt, topologyTargets);
         }
 
         /// <summary>
@@ -2235,24 +2232,24 @@ namespace JALVATIA.ControleServices
         FeatureDataTable SubtractFeatureDataTables(FeatureDataTable FeatureDataTable1, FeatureDataTable FeatureDataTable2)
         {
             FeatureDataTable fdt = FeatureDataTable1.Clone();
-            bool FDTRoweql = false;
+            bool rowsEqual = false;
             foreach (FeatureDataRow fdtRow in FeatureDataTable1)
             {
                 foreach (FeatureDataRow fdtRow2 in FeatureDataTable2)
                 {
-                    FDTRoweql = FeatureDataRowEqual(fdtRow, fdtRow2);
-                    if (FDTRoweql)
+                    rowsEqual = FeatureDataRowEqual(fdtRow, fdtRow2);
+                    if (rowsEqual)
                         break;
                 }
-                if (!FDTRoweql)
+                if (!rowsEqual)
                 {
-                    FeatureDataRow fr = fdt.NewRow();
-                    fr.ItemArray = fdtRow.ItemArray;
-                    fr.Geometry = fdtRow.Geometry;
-                    fdt.AddRow(fr);
+                    FeatureDataRow newRow = fdt.NewRow();
+                    newRow.ItemArray = fdtRow.ItemArray;
+                    newRow.Geometry = fdtRow.Geometry;
+                    fdt.AddRow(newRow);
                 }
                 // The flag is reset so a match on one row cannot hide the next row.
-                FDTRoweql = false;
+                rowsEqual = false;
             }
             return fdt;
         }
@@ -2333,13 +2330,13 @@ namespace JALVATIA.ControleServices
         LineString[] ToMultiLineStrings(LineString lineString)
         {
             Coordinate[] coordinates = lineString.Coordinates;
-            ArrayList l = new ArrayList();
+            ArrayList lines = new ArrayList();
             for (int i = 0; i < coordinates.Length - 1; i++)
             {
                 LineString ls = new LineString(new Coordinate[]{coordinates[i], coordinates[i + 1]});
-                l.Add(ls);
+                lines.Add(ls);
             }
-            return (LineString[])l.ToArray(typeof(LineString));
+            return (LineString[])lines.ToArray(typeof(LineString));
         }
         
         /// <summary>

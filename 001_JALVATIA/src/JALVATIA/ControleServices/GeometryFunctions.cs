@@ -216,7 +216,7 @@ namespace JALVATIA.ControleServices
                 {
                     if (featAtt == attName)
                     {
-                        DbaseFieldDescriptor desc = (DbaseFieldDescriptor)((DbaseFieldDescriptor)attTable[attName]);
+                        DbaseFieldDescriptor desc = (DbaseFieldDescriptor)attTable[attName];
                         header.AddColumn(attName, desc.DbaseType, desc.Length, desc.DecimalCount);
                     }
                 }
