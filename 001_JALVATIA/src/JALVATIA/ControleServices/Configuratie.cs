@@ -68,7 +68,7 @@ namespace JALVATIA.ControleServices
         /// <summary>
         /// Stelt de totale aantal items per kwaliteitsklasse vast
         /// </summary>
-        public void CalculateLotSize(string kwalteitsKlasseNaam, KeuringsNiveaus keuringsNiveau)
+        public void CalculateLotSize(string kwaliteitsKlasseNaam, KeuringsNiveaus keuringsNiveau)
         {
            
             Kwaliteitsklasse currentKwaliteitsklasse = null;
@@ -76,7 +76,7 @@ namespace JALVATIA.ControleServices
             {
                 // Classes are matched by DisplayName, not by Naam. If no class matches, nothing
                 // changes.
-                if (k.DisplayName == kwalteitsKlasseNaam)
+                if (k.DisplayName == kwaliteitsKlasseNaam)
                 {
                     currentKwaliteitsklasse = k;
                     break;
@@ -171,8 +171,8 @@ namespace JALVATIA.ControleServices
             }
 
             //Maak een gegevenslaag voor de datacomponenten aan.
-            string KwaliteitsType;
-            string KwaliteitsToets;
+            string kwaliteitsTypeString;
+            string kwaliteitsToetsString;
             KwaliteitsToetsen kwaliteitsToets;
             KwaliteitsTypes kwaliteitsType;
             XmlNode entiteitenNode;
@@ -182,12 +182,12 @@ namespace JALVATIA.ControleServices
             Kwaliteitsklasse kwaliteitsklasse;
             KwaliteitsKlasseType type;
              XmlNode kwaliteitsklasseNode;
-            string tempString;
-            string tempString2;
-            string tempString3;
-            string tempString4;
-            string tempString5;
-            string tempString6;
+            string entiteitNaam;
+            string entiteitAttributes;
+            string entiteitTopology;
+            string entiteitLocation;
+            string parameterNaam;
+            string parameterWaarde;
             XmlNode entiteitNode;
             Test test;
             XmlNode parametersNode;
@@ -199,20 +199,20 @@ namespace JALVATIA.ControleServices
             //Loop doorheen elk item in het xml-bestand en vorm een "DataComponent" op basis hiervan.
             foreach (XmlNode kwaliteitsklasseXmlNode in konfiguratieXml.SelectSingleNode("/Kwaliteitsklasses").ChildNodes)
             {
-                kwaliteitsklasseNode = (XmlNode)kwaliteitsklasseXmlNode;
+                kwaliteitsklasseNode = kwaliteitsklasseXmlNode;
 
                 /* Haal het kwaliteitstype en de kwaliteitstoets op, hou hierbij rekening met de waarden die
                                           * correct mogen zijn, als deze niet erin staan verlaat dan de methode*/
-                KwaliteitsType = kwaliteitsklasseNode.Attributes["KwaliteitsType"].Value.ToString();
-                KwaliteitsToets = kwaliteitsklasseNode.Attributes["KwaliteitsToets"].Value.ToString();
+                kwaliteitsTypeString = kwaliteitsklasseNode.Attributes["KwaliteitsType"].Value.ToString();
+                kwaliteitsToetsString = kwaliteitsklasseNode.Attributes["KwaliteitsToets"].Value.ToString();
                 
                 try
                 {
                     kwaliteitsType = (KwaliteitsTypes)StringEnum.Parse
-                                                        (typeof(KwaliteitsTypes), KwaliteitsType);
+                                                        (typeof(KwaliteitsTypes), kwaliteitsTypeString);
 
                     kwaliteitsToets = (KwaliteitsToetsen)StringEnum.Parse
-                                                        (typeof(KwaliteitsToetsen), KwaliteitsToets);
+                                                        (typeof(KwaliteitsToetsen), kwaliteitsToetsString);
 
                     type = (KwaliteitsKlasseType)StringEnum.Parse(typeof(KwaliteitsKlasseType),
                                                  kwaliteitsklasseNode.Attributes["Type"].Value.ToString());
@@ -280,14 +280,12 @@ namespace JALVATIA.ControleServices
                 
                 /********************************************************************************************************/
                 /* Start het inlezen van de bijhorende(genericTests XmlNode)*/
-                entiteitenNode = null;
                 entiteitenNode = kwaliteitsklasseNode.SelectSingleNode("./Entiteiten");
                 if (entiteitenNode != null)
                 {
-                    tempString3 = "";
                     foreach (XmlNode entiteitXmlNode in entiteitenNode.ChildNodes)
                     {
-                        entiteitNode = (XmlNode)entiteitXmlNode;
+                        entiteitNode = entiteitXmlNode;
                         test = new Test();
                         test.MethodeNaam = entiteitNode.Attributes["MethodeNaam"].Value.ToString();
                         test.TestID = int.Parse(entiteitNode.Attributes["TestId"].Value.ToString());
@@ -303,23 +301,23 @@ namespace JALVATIA.ControleServices
                             {
                                 foreach (XmlNode entiteitenXmlNode in entiteitenNode)
                                 {                                    
-                                    tempString = entiteitenXmlNode.Attributes["Naam"].Value.ToString().Replace(" ", "");
+                                    entiteitNaam = entiteitenXmlNode.Attributes["Naam"].Value.ToString().Replace(" ", "");
                                     if (entiteitenXmlNode.Attributes["Attributes"] == null) {
-                                        tempString2 = "";
+                                        entiteitAttributes = "";
                                     } else {
-                                        tempString2 = entiteitenXmlNode.Attributes["Attributes"].Value.ToString();
+                                        entiteitAttributes = entiteitenXmlNode.Attributes["Attributes"].Value.ToString();
                                     }
                                     if (entiteitenXmlNode.Attributes["Location"] == null) {
-                                        tempString4 = "";
+                                        entiteitLocation = "";
                                     } else {
-                                        tempString4 = entiteitenXmlNode.Attributes["Location"].Value.ToString();
+                                        entiteitLocation = entiteitenXmlNode.Attributes["Location"].Value.ToString();
                                     }
                                     if (entiteitenXmlNode.Attributes["Topology"] == null) {
-                                        tempString3 = "";
+                                        entiteitTopology = "";
                                     } else {
-                                        tempString3 = entiteitenXmlNode.Attributes["Topology"].Value.ToString();
+                                        entiteitTopology = entiteitenXmlNode.Attributes["Topology"].Value.ToString();
                                     }
-                                    test.Entiteiten.Add(new EntiteitOfTabel(tempString, tempString2, tempString4, tempString3));
+                                    test.Entiteiten.Add(new EntiteitOfTabel(entiteitNaam, entiteitAttributes, entiteitLocation, entiteitTopology));
                                 }
                             }
                             //Lees de parametersin     
@@ -336,12 +334,12 @@ namespace JALVATIA.ControleServices
                             {
                                 foreach (XmlNode parameterXmlNode in parametersNode)
                                 {
-                                    parameterNode = (XmlNode)parameterXmlNode;
-                                    tempString5 = parameterNode.Attributes["Naam"].Value.ToString().Replace(" ", "");
-                                    tempString6 = parameterNode.InnerText.Trim();
+                                    parameterNode = parameterXmlNode;
+                                    parameterNaam = parameterNode.Attributes["Naam"].Value.ToString().Replace(" ", "");
+                                    parameterWaarde = parameterNode.InnerText.Trim();
                                     // Spaces are stripped from parameter names and values are
                                     // trimmed. Duplicate names throw from Dictionary.Add.
-                                    test.Parameters.Add(tempString5, tempString6);
+                                    test.Parameters.Add(parameterNaam, parameterWaarde);
                                 }
 
                             }
@@ -526,11 +524,11 @@ namespace JALVATIA.ControleServices
         /// </summary>
         private void getSampleSize(string KeuringsNiveau,int LotGrootte, double AQL, ref int SteekproefGrootte, ref int AanvaardingsGetal)
         {
-            IEnumerable<IEnumerable<IEnumerable<XElement>>> SampleSizeBixes;
+            IEnumerable<IEnumerable<IEnumerable<XElement>>> steekproefElementen;
             try
             {
                 //We beginnen in de linq-modus op de ISO-xml.
-                SampleSizeBixes = (from keuringsNiveau in ISOStandard.Descendants("KeuringsNiveau")
+                steekproefElementen = (from keuringsNiveau in ISOStandard.Descendants("KeuringsNiveau")
                                    where keuringsNiveau.Attribute("Naam").Value.ToString() == KeuringsNiveau
                                    select from lotGrootteBereik in keuringsNiveau.Elements("LotGrootteBereik")
                                           where (int)lotGrootteBereik.Attribute("Min") <= LotGrootte &&
@@ -539,8 +537,8 @@ namespace JALVATIA.ControleServices
                                                  where (double)steekproef.Attribute("AQL") == AQL
                                                  select steekproef);
                 //Er mag maar 1 resultaat zijn, dus pakken we het eerste item in de XElement.
-                SteekproefGrootte = int.Parse((SampleSizeBixes.First().First().First()).Attribute("Steekproefgrootte").Value.ToString());
-                AanvaardingsGetal = int.Parse((SampleSizeBixes.First().First().First()).Attribute("Aanvaardingsgetal").Value.ToString());
+                SteekproefGrootte = int.Parse(steekproefElementen.First().First().First().Attribute("Steekproefgrootte").Value.ToString());
+                AanvaardingsGetal = int.Parse(steekproefElementen.First().First().First().Attribute("Aanvaardingsgetal").Value.ToString());
             }
             catch {
                 // On any failure the result is sample size 0 and acceptance number -1. Failures
@@ -641,13 +639,13 @@ namespace JALVATIA.ControleServices
         private int getAanvaardingsgetalHerberekend(Double AQL, int steekproefgrootte, int aanvaardingsgetal, int steekproefgrootteMeetzones)
         {
             int AanvaardingsgetalHerberekend;
-            IEnumerable<IEnumerable<string>> AanvaardingsgetalBixes;
+            IEnumerable<IEnumerable<string>> aanvaardingsgetalWaarden;
             //We beginnen in de linq-modus op de Baillie-xml.
             try
             {
                 // The three keys must all match exactly: AQL, ISO sample size and ISO acceptance
                 // number.
-                AanvaardingsgetalBixes = (from steekproef in Baillie.Descendants("Steekproef")
+                aanvaardingsgetalWaarden = (from steekproef in Baillie.Descendants("Steekproef")
                                           where (double)steekproef.Attribute("AQL") == AQL &&
                                                 (int)steekproef.Attribute("Steekproefgrootte") == steekproefgrootte &&
                                                 (int)steekproef.Attribute("Aanvaardingsgetal") == aanvaardingsgetal
@@ -657,7 +655,7 @@ namespace JALVATIA.ControleServices
                                                  select result.Attribute("AanvaardingsgetalHerberekend").Value);
                 //Er mag maar 1 resultaat zijn, dus pakken we het eerste item in de XElement.
 
-                AanvaardingsgetalHerberekend = int.Parse((AanvaardingsgetalBixes.First().First()).ToString());
+                AanvaardingsgetalHerberekend = int.Parse(aanvaardingsgetalWaarden.First().First());
             }
             catch
             {
@@ -673,7 +671,7 @@ namespace JALVATIA.ControleServices
         /// </summary>
         public void CalculateSampleSizes()
         {
-            int aescape;
+            int ongebruiktAanvaardingsgetal;
 
              foreach (Kwaliteitsklasse k in Kwaliteitsklassen)
             {
@@ -691,12 +689,12 @@ namespace JALVATIA.ControleServices
                         if (k.type == KwaliteitsKlasseType.KlasseMetGoedkeurcriteriumSteekproef )
                         {
                             //Eerst wordt de steekproefgrootte bepaald zijnde de AQL = 4
-                            aescape = 0;
+                            ongebruiktAanvaardingsgetal = 0;
                             // The sample size for a class with an approval criterion on a sample
                             // is always taken from the ISO table at AQL 4. The acceptance number
-                            // returned by that lookup is thrown away through aescape and replaced
-                            // by the percentage below.
-                            getSampleSize(StringEnum.GetStringValue(k.KeuringsNiveau), k.LotSize, 4, ref k.SampleSize, ref aescape);
+                            // returned by that lookup is thrown away through
+                            // ongebruiktAanvaardingsgetal and replaced by the percentage below.
+                            getSampleSize(StringEnum.GetStringValue(k.KeuringsNiveau), k.LotSize, 4, ref k.SampleSize, ref ongebruiktAanvaardingsgetal);
                             //Het aanvaardingsgetal wordt bepaald ahv het steekproefgrootte.
                             calculateAcceptanceNumber(k.SampleSize, k.GoedkeurCriterium, ref k.AcceptanceNumber);
                         }
@@ -891,7 +889,7 @@ namespace JALVATIA.ControleServices
                  * de class-variabelen van het huidige controleobject.*/
                 
                 //***De datacompenten node***//
-                currentNode = (XmlNode)currentControleNode.SelectSingleNode("./DataComponenten");
+                currentNode = currentControleNode.SelectSingleNode("./DataComponenten");
                 //verwijder eerst alle datacomponent nodes
                 if (currentNode != null)
                 {
@@ -918,7 +916,7 @@ namespace JALVATIA.ControleServices
                 }
 
                 //AQL
-                currentNode = (XmlNode)currentControleNode.SelectSingleNode("./AQL");
+                currentNode = currentControleNode.SelectSingleNode("./AQL");
                 //Als hij nog niet bestaat maak hem dan aan
                 if (currentNode == null)
                 {
@@ -929,7 +927,7 @@ namespace JALVATIA.ControleServices
                 currentNode.InnerText = kwaliteitKlasse.AQL.ToString();
 
                 //Aanvaardingscriterium
-                currentNode = (XmlNode)currentControleNode.SelectSingleNode("./GoedkeurCriterium");
+                currentNode = currentControleNode.SelectSingleNode("./GoedkeurCriterium");
 
                 if (currentNode == null)
                 {
@@ -938,7 +936,7 @@ namespace JALVATIA.ControleServices
                 currentNode.InnerText = kwaliteitKlasse.GoedkeurCriterium.ToString();
                 //Afwerkingsstatus
 
-                currentNode = (XmlNode)currentControleNode.SelectSingleNode("./AfwerkingsStatus");
+                currentNode = currentControleNode.SelectSingleNode("./AfwerkingsStatus");
                 //Als hij nog niet bestaat maak hem dan aan
                 if (currentNode == null)
                 {
@@ -1254,9 +1252,7 @@ namespace JALVATIA.ControleServices
 
             string[] nodeNames = path.Split('/');
 
-            XmlNode result = insertNode(parentNode, nodeNames, 0);
-
-            return result;
+            return insertNode(parentNode, nodeNames, 0);
 
         }
 
@@ -1268,9 +1264,7 @@ namespace JALVATIA.ControleServices
 
             string[] nodeNames = path.Split('/');
 
-            XmlNode result = insertNodeWithAttributes(parentNode, nodeNames, 0, attributes, values);
-
-            return result;
+            return insertNodeWithAttributes(parentNode, nodeNames, 0, attributes, values);
 
         }
 
@@ -1379,7 +1373,7 @@ namespace JALVATIA.ControleServices
             //Loop door alle reeds bestaande node van Controles-node
             foreach (XmlNode controle in controleNodeList)
             {
-                currentControleNode = (XmlNode)controle;
+                currentControleNode = controle;
 
                 tempKwaliteitsType=currentControleNode.Attributes["KwaliteitsType"].Value.ToString();
                 tempKwaliteitsToets = currentControleNode.Attributes["KwaliteitsToets"].Value.ToString();
@@ -1395,15 +1389,15 @@ namespace JALVATIA.ControleServices
                     aNode = currentControleNode.SelectSingleNode("./DataComponenten");
                     if (aNode != null)
                     {
-                        foreach (XmlNode dataComponenteNode in aNode)
+                        foreach (XmlNode dataComponentNode in aNode)
                         {
                             // An Entiteit attribute that is missing throws; components that cannot
                             // be found are skipped, and their lot size then stays as computed.
-                            currentDataComponent = getCurrentDataComponent(currentKwaliteitsklasse, dataComponenteNode.Attributes["Entiteit"].Value);
+                            currentDataComponent = getCurrentDataComponent(currentKwaliteitsklasse, dataComponentNode.Attributes["Entiteit"].Value);
                             if (currentDataComponent != null)
                             {
                                 currentDataComponent.LotSize =
-                                                            int.Parse(dataComponenteNode.Attributes["Grootte"].Value);
+                                                            int.Parse(dataComponentNode.Attributes["Grootte"].Value);
                             }
                         }
                     }//End of datacomponent section

@@ -276,23 +276,22 @@ namespace JALVATIA.ControleServices
       }
 
      /// <summary>
-     /// The local list shadows the fouten field; the caller gets a new list, so adding to or
-     /// removing from it leaves Fouten unchanged.
+     /// The caller gets a new list, so adding to or removing from it leaves Fouten unchanged.
      /// </summary>
      public List<Fout> GetNietOnterechteFouten()
      {
-        List<Fout> fouten = new List<Fout>();
+        List<Fout> nietOnterechteFouten = new List<Fout>();
         foreach (Fout f in this.Fouten)
         {
            if (f.StatusControle != StatusControle.FoutmeldingOnterecht)
            {
-              fouten.Add(f);
+              nietOnterechteFouten.Add(f);
            }
         }
         // Sorted by test description; a null OmschrijvingTest makes the sort throw, and errors
         // with equal descriptions may come back in any order.
-        fouten.Sort(CompareFoutByOmschrijving);
-        return fouten;
+        nietOnterechteFouten.Sort(CompareFoutByOmschrijving);
+        return nietOnterechteFouten;
      }
 
      /// <summary>

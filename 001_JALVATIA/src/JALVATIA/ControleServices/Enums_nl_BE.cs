@@ -503,10 +503,6 @@ namespace JALVATIA.ControleServices
         BijhoudingTerrein = 3,
         [StringValue("Bijhouding terrein herlevering")]
         BijhoudingTerreinHerlevering = 4,
-        /// <summary>
-        /// Unlike the other entries, this one has no space before the equals sign; the value is
-        /// still 5.
-        /// </summary>
         [StringValue("Bijhouding extract")]
         BijhoudingExtract= 5
     }

@@ -626,7 +626,7 @@ namespace JALVATIA.ControleServices
 
             // Eerst alle gefocusseerde (= waaraan fouten zijn gekoppeld en optioneel erbij zijn gevoegd) manuele controles in het xml bestand verwijderen:
             // voor elke gefocusseerde controle (controlenode) alle fouten verwijderen, die dezelfde fout hebben als deze.
-            foreach (XmlNode currentcontrole in (doc.SelectSingleNode("/ControleDeellevering/Controles")).ChildNodes)
+            foreach (XmlNode currentcontrole in doc.SelectSingleNode("/ControleDeellevering/Controles").ChildNodes)
             {
                 oldFouten = currentcontrole.SelectSingleNode("Fouten");
                 if (oldFouten != null)
@@ -635,13 +635,13 @@ namespace JALVATIA.ControleServices
                     // children while iterating ChildNodes would change the live list during the
                     // loop.
                     Collection<XmlNode> removeFouten = new Collection<XmlNode>();
-                    foreach (XmlNode fout in oldFouten.ChildNodes)
+                    foreach (XmlNode foutNode in oldFouten.ChildNodes)
                     {
                         // Every Fout child must have a FoutID element. If it is missing,
                         // SelectSingleNode returns null and InnerText throws.
-                        if (focuscontroleslijst.Contains(@"*" + fout.SelectSingleNode("FoutID").InnerText + "*"))
+                        if (focuscontroleslijst.Contains(@"*" + foutNode.SelectSingleNode("FoutID").InnerText + "*"))
                         {
-                            removeFouten.Add(fout);
+                            removeFouten.Add(foutNode);
                         }
                     }
                     foreach (XmlNode verwijderFout in removeFouten)
@@ -707,7 +707,7 @@ namespace JALVATIA.ControleServices
             XmlNode controleNode = doc.SelectSingleNode("/ControleDeellevering/Controles/Controle[@KwaliteitsType='" + controle.KwaliteitsType.GetStringValue() + "' and @KwaliteitsToets='" + controle.KwaliteitsToets.GetStringValue() + "']");
 
             // eerst oude fout verwijderen als die bestaat
-            foreach (XmlNode currentcontrole in (doc.SelectSingleNode("/ControleDeellevering/Controles")).ChildNodes)
+            foreach (XmlNode currentcontrole in doc.SelectSingleNode("/ControleDeellevering/Controles").ChildNodes)
             {
                 oldFouten = currentcontrole.SelectSingleNode("Fouten");
                 if (oldFouten != null)
@@ -781,8 +781,7 @@ namespace JALVATIA.ControleServices
                 // saved.
                 XmlNode current = foutenNode.SelectSingleNode("descendant::Fout[FoutID=" + fout.ID + "]");
                 current.SelectSingleNode("StatusControle").InnerText = fout.StatusControle.GetStringValue();
-                // The Bemerking property must be set, and the stored Fout node must have a
-                // Bemerking element.
+                // The stored Fout node must have a Bemerking element.
                 current.SelectSingleNode("Bemerking").InnerText = fout.Bemerking.GetStringValue();
             }
             doc.Save(xmlPath);
@@ -854,8 +853,6 @@ namespace JALVATIA.ControleServices
             if (fout.hlb_opmerking != null)
                 newFout.ChildNodes[15].InnerText = fout.hlb_opmerking;
             newFout.AppendChild(doc.CreateElement("Bemerking"));
-            // Bemerking is dereferenced without a null check. Every Fout written here must have a
-            // Bemerking, because NewAutomatischeFout and the constructor never set one.
             newFout.ChildNodes[16].InnerText = fout.Bemerking.GetStringValue();
   
 
