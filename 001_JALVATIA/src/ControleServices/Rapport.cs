@@ -57,23 +57,23 @@ namespace ControleServices
            this.RapportConfiguration = RapportConfiguration;
            this.VeltenorPdfTemplate = VeltenorPdfTemplate; 
 	   
-            string temp = "";
+            string value = "";
             RapportConfiguration.TryGetValue("font", out font);
             RapportConfiguration.TryGetValue("fontBold", out fontBold);
-            // This out argument overwrites temp each time. A missing key gives null, and
+            // This out argument overwrites value each time. A missing key gives null, and
             // int.TryParse(null) gives 0.
-            RapportConfiguration.TryGetValue("fontSizeTitle", out temp);
-            int.TryParse(temp, out fontSizeTitle);
-            RapportConfiguration.TryGetValue("fontSizeSubTitle1", out temp);
-            int.TryParse(temp, out fontSizeSubTitle1);
-            RapportConfiguration.TryGetValue("fontSizeSubTitle2", out temp);
-            int.TryParse(temp, out fontSizeSubTitle2);
-            RapportConfiguration.TryGetValue("fontSizeLine", out temp);
-            int.TryParse(temp, out fontSizeLine);
-            RapportConfiguration.TryGetValue("lineSpacing", out temp);
-            int.TryParse(temp, out lineSpacing);
-            RapportConfiguration.TryGetValue("fontSizeReport", out temp);
-            int.TryParse(temp, out fontSizeReport);
+            RapportConfiguration.TryGetValue("fontSizeTitle", out value);
+            int.TryParse(value, out fontSizeTitle);
+            RapportConfiguration.TryGetValue("fontSizeSubTitle1", out value);
+            int.TryParse(value, out fontSizeSubTitle1);
+            RapportConfiguration.TryGetValue("fontSizeSubTitle2", out value);
+            int.TryParse(value, out fontSizeSubTitle2);
+            RapportConfiguration.TryGetValue("fontSizeLine", out value);
+            int.TryParse(value, out fontSizeLine);
+            RapportConfiguration.TryGetValue("lineSpacing", out value);
+            int.TryParse(value, out lineSpacing);
+            RapportConfiguration.TryGetValue("fontSizeReport", out value);
+            int.TryParse(value, out fontSizeReport);
 
 
             // Every page of the finished report ends up in this document. The template is read
@@ -240,24 +240,24 @@ namespace ControleServices
 
             // The table is copied so that removing a column does not change the caller's
             // DataTable.
-            DataTable dt2 = dt.Copy();
+            DataTable tableCopy = dt.Copy();
 
-            if (dt2.Columns.Count > 8)
+            if (tableCopy.Columns.Count > 8)
             {
-                dt2.Columns.RemoveAt(8);
+                tableCopy.Columns.RemoveAt(8);
             }
 
             string[] columnArray = new string[8];
             for (int i = 0; i < 8; i++)
             {
-                columnArray[i] = dt2.Columns[i].ColumnName;
+                columnArray[i] = tableCopy.Columns[i].ColumnName;
             }
 
             table.NextRow();
             table.AddHtml(columnArray);
 
 
-            foreach (DataRow dr in dt2.Rows)
+            foreach (DataRow dr in tableCopy.Rows)
             {
                 table.NextRow();
                 table.AddHtml(dr.ItemArray);

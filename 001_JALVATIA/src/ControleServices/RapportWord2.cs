@@ -67,7 +67,7 @@ namespace ControleServices
         private UInt32Value picCounter = 1;
         #endregion
 
-        #region public RapportWord(...)
+        #region public RapportWord2(...)
 
         public RapportWord2(QualityReport report, string path, string configpath)
         {
@@ -81,21 +81,21 @@ namespace ControleServices
             //document settings
             //styles
             //fonttable
-            HeaderPart tempHeaderPart0 = mainPart.AddNewPart<HeaderPart>("rId8");
+            HeaderPart headerPart = mainPart.AddNewPart<HeaderPart>("rId8");
             // Each template part is read from configpath by plain string concatenation, so
             // configpath must end with a path separator. A missing file makes FileStream throw,
             // which leaves the document partly created.
             System.IO.FileStream tempStreamHeader0 = new System.IO.FileStream(configpath + "header1.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
-                tempHeaderPart0.FeedData(tempStreamHeader0);
+                headerPart.FeedData(tempStreamHeader0);
             }
             finally
             {
                 if (tempStreamHeader0 != null)
-                    ((System.IDisposable)tempStreamHeader0).Dispose();
+                    tempStreamHeader0.Dispose();
             }
-            tempHeaderPart0.Header.Save();
+            headerPart.Header.Save();
 
             // The relationship ids given to AddNewPart are fixed because the section properties,
             // and the template XML fed into the parts, refer to them by these exact values.
@@ -108,7 +108,7 @@ namespace ControleServices
             finally
             {
                 if (tempStreamFonts != null)
-                    ((System.IDisposable)tempStreamFonts).Dispose();
+                    tempStreamFonts.Dispose();
             }
             FontTablePart1.Fonts.Save();
 
@@ -121,7 +121,7 @@ namespace ControleServices
             finally
             {
                 if (tempStreamSettings != null)
-                    ((System.IDisposable)tempStreamSettings).Dispose();
+                    tempStreamSettings.Dispose();
             }
             DocumentSettingsPart1.Settings.Save();
             // Adds the attached-template link to the settings part under rId1, which is a separate
@@ -133,20 +133,20 @@ namespace ControleServices
             ImagePart imagePart1 = mainPart.AddNewPart<ImagePart>("image/jpeg", "rId7");
             System.IO.FileStream tempStream0 = new System.IO.FileStream(configpath + "image1.jpeg", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try { imagePart1.FeedData(tempStream0); }
-            finally { if (tempStream0 != null) ((System.IDisposable)tempStream0).Dispose(); }
+            finally { if (tempStream0 != null) tempStream0.Dispose(); }
 
-            FooterPart tempFooterPart3 = mainPart.AddNewPart<FooterPart>("rId12");
+            FooterPart footerPart = mainPart.AddNewPart<FooterPart>("rId12");
             System.IO.FileStream tempStreamFooter3 = new System.IO.FileStream(configpath + "footer3.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
-                tempFooterPart3.FeedData(tempStreamFooter3);
+                footerPart.FeedData(tempStreamFooter3);
             }
             finally
             {
                 if (tempStreamFooter3 != null)
-                    ((System.IDisposable)tempStreamFooter3).Dispose();
+                    tempStreamFooter3.Dispose();
             }
-            tempFooterPart3.Footer.Save();
+            footerPart.Footer.Save();
 
             StyleDefinitionsPart styleDefinitionsPart1 = mainPart.AddNewPart<StyleDefinitionsPart>("rId2");
             System.IO.FileStream tempStreamStyles = new System.IO.FileStream(configpath + "styles.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
@@ -157,7 +157,7 @@ namespace ControleServices
             finally
             {
                 if (tempStreamStyles != null)
-                    ((System.IDisposable)tempStreamStyles).Dispose();
+                    tempStreamStyles.Dispose();
             }
             styleDefinitionsPart1.Styles.Save();
 
@@ -170,7 +170,7 @@ namespace ControleServices
             finally
             {
                 if (tempStreamNumbering1 != null)
-                    ((System.IDisposable)tempStreamNumbering1).Dispose();
+                    tempStreamNumbering1.Dispose();
             }
             numberingPart1.Numbering.Save();
 
@@ -183,25 +183,25 @@ namespace ControleServices
             finally
             {
                 if (tempStreamEndNotes0 != null)
-                    ((System.IDisposable)tempStreamEndNotes0).Dispose();
+                    tempStreamEndNotes0.Dispose();
             }
             tempEndNotesPart0.Endnotes.Save();
 
 
-            // tempHeaderPart0 is reused here. The first header stays in the package under rId8,
+            // headerPart is reused here. The first header stays in the package under rId8,
             // and this second header is registered as rId11.
-            tempHeaderPart0 = mainPart.AddNewPart<HeaderPart>("rId11");
+            headerPart = mainPart.AddNewPart<HeaderPart>("rId11");
             System.IO.FileStream tempStreamHeader1 = new System.IO.FileStream(configpath + "header2.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
-                tempHeaderPart0.FeedData(tempStreamHeader1);
+                headerPart.FeedData(tempStreamHeader1);
             }
             finally
             {
                 if (tempStreamHeader1 != null)
-                    ((System.IDisposable)tempStreamHeader1).Dispose();
+                    tempStreamHeader1.Dispose();
             }
-            tempHeaderPart0.Header.Save();
+            headerPart.Header.Save();
 
 
 
@@ -209,10 +209,10 @@ namespace ControleServices
             // The second header gets its own copy of image1.jpeg under the id rId1. Relationship
             // ids are scoped to each part, so this does not clash with the numbering part's rId1
             // on mainPart.
-            ImagePart imagePart2 = tempHeaderPart0.AddNewPart<ImagePart>("image/jpeg", "rId1");
+            ImagePart imagePart2 = headerPart.AddNewPart<ImagePart>("image/jpeg", "rId1");
             System.IO.FileStream tempStream1 = new System.IO.FileStream(configpath + "image1.jpeg", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try { imagePart2.FeedData(tempStream1); }
-            finally { if (tempStream1 != null) ((System.IDisposable)tempStream1).Dispose(); }
+            finally { if (tempStream1 != null) tempStream1.Dispose(); }
 
 
 
@@ -226,23 +226,22 @@ namespace ControleServices
             finally
             {
                 if (tempStreamFootnotes0 != null)
-                    ((System.IDisposable)tempStreamFootnotes0).Dispose();
+                    tempStreamFootnotes0.Dispose();
             }
             tempFootNotesPart0.Footnotes.Save();
 
 
-            string title = report.Title;
-            title = "Project " + title;
+            string title = "Project " + report.Title;
 
             // Only the text after the last backslash is shown, as the cached result of the
             // FILENAME field. When the path has no backslash, LastIndexOf returns -1 and the whole
             // path is used.
-            string filename = fileName.Substring(fileName.LastIndexOf("\\") + 1);
-            tempFooterPart3 = mainPart.AddNewPart<FooterPart>("rId10");
+            string shortFileName = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+            footerPart = mainPart.AddNewPart<FooterPart>("rId10");
             // The default footer is built in code rather than loaded from a file so that it can
             // carry the project title and the file name. The PAGE and NUMPAGES fields show the
             // placeholder "4" until Word updates the fields.
-            tempFooterPart3.Footer = new DocumentFormat.OpenXml.Wordprocessing.Footer(
+            footerPart.Footer = new DocumentFormat.OpenXml.Wordprocessing.Footer(
                 new Paragraph(
                     new ParagraphProperties(
                         new ParagraphStyleId() { Val = "Koptekst" },
@@ -261,7 +260,7 @@ namespace ControleServices
                         new Text(title)) { RsidRunProperties = "00AE02D8" },
                     new Run(new Text(" • ") { Space = SpaceProcessingModeValues.Preserve }) { RsidRunProperties = "00AE02D8" },
                     new SimpleField(
-                        new Run(new RunProperties(new NoProof()), new Text(filename)) { RsidRunAddition = "001A63D3" }) { Instruction = " FILENAME  \\* MERGEFORMAT " },
+                        new Run(new RunProperties(new NoProof()), new Text(shortFileName)) { RsidRunAddition = "001A63D3" }) { Instruction = " FILENAME  \\* MERGEFORMAT " },
                     new Run(new RunProperties(new NoProof()), new TabChar()) { RsidRunProperties = "008F6572", RsidRunAddition = "00196403" },
                     new Run(new RunProperties(new NoProof()), new TabChar()) { RsidRunProperties = "008F6572", RsidRunAddition = "005F1221" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.Begin }) { RsidRunAddition = "00196403" },
@@ -276,7 +275,7 @@ namespace ControleServices
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }, new NoProof()), new Text("4")) { RsidRunAddition = "001A63D3" },
                     new Run(new RunProperties(new RunStyle() { Val = "Paginanummer" }), new FieldChar() { FieldCharType = FieldCharValues.End }) { RsidRunAddition = "00196403" })
                 { RsidParagraphMarkRevision = "008F6572", RsidParagraphAddition = "00196403", RsidParagraphProperties = "005F1221", RsidRunAdditionDefault = "00606BE8" });
-            tempFooterPart3.Footer.Save();
+            footerPart.Footer.Save();
 
             WebSettingsPart webSettingsPart1 = mainPart.AddNewPart<WebSettingsPart>("rId4");
             System.IO.FileStream tempStreamWebSettings = new System.IO.FileStream(configpath + "webSettings.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
@@ -287,24 +286,24 @@ namespace ControleServices
             finally
             {
                 if (tempStreamWebSettings != null)
-                    ((System.IDisposable)tempStreamWebSettings).Dispose();
+                    tempStreamWebSettings.Dispose();
             }
             webSettingsPart1.WebSettings.Save();
 
             // footer1.xml becomes rId9, the even-page footer, while footer3.xml (rId12) is the
             // first-page footer.
-            tempFooterPart3 = mainPart.AddNewPart<FooterPart>("rId9");
+            footerPart = mainPart.AddNewPart<FooterPart>("rId9");
             System.IO.FileStream tempStreamFooter1 = new System.IO.FileStream(configpath + "footer1.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
-                tempFooterPart3.FeedData(tempStreamFooter1);
+                footerPart.FeedData(tempStreamFooter1);
             }
             finally
             {
                 if (tempStreamFooter1 != null)
-                    ((System.IDisposable)tempStreamFooter1).Dispose();
+                    tempStreamFooter1.Dispose();
             }
-            tempFooterPart3.Footer.Save();
+            footerPart.Footer.Save();
 
             ThemePart themePart1 = mainPart.AddNewPart<ThemePart>("rId14");
             System.IO.FileStream tempStreamTheme1 = new System.IO.FileStream(configpath + "theme1.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
@@ -315,7 +314,7 @@ namespace ControleServices
             finally
             {
                 if (tempStreamTheme1 != null)
-                    ((System.IDisposable)tempStreamTheme1).Dispose();
+                    tempStreamTheme1.Dispose();
             }
             themePart1.Theme.Save();
 
@@ -399,13 +398,13 @@ namespace ControleServices
                 foreach (KwaliteitsTypes ktype in report.KwaliteitsTypes.Keys)
                 {
                     addParagraph(StringEnum.GetStringValue(ktype), Style.Heading2);
-                    foreach (KwaliteitsToetsen etype in report.KwaliteitsTypes[ktype].Keys)
+                    foreach (KwaliteitsToetsen toets in report.KwaliteitsTypes[ktype].Keys)
                     {
-                        addParagraph(StringEnum.GetStringValue(etype), Style.Heading3);
+                        addParagraph(StringEnum.GetStringValue(toets), Style.Heading3);
                         // An acceptance number of -1 means the test was not checked. Only "(geen
                         // controle)" is written, and its errors, remarks and illustrations are
                         // skipped.
-                        if (report.KwaliteitsTypes[ktype][etype].Aanvaardingsgetal == -1)
+                        if (report.KwaliteitsTypes[ktype][toets].Aanvaardingsgetal == -1)
                         {
                             addParagraph("(geen controle)", Style.Normal);
                             continue;
@@ -413,31 +412,31 @@ namespace ControleServices
                         // The inspection level and the verdict per test appear only in draft
                         // reports.
                         if (report.isDraft)
-                            addParagraph("Keuringsniveau: " + StringEnum.GetStringValue(report.KwaliteitsTypes[ktype][etype].KeuringsNiveau), Style.Normal, true);
-                        addParagraph("Totaal aantal gecontroleerde items: " + report.KwaliteitsTypes[ktype][etype].AantalGecontroleerdeItems, Style.Normal, true);
-                        addParagraph("Aantal foutieve items: " + report.KwaliteitsTypes[ktype][etype].AantalFoutieveItems, Style.Normal, true);
-                        addParagraph("Aanvaardingsgetal: " + report.KwaliteitsTypes[ktype][etype].Aanvaardingsgetal, Style.Normal, true);
+                            addParagraph("Keuringsniveau: " + StringEnum.GetStringValue(report.KwaliteitsTypes[ktype][toets].KeuringsNiveau), Style.Normal, true);
+                        addParagraph("Totaal aantal gecontroleerde items: " + report.KwaliteitsTypes[ktype][toets].AantalGecontroleerdeItems, Style.Normal, true);
+                        addParagraph("Aantal foutieve items: " + report.KwaliteitsTypes[ktype][toets].AantalFoutieveItems, Style.Normal, true);
+                        addParagraph("Aanvaardingsgetal: " + report.KwaliteitsTypes[ktype][toets].Aanvaardingsgetal, Style.Normal, true);
 
                         if (report.isDraft)
-                            addParagraph("Uitspraak: " + StringEnum.GetStringValue(report.KwaliteitsTypes[ktype][etype].Uitspraak), Style.Normal, true);
+                            addParagraph("Uitspraak: " + StringEnum.GetStringValue(report.KwaliteitsTypes[ktype][toets].Uitspraak), Style.Normal, true);
                         
-                        if (report.KwaliteitsTypes[ktype][etype].Fouten.Rows.Count > 0)
+                        if (report.KwaliteitsTypes[ktype][toets].Fouten.Rows.Count > 0)
                         {
                             addLine();
                             addParagraph("Fouten", Style.Normal);
-                            addTable(report.KwaliteitsTypes[ktype][etype].Fouten);
+                            addTable(report.KwaliteitsTypes[ktype][toets].Fouten);
                         }
 
-                        if (report.KwaliteitsTypes[ktype][etype].Bemerkingen.Rows.Count > 0)
+                        if (report.KwaliteitsTypes[ktype][toets].Bemerkingen.Rows.Count > 0)
                         {
                             addParagraph("Bemerkingen", Style.Normal);
-                            addTable(report.KwaliteitsTypes[ktype][etype].Bemerkingen);
+                            addTable(report.KwaliteitsTypes[ktype][toets].Bemerkingen);
                         }
 
-                        if (!string.IsNullOrEmpty(report.KwaliteitsTypes[ktype][etype].Opmerking))
-                            addParagraph(report.KwaliteitsTypes[ktype][etype].Opmerking, Style.Normal);
+                        if (!string.IsNullOrEmpty(report.KwaliteitsTypes[ktype][toets].Opmerking))
+                            addParagraph(report.KwaliteitsTypes[ktype][toets].Opmerking, Style.Normal);
 
-                        foreach (DataRow dr in report.KwaliteitsTypes[ktype][etype].Fouten.Rows)
+                        foreach (DataRow dr in report.KwaliteitsTypes[ktype][toets].Fouten.Rows)
                         {
                             if (report.Illustraties.ContainsKey((int)dr["UniqueID"]))
                             {
@@ -447,7 +446,7 @@ namespace ControleServices
                             }
                         }
 
-                        foreach (DataRow dr in report.KwaliteitsTypes[ktype][etype].Bemerkingen.Rows)
+                        foreach (DataRow dr in report.KwaliteitsTypes[ktype][toets].Bemerkingen.Rows)
                         {
                             if (report.Illustraties.ContainsKey((int)dr["UniqueID"]))
                             {
@@ -539,9 +538,9 @@ namespace ControleServices
         /// </summary>
         private void addTitle(bool isDraft, string reporttitle)
         {
-            string text = "Rapport " + reporttitle;
+            string titleText = "Rapport " + reporttitle;
             if (isDraft)
-                text += " - DRAFT";
+                titleText += " - DRAFT";
             #region title paragraph
             Paragraph title = new Paragraph(new ParagraphProperties(new ParagraphStyleId() { Val = "documenttype" }), new Run(
                 new Drawing(new DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor(new SimplePosition() { X = 0L, Y = 0L },
@@ -571,7 +570,7 @@ namespace ControleServices
                                                                                             new HeadEnd(), new TailEnd()) { Width = 9525 }) { BlackWhiteMode = DocumentFormat.OpenXml.Drawing.BlackWhiteModeValues.Auto })) { Uri = "http://schemas.openxmlformats.org/drawingml/2006/picture" })) { DistanceFromTop = (UInt32Value)0U, DistanceFromBottom = (UInt32Value)0U, DistanceFromLeft = (UInt32Value)114300U, DistanceFromRight = (UInt32Value)114300U, SimplePos = false, RelativeHeight = (UInt32Value)251657728U, BehindDoc = false, Locked = false, LayoutInCell = true, AllowOverlap = true })),
                 new SimpleField(
                         new Run(
-                            new Text(text))) { Instruction = " DOCPROPERTY \"Title\"  \\* MERGEFORMAT " })
+                            new Text(titleText))) { Instruction = " DOCPROPERTY \"Title\"  \\* MERGEFORMAT " })
             { RsidParagraphAddition = "00285577", RsidRunAdditionDefault = "004176B7" };
 
             #endregion
@@ -832,7 +831,7 @@ namespace ControleServices
 
             if (rect.Width > 550)
             {
-                double h = rect.Height * ((double)550 / (double)rect.Width);
+                double h = rect.Height * (550.0 / rect.Width);
                 rect.Size = new Size(550, (int)h);
             }
             var element = GetAnchorForRect(rect);
@@ -849,17 +848,17 @@ namespace ControleServices
         /// </summary>
         private DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor GetAnchorForRect(Rectangle rect)
         {
-            Int64Value cx = (Int64Value)(pixelToEmuFactor * rect.X);
-            Int64Value cy = (Int64Value)(pixelToEmuFactor * rect.Y);
+            Int64Value offsetX = (Int64Value)(pixelToEmuFactor * rect.X);
+            Int64Value offsetY = (Int64Value)(pixelToEmuFactor * rect.Y);
             Int64Value w = (Int64Value)(pixelToEmuFactor * rect.Width);
             Int64Value h = (Int64Value)(pixelToEmuFactor * rect.Height);
             return new DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor(new SimplePosition() { X = 0L, Y = 0L },
-                new HorizontalPosition(new PositionOffset(cx.ToString())) { RelativeFrom = HorizontalRelativePositionValues.Column },
-                new VerticalPosition(new PositionOffset(cy.ToString())) { RelativeFrom = VerticalRelativePositionValues.Line },
+                new HorizontalPosition(new PositionOffset(offsetX.ToString())) { RelativeFrom = HorizontalRelativePositionValues.Column },
+                new VerticalPosition(new PositionOffset(offsetY.ToString())) { RelativeFrom = VerticalRelativePositionValues.Line },
                 new Extent() { Cx = w, Cy = h },
                 new EffectExtent() { LeftEdge = 0L, TopEdge = 0L, RightEdge = 0L, BottomEdge = 0L },
                 new WrapTopBottom(),
-                new DocProperties() { Id = (UInt32Value)picCounter, Name = "Picture " + picCounter },
+                new DocProperties() { Id = picCounter, Name = "Picture " + picCounter },
                 new NonVisualGraphicFrameDrawingProperties(
                     new GraphicFrameLocks() { NoChangeAspect = true }))
             { DistanceFromTop = (UInt32Value)0U, DistanceFromLeft = (UInt32Value)0U, DistanceFromBottom = (UInt32Value)0U, DistanceFromRight = (UInt32Value)0U, SimplePos = false, RelativeHeight = (UInt32Value)1U, BehindDoc = false, Locked = false, LayoutInCell = true, AllowOverlap = true };

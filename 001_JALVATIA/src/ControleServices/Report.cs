@@ -79,7 +79,7 @@ namespace ControleServices
             #region Ontvankelijkheidscontrole
 
 
-            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == 14; });
+            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == (int)KwaliteitsTypes.Ontvangstnazicht; });
             foreach (Resultaat fout in foutenOntvankelijk)
             {
                 // Intake shows every status except Opheffing. A Fout status is shown only if it
@@ -96,14 +96,14 @@ namespace ControleServices
                     }
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == 14; });
+            fouten.RemoveAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == (int)KwaliteitsTypes.Ontvangstnazicht; });
             bgWorker.ReportProgress(25);
 
             #endregion
 
             #region Niet toegelaten fouten
 
-            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == 13; });
+            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == (int)KwaliteitsTypes.NietToegelatenFout; });
             foreach (Resultaat fout in foutenNietToegelaten)
             {
                 // A Fout row needs a unique id. A Commentaar row needs the id to be in the NTF
@@ -126,7 +126,7 @@ namespace ControleServices
                     report.NietToegelatenFoutenBemerkingen.Rows.Add(AddRow(report.NietToegelatenFoutenBemerkingen.NewRow(), fout, ref report));
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == 13; });
+            fouten.RemoveAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsType == (int)KwaliteitsTypes.NietToegelatenFout; });
             bgWorker.ReportProgress(35);
 
             #endregion
@@ -163,10 +163,10 @@ namespace ControleServices
                         if (kwToets == KwaliteitsToetsen.LiggingGdf)
                         {
                             // aanvaardingsgetal, AQL enz zijn er
-                            List<ControleStatistiek> statLispectie = Lists.ListControleStatistiekByControleKwaliteitsKlasse(ckk.Id);
-                            if (statLispectie.Count > 0)
+                            List<ControleStatistiek> statistieken = Lists.ListControleStatistiekByControleKwaliteitsKlasse(ckk.Id);
+                            if (statistieken.Count > 0)
                             {
-                                statLispectie[0].Get(statLispectie[0].Id);
+                                statistieken[0].Get(statistieken[0].Id);
                                 try
                                 {
                                     // The stored statistics are a fragment, so they are wrapped in
@@ -174,7 +174,7 @@ namespace ControleServices
                                     // failure is swallowed by the empty catch. Fields set before
                                     // the failure keep their values and the rest keep their
                                     // defaults.
-                                    XmlNode xmlStats = Utilities.String2Xml("<Stats>" + statLispectie[0].Body + "</Stats>").SelectSingleNode("/Stats");
+                                    XmlNode xmlStats = Utilities.String2Xml("<Stats>" + statistieken[0].Body + "</Stats>").SelectSingleNode("/Stats");
                                     if (xmlStats.SelectSingleNode("AantalGecontroleerdeItems") != null)
                                     {
                                         report.LiggingGDF.AantalGecontroleerdeItems = Int32.Parse(xmlStats.SelectSingleNode("AantalGecontroleerdeItems").InnerText);
@@ -225,14 +225,14 @@ namespace ControleServices
                         report.KwaliteitsTypes[kwT][kwToets].KeuringsNiveau = (KeuringsNiveaus)ckk.fk_ControleKeuringsniveau;
                         report.KwaliteitsTypes[kwT][kwToets].Uitspraak = (ControleResultaat)ckk.fk_ControleResultaat;
 
-                        List<ControleStatistiek> statLispectie = Lists.ListControleStatistiekByControleKwaliteitsKlasse(ckk.Id);
-                        if (statLispectie.Count > 0)
+                        List<ControleStatistiek> statistieken = Lists.ListControleStatistiekByControleKwaliteitsKlasse(ckk.Id);
+                        if (statistieken.Count > 0)
                         {
-                            statLispectie[0].Get(statLispectie[0].Id);
+                            statistieken[0].Get(statistieken[0].Id);
                             try
                             {
                                 //  aanvaardingsgetal, AQL enz zijn er
-                                XmlNode xmlStats = Utilities.String2Xml("<Stats>" + statLispectie[0].Body + "</Stats>").SelectSingleNode("/Stats");
+                                XmlNode xmlStats = Utilities.String2Xml("<Stats>" + statistieken[0].Body + "</Stats>").SelectSingleNode("/Stats");
                                 report.KwaliteitsTypes[kwT][kwToets].LotGrootte = Int32.Parse(xmlStats.SelectSingleNode("LotGrootte").InnerText);
                                 if (xmlStats.SelectSingleNode("AantalGecontroleerdeItems") != null)
                                 {
@@ -406,15 +406,15 @@ namespace ControleServices
                         // Unlike the stored-data path, the control type is not checked here. Both
                         // the Recuperatie topo and the Ligging GDF errors are merged whenever a
                         // matching entry exists.
-                        JALVATIA.ControleServices.Controle rup = controles.Find(delegate(JALVATIA.ControleServices.Controle ct) { return ct.KwaliteitsToets == KwaliteitsToetsen.RecuperatieTopo; });
-                        if (rup != null)
+                        JALVATIA.ControleServices.Controle recuperatieTopo = controles.Find(delegate(JALVATIA.ControleServices.Controle ct) { return ct.KwaliteitsToets == KwaliteitsToetsen.RecuperatieTopo; });
+                        if (recuperatieTopo != null)
                         {
                             foutenKwaliteitsklasse.AddRange(fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsToets == (int)KwaliteitsToetsen.RecuperatieTopo; }));
                             fouten.RemoveAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsToets == (int)KwaliteitsToetsen.RecuperatieTopo; });
                         }
 
-                        JALVATIA.ControleServices.Controle gdf = controles.Find(delegate(JALVATIA.ControleServices.Controle ct) { return ct.KwaliteitsToets == KwaliteitsToetsen.LiggingGdf; });
-                        if (gdf != null)
+                        JALVATIA.ControleServices.Controle liggingGdf = controles.Find(delegate(JALVATIA.ControleServices.Controle ct) { return ct.KwaliteitsToets == KwaliteitsToetsen.LiggingGdf; });
+                        if (liggingGdf != null)
                         {
                             List<Resultaat> fLiggingGdf = fouten.FindAll(delegate(Resultaat r) { return r.Test.KwaliteitsKlasse.fk_KwaliteitsToets == (int)KwaliteitsToetsen.LiggingGdf; });
                             report.LiggingGDF.FoutenCount = fLiggingGdf.Count;
@@ -465,7 +465,7 @@ namespace ControleServices
         /// </summary>
         public static QualityReport CreateReport90(Levering levering, JALVATIA.MIRO.Business.Controle controle, List<Resultaat> fouten, bool draft, int mirocontact, ref BackgroundWorker bgWorker)
         {
-            QualityReport report = new Report90(); ;
+            QualityReport report = new Report90();
             report.isDraft = draft;
             report.Title = levering.Description;
             report.LeveringID = levering.Id;
@@ -513,7 +513,7 @@ namespace ControleServices
             #region Ontvankelijkheidscontrole
 
 
-            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 14; });
+            List<Resultaat> foutenOntvankelijk = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == (int)KwaliteitsTypes.Ontvangstnazicht; });
             foreach (Resultaat fout in foutenOntvankelijk)
             {
                 if (fout.fk_ResultaatControleStatus != (int)ResultaatControleStatus.Fout || uniqueFouten.Contains(fout.Id))
@@ -525,14 +525,14 @@ namespace ControleServices
                     }
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 14; });
+            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == (int)KwaliteitsTypes.Ontvangstnazicht; });
             bgWorker.ReportProgress(25);
 
             #endregion
 
             #region Niet toegelaten fouten
 
-            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 13; });
+            List<Resultaat> foutenNietToegelaten = fouten.FindAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == (int)KwaliteitsTypes.NietToegelatenFout; });
             foreach (Resultaat fout in foutenNietToegelaten)
             {
                 if (fout.fk_ResultaatControleStatus == (int)ResultaatControleStatus.Fout && uniqueFouten.Contains(fout.Id))
@@ -546,7 +546,7 @@ namespace ControleServices
                     report.NietToegelatenFoutenBemerkingen.Rows.Add(AddRow(report.NietToegelatenFoutenBemerkingen.NewRow(), fout, ref report));
                 }
             }
-            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == 13; });
+            fouten.RemoveAll(delegate(Resultaat r) { return ((LookupTable)r.Test.KwaliteitsKlasse.KwaliteitsType).Id == (int)KwaliteitsTypes.NietToegelatenFout; });
             bgWorker.ReportProgress(35);
 
             #endregion

@@ -95,11 +95,11 @@ namespace ControleServices
 
       foreach (string toets in this.Controles.Keys)
       {
-        xml += "<" + toets.ToString() + ">" + System.Security.SecurityElement.Escape(this.Controles[toets].Opmerking) + "</" + toets.ToString() + ">";
+        xml += "<" + toets + ">" + System.Security.SecurityElement.Escape(this.Controles[toets].Opmerking) + "</" + toets + ">";
       }
 
       xml += "<Bemerkingen>" + System.Security.SecurityElement.Escape(this.Bemerkingen) + "</Bemerkingen>";
-      xml += "<Beoordeling>" + StringEnum.GetStringValue((Enum)this.Beoordeling) + "</Beoordeling>";
+      xml += "<Beoordeling>" + StringEnum.GetStringValue(this.Beoordeling) + "</Beoordeling>";
       xml += "</rapport>";
 
       // Unlike the normal report, a check-level save here does not mark the check itself finished.
@@ -142,15 +142,15 @@ namespace ControleServices
       AfwerkingsStatus status = AfwerkingsStatus.Afgewerkt;
       foreach (JALVATIA.MIRO.Business.Controle controle in controles)
       {
-        if (controle.fk_ControleResultaat == 1)
+        if (controle.fk_ControleResultaat == (int)ControleResultaat.NogGeenResultaat)
         {
           status = AfwerkingsStatus.NietAfgewerkt;
         }
         else
         {
-          if (controle.fk_ControleValidatieStatus == 1)
+          if (controle.fk_ControleValidatieStatus == (int)AfwerkingsStatus.NietAfgewerkt)
           {
-            controle.fk_ControleValidatieStatus = 2;
+            controle.fk_ControleValidatieStatus = (int)AfwerkingsStatus.Afgewerkt;
             controle.Put();
           }
         }

@@ -95,7 +95,7 @@ namespace ControleServices
         xml += "</" + kwType.ToString() + ">";
       }
       xml += "<Bemerkingen>" + System.Security.SecurityElement.Escape(this.Bemerkingen) + "</Bemerkingen>";
-      xml += "<Beoordeling>" + StringEnum.GetStringValue((Enum)this.Beoordeling) + "</Beoordeling>";
+      xml += "<Beoordeling>" + StringEnum.GetStringValue(this.Beoordeling) + "</Beoordeling>";
       xml += "</rapport>";
 
       if (this.ControleID > 0)
@@ -115,7 +115,7 @@ namespace ControleServices
         JALVATIA.MIRO.Business.Controle controle = new JALVATIA.MIRO.Business.Controle();
         controle.Get(this.ControleID);
         // Saving a check-level report marks that check finished.
-        controle.fk_ControleValidatieStatus = 2; // afgewerkt
+        controle.fk_ControleValidatieStatus = (int)AfwerkingsStatus.Afgewerkt;
         controle.Put();
       }
       else
@@ -144,15 +144,15 @@ namespace ControleServices
       {
         // One check with result 1 leaves the whole delivery unfinished; every other check still
         // pending status 1 is moved to 2. With no checks the delivery counts as finished.
-        if (controle.fk_ControleResultaat == 1)
+        if (controle.fk_ControleResultaat == (int)ControleResultaat.NogGeenResultaat)
         {
           status = AfwerkingsStatus.NietAfgewerkt;
         }
         else
         {
-          if (controle.fk_ControleValidatieStatus == 1)
+          if (controle.fk_ControleValidatieStatus == (int)AfwerkingsStatus.NietAfgewerkt)
           {
-            controle.fk_ControleValidatieStatus = 2;
+            controle.fk_ControleValidatieStatus = (int)AfwerkingsStatus.Afgewerkt;
             controle.Put();
           }
         }

@@ -185,37 +185,37 @@ namespace ControleServices
                 else
                 {
                     addSubTitel1("3 Controles (100%)", true);
-                    Int32 y = 1;
-                    foreach (string kt in report.Controles.Keys)
+                    Int32 i = 1;
+                    foreach (string check in report.Controles.Keys)
                     {
-                        addSubTitel2("3." + y + " " + report.Controles[kt].Title, true);
+                        addSubTitel2("3." + i + " " + report.Controles[check].Title, true);
 
                         addLine(" ", false);
-                        if (report.Controles[kt].Fouten.Rows.Count > 0)
+                        if (report.Controles[check].Fouten.Rows.Count > 0)
                         {
                             addLine("Fouten", true);
                             addLine(" ", false);
-                            addTable(report.Controles[kt].Fouten);
+                            addTable(report.Controles[check].Fouten);
                             addLine(" ", false);
                             addLine(" ", false);
                             addLine(" ", false);
                         }
-                        if (report.Controles[kt].Bemerkingen.Rows.Count > 0)
+                        if (report.Controles[check].Bemerkingen.Rows.Count > 0)
                         {
                             addLine("Bemerkingen", true);
                             addLine(" ", false);
-                            addTable(report.Controles[kt].Bemerkingen);
+                            addTable(report.Controles[check].Bemerkingen);
                             addLine(" ", false);
                             addLine(" ", false);
                             addLine(" ", false);
                         }
-                        if (report.Controles[kt].Opmerking.Length > 0)
+                        if (report.Controles[check].Opmerking.Length > 0)
                         {
-                            addLine(report.Controles[kt].Opmerking, false);
+                            addLine(report.Controles[check].Opmerking, false);
                             addLine("", false);
                         }
 
-                        foreach (DataRow dr in report.Controles[kt].Fouten.Rows)
+                        foreach (DataRow dr in report.Controles[check].Fouten.Rows)
                         {
                            
                                 if (report.Illustraties.ContainsKey((Int32)dr["UniqueID"]))
@@ -226,7 +226,7 @@ namespace ControleServices
                                 }
                            
                         }
-                        y++;
+                        i++;
                     }
 
                     addLine(" ", false);
