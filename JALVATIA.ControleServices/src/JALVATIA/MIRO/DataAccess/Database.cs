@@ -7,7 +7,7 @@ using Npgsql;
 namespace JALVATIA.MIRO.DataAccess
 {
     /// <summary>
-    /// Toegang tot de MIRO-databank op PostgreSQL (schema: 001_JALVATIA/sql/schema.sql). Tabel- en
+    /// Toegang tot de MIRO-databank op PostgreSQL (schema: JALVATIA.ControleServices/sql/schema.sql). Tabel- en
     /// kolomnamen komen uit de code van de business laag, waarden gaan altijd als parameter mee.
     /// </summary>
     public static class Database
