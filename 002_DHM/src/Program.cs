@@ -34,10 +34,10 @@ namespace DHM
             double nodataValue = -999999;
 
             //maak label aan voor status updates
-            Label l = new Label();
+            Label statusLabel = new Label();
             // DEM methods report progress by setting the label text, so every text change is
             // echoed to the console; the label is never shown on screen.
-            l.TextChanged += new EventHandler(label_TextChanged);
+            statusLabel.TextChanged += new EventHandler(label_TextChanged);
 
             //check inputbestand
             string inFile = args[0];
@@ -55,8 +55,8 @@ namespace DHM
 
             //check output type
             DEM.demOutputDataTypes outType;
-            // GML is accepted by Enum.Parse only if it is a member of demOutputDataTypes; the
-            // branches below write SHAPE, ESRIASCIIGRID, TIFF, XYZ and GML.
+            // Enum.Parse accepts only member names; the branches below write SHAPE, ESRIASCIIGRID,
+            // TIFF, XYZ and GML.
             try { outType = (DEM.demOutputDataTypes)Enum.Parse(typeof(DEM.demOutputDataTypes), args[3].ToUpper()); }
             catch { Console.WriteLine("Verkeerd output type: " + args[3]); return; }
 
@@ -126,21 +126,21 @@ namespace DHM
             // An undefined type was rejected above, so exactly one reader runs.
             if (inType == DEM.demInputDataTypes.XYZ)
             {
-                dem.readFromXYZ(inFile, ref l);
+                dem.readFromXYZ(inFile, ref statusLabel);
             }
             else if (inType == DEM.demInputDataTypes.GML)
             {
-                dem.readFromGML(inFile, ref l);
+                dem.readFromGML(inFile, ref statusLabel);
             }
 
             //write output file
             if (outType == DEM.demOutputDataTypes.SHAPE)
             {
-                dem.writeToSHAPE(outFile, ref l);
+                dem.writeToSHAPE(outFile, ref statusLabel);
             }
             else if (outType == DEM.demOutputDataTypes.ESRIASCIIGRID)
             {
-                dem.writeToESRIASCIIGRID(outFile, ref l);
+                dem.writeToESRIASCIIGRID(outFile, ref statusLabel);
             }
             else if (outType == DEM.demOutputDataTypes.TIFF)
             {
@@ -148,15 +148,15 @@ namespace DHM
                 // nodatareplace is parsed and checked but ignored.
                 dem.noDataReplaceMethod = nodataMethod;
                 dem.noDataReplaceValue = nodataValue;
-                dem.writeToTIFF(outFile, ref l);
+                dem.writeToTIFF(outFile, ref statusLabel);
             }
             else if (outType == DEM.demOutputDataTypes.XYZ)
             {
-                dem.writeToXYZ(outFile, ref l);
+                dem.writeToXYZ(outFile, ref statusLabel);
             }
             else if (outType == DEM.demOutputDataTypes.GML)
             {
-                dem.writeToGML(outFile, ref l);
+                dem.writeToGML(outFile, ref statusLabel);
             }
 
             //done
