@@ -13,7 +13,7 @@ namespace DHM
 		private System.Windows.Forms.TextBox txtFileIn;
 		private System.Windows.Forms.Label lblFileIn;
 		private System.Windows.Forms.Button btnSelectFileIn;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblFileOut;
 		private System.Windows.Forms.TextBox txtFileOut;
 		private System.Windows.Forms.Button btnSelectFileOut;
 		private System.Windows.Forms.Button comCancel;
@@ -96,7 +96,7 @@ namespace DHM
 			this.txtFileIn = new System.Windows.Forms.TextBox();
 			this.lblFileIn = new System.Windows.Forms.Label();
 			this.btnSelectFileIn = new System.Windows.Forms.Button();
-			this.label1 = new System.Windows.Forms.Label();
+			this.lblFileOut = new System.Windows.Forms.Label();
 			this.txtFileOut = new System.Windows.Forms.TextBox();
 			this.btnSelectFileOut = new System.Windows.Forms.Button();
 			this.comCancel = new System.Windows.Forms.Button();
@@ -154,14 +154,14 @@ namespace DHM
 			this.btnSelectFileIn.Text = "Browse...";
 			this.btnSelectFileIn.Click += new System.EventHandler(this.btnSelectFileIn_Click);
 			// 
-			// label1
+			// lblFileOut
 			// 
-			this.label1.Font = new System.Drawing.Font("Arial", 9.75F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.label1.Location = new System.Drawing.Point(256, 16);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(160, 24);
-			this.label1.TabIndex = 4;
-			this.label1.Text = "Output File:";
+			this.lblFileOut.Font = new System.Drawing.Font("Arial", 9.75F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.lblFileOut.Location = new System.Drawing.Point(256, 16);
+			this.lblFileOut.Name = "lblFileOut";
+			this.lblFileOut.Size = new System.Drawing.Size(160, 24);
+			this.lblFileOut.TabIndex = 4;
+			this.lblFileOut.Text = "Output File:";
 			// 
 			// txtFileOut
 			// 
@@ -341,7 +341,7 @@ namespace DHM
 			this.Controls.Add(this.comCancel);
 			this.Controls.Add(this.btnSelectFileOut);
 			this.Controls.Add(this.txtFileOut);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.lblFileOut);
 			this.Controls.Add(this.btnSelectFileIn);
 			this.Controls.Add(this.lblFileIn);
 			this.Controls.Add(this.txtFileIn);
