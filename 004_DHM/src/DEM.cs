@@ -149,7 +149,7 @@ namespace DHM
             string                  gridName = "";
             string                  fullGridName;
             string[]                blocks = new string[2];
-            int                     x;
+            int                     rawHeight;
             int                     i, j, k;
             double                  xBase;
             double                  yBase;
@@ -245,8 +245,8 @@ namespace DHM
             ndatapoints = 0;
             for (i=0; i<npoints; i++)
             {
-                x = (int)data_in.ReadInt32();
-                Z[i] = (double)x / 100.0;
+                rawHeight = data_in.ReadInt32();
+                Z[i] = (double)rawHeight / 100.0;
 
                 // === REPORT PROGRESS =====================================
                 if (i % 10000 == 0)
@@ -296,7 +296,7 @@ namespace DHM
             string                  gridName = "";
             string                  fullGridName;
             string[]                blocks = new string[2];
-            int                     x;
+            int                     rawHeight;
             int                     i, j, k;
             double                  xBase;
             double                  yBase;
@@ -389,8 +389,8 @@ namespace DHM
             ndatapoints = 0;
             for (i=0; i<npoints; i++)
             {
-                x = (int)data_in.ReadInt32();
-                Z[i] = (double)x / 100.0;
+                rawHeight = data_in.ReadInt32();
+                Z[i] = (double)rawHeight / 100.0;
 
                 // === REPORT PROGRESS =====================================
                 if (verbose==true && i % 10000 == 0)
@@ -432,9 +432,9 @@ namespace DHM
         public int readFromXYZ(string fileName, ref Label verbose)
         {
             string                  line;
-            double                  [] Xtemp;
+            double                  [] sortedCoords;
             double                  celSizeXYZ;
-            long                    i, j, i_final, j_final;
+            long                    i, j, col, row;
             NumberFormatInfo        nfi = new NumberFormatInfo();
 
             StreamReader sr = new StreamReader(fileName);
@@ -489,16 +489,16 @@ namespace DHM
             verbose.Text = "Calculating cel sizes...";
             Application.DoEvents();
 
-            Xtemp = new double[npoints];
-            Array.Copy(X,Xtemp,npoints);
-            Array.Sort(Xtemp);
+            sortedCoords = new double[npoints];
+            Array.Copy(X,sortedCoords,npoints);
+            Array.Sort(sortedCoords);
             celsizex = 0;
             isgridded = true;
             for (i=0; i<npoints-1; i++)
             {
-                if (Xtemp[i] != Xtemp[i+1])
+                if (sortedCoords[i] != sortedCoords[i+1])
                 {
-                    celSizeXYZ = Xtemp[i+1] - Xtemp[i];
+                    celSizeXYZ = sortedCoords[i+1] - sortedCoords[i];
                     if (celSizeXYZ < 0) celSizeXYZ = -celSizeXYZ;
                     
                     if (celsizex == 0)
@@ -514,14 +514,14 @@ namespace DHM
             }
             if (isgridded == true)
             {
-                Array.Copy(Y,Xtemp,npoints);
-                Array.Sort(Xtemp);
+                Array.Copy(Y,sortedCoords,npoints);
+                Array.Sort(sortedCoords);
                 celsizey = 0;
                 for (i=0; i<npoints-1; i++)
                 {
-                    if (Xtemp[i] != Xtemp[i+1])
+                    if (sortedCoords[i] != sortedCoords[i+1])
                     {
-                        celSizeXYZ = Xtemp[i+1] - Xtemp[i];
+                        celSizeXYZ = sortedCoords[i+1] - sortedCoords[i];
                         if (celSizeXYZ < 0) celSizeXYZ = -celSizeXYZ;
                         
                         if (celsizey == 0)
@@ -561,9 +561,9 @@ namespace DHM
                 }
                 for (i=0; i<npoints; i++)
                 {
-                    i_final = (int)((X[i] - xmin) / celsizex);
-                    j_final = (int)((ymax - Y[i]) / celsizey);
-                    heights[i_final,j_final] = Z[i];
+                    col = (int)((X[i] - xmin) / celsizex);
+                    row = (int)((ymax - Y[i]) / celsizey);
+                    heights[col,row] = Z[i];
                 }
             }
             else
@@ -596,9 +596,9 @@ namespace DHM
         public int readFromXYZ(string fileName, bool verbose)
         {
             string                  line;
-            double                  [] Xtemp;
+            double                  [] sortedCoords;
             double                  celSizeXYZ;
-            long                    i, j, i_final, j_final;
+            long                    i, j, col, row;
             NumberFormatInfo        nfi = new NumberFormatInfo();
 
             StreamReader sr = new StreamReader(fileName);
@@ -644,16 +644,16 @@ namespace DHM
             // === THIRD PASS: FIND OUT IF DATA IS GRIDDED ===
             if (verbose == true) Console.WriteLine("Calculating cel sizes...");
 
-            Xtemp = new double[npoints];
-            Array.Copy(X,Xtemp,npoints);
-            Array.Sort(Xtemp);
+            sortedCoords = new double[npoints];
+            Array.Copy(X,sortedCoords,npoints);
+            Array.Sort(sortedCoords);
             celsizex = 0;
             isgridded = true;
             for (i=0; i<npoints-1; i++)
             {
-                if (Xtemp[i] != Xtemp[i+1])
+                if (sortedCoords[i] != sortedCoords[i+1])
                 {
-                    celSizeXYZ = Xtemp[i+1] - Xtemp[i];
+                    celSizeXYZ = sortedCoords[i+1] - sortedCoords[i];
                     if (celSizeXYZ < 0) celSizeXYZ = -celSizeXYZ;
                     
                     if (celsizex == 0)
@@ -669,14 +669,14 @@ namespace DHM
             }
             if (isgridded == true)
             {
-                Array.Copy(Y,Xtemp,npoints);
-                Array.Sort(Xtemp);
+                Array.Copy(Y,sortedCoords,npoints);
+                Array.Sort(sortedCoords);
                 celsizey = 0;
                 for (i=0; i<npoints-1; i++)
                 {
-                    if (Xtemp[i] != Xtemp[i+1])
+                    if (sortedCoords[i] != sortedCoords[i+1])
                     {
-                        celSizeXYZ = Xtemp[i+1] - Xtemp[i];
+                        celSizeXYZ = sortedCoords[i+1] - sortedCoords[i];
                         if (celSizeXYZ < 0) celSizeXYZ = -celSizeXYZ;
                         
                         if (celsizey == 0)
@@ -715,9 +715,9 @@ namespace DHM
                 }
                 for (i=0; i<npoints; i++)
                 {
-                    i_final = (int)((X[i] - xmin) / celsizex);
-                    j_final = (int)((ymax - Y[i]) / celsizey);
-                    heights[i_final,j_final] = Z[i];
+                    col = (int)((X[i] - xmin) / celsizex);
+                    row = (int)((ymax - Y[i]) / celsizey);
+                    heights[col,row] = Z[i];
                 }
             }
             else
@@ -748,7 +748,6 @@ namespace DHM
 
         private bool parseXYZ(string line, ref double X, ref double Y, ref double Z, NumberFormatInfo nfi)
         {
-            char[]                  delim = {' '};
             int                     pos1, pos2, i;
 
             // REMOVE SPACES FROM THE STING EXTREMITIES
@@ -953,12 +952,12 @@ namespace DHM
         public int writeToSHAPE(string shpFileName, ref Label verbose)
         {
             int                 i,j;
-            string              surname = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(shpFileName), System.IO.Path.GetFileNameWithoutExtension(shpFileName));
-            if (File.Exists(surname + ".shp")) File.Delete(surname + ".shp");
-            if (File.Exists(surname + ".shx")) File.Delete(surname + ".shx");
-            if (File.Exists(surname + ".dbf")) File.Delete(surname + ".dbf");
-            if (File.Exists(surname + ".sbn")) File.Delete(surname + ".sbn");
-            if (File.Exists(surname + ".sbx")) File.Delete(surname + ".sbx");
+            string              baseName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(shpFileName), System.IO.Path.GetFileNameWithoutExtension(shpFileName));
+            if (File.Exists(baseName + ".shp")) File.Delete(baseName + ".shp");
+            if (File.Exists(baseName + ".shx")) File.Delete(baseName + ".shx");
+            if (File.Exists(baseName + ".dbf")) File.Delete(baseName + ".dbf");
+            if (File.Exists(baseName + ".sbn")) File.Delete(baseName + ".sbn");
+            if (File.Exists(baseName + ".sbx")) File.Delete(baseName + ".sbx");
 
             verbose.Text = "Writing DHM data to SHAPE file...";
 
@@ -968,7 +967,7 @@ namespace DHM
             FeatureDataRow      fdr;
             if (isgridded==true)
             {
-                int             nmbr = 0;
+                int             pointIndex = 0;
                 double          xCoord, yCoord;
                 
                 yCoord = ymax;
@@ -979,21 +978,21 @@ namespace DHM
                     {
                         fdr = fdt.NewRow();
                         fdr.Geometry = new Point(xCoord, yCoord);
-                        fdr["IDN"] = nmbr;
+                        fdr["IDN"] = pointIndex;
                         fdr["HEIGHT"] = heights[i,j];
                         fdt.AddRow(fdr);
 
                         // === REPORT PROGRESS =====================================
-                        if (nmbr % 10000 == 0)
+                        if (pointIndex % 10000 == 0)
                         {
-                            verbose.Text = "Writing data: point " + nmbr.ToString() + " of " + npoints.ToString();
+                            verbose.Text = "Writing data: point " + pointIndex.ToString() + " of " + npoints.ToString();
                             Application.DoEvents();
                         }
                         // =========================================================
 
                         xCoord += celsizex;
 
-                        nmbr++;
+                        pointIndex++;
                     }
                     yCoord -= celsizey;
                 }
@@ -1143,12 +1142,12 @@ namespace DHM
 
         public int writeToESRIASCIIGRID(string ascFileName, ref Label verbose)
         {
-            int                 i,j,noatil;
+            int                 i,j,pointIndex;
             NumberFormatInfo    nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
-            string              surname = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ascFileName), System.IO.Path.GetFileNameWithoutExtension(ascFileName));
-            if (File.Exists(surname + ".asc")) File.Delete(surname + ".asc");
-            StreamWriter        wtr = File.CreateText(surname + ".asc");
+            string              baseName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ascFileName), System.IO.Path.GetFileNameWithoutExtension(ascFileName));
+            if (File.Exists(baseName + ".asc")) File.Delete(baseName + ".asc");
+            StreamWriter        wtr = File.CreateText(baseName + ".asc");
             wtr.WriteLine("ncols {0}",ncolumns);
             wtr.WriteLine("nrows {0}",nrows);
             wtr.WriteLine("xllcorner " + (xmin - celsizex/2.0).ToString(nfi));
@@ -1157,7 +1156,7 @@ namespace DHM
             wtr.WriteLine("nodata_value " + nodata.ToString(nfi));
 
             verbose.Text = "Writing DHM data to ESRI ASCII GRID file...";
-            noatil = 0;
+            pointIndex = 0;
             for (j=0; j<nrows; j++)
             {
                 for (i=0; i<ncolumns; i++)
@@ -1165,12 +1164,12 @@ namespace DHM
                     wtr.Write(String.Format(nfi, "{0:0.000}", heights[i,j]));
 
                     wtr.Write(" ");
-                    noatil++;
+                    pointIndex++;
 
                     // === REPORT PROGRESS =====================================
-                    if (noatil % 10000 == 0)
+                    if (pointIndex % 10000 == 0)
                     {
-                        verbose.Text = "Writing data: point " + noatil.ToString() + " of " + npoints.ToString();
+                        verbose.Text = "Writing data: point " + pointIndex.ToString() + " of " + npoints.ToString();
                         Application.DoEvents();
                     }
                     // =========================================================
@@ -1184,12 +1183,12 @@ namespace DHM
         // === VERBOSITY = CONSOLE ===
         public int writeToESRIASCIIGRID(string ascFileName, bool verbose)
         {
-            int                 i,j,noatil;
+            int                 i,j,pointIndex;
             NumberFormatInfo    nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
-            string              surname = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ascFileName), System.IO.Path.GetFileNameWithoutExtension(ascFileName));
-            if (File.Exists(surname + ".asc")) File.Delete(surname + ".asc");
-            StreamWriter        wtr = File.CreateText(surname + ".asc");
+            string              baseName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ascFileName), System.IO.Path.GetFileNameWithoutExtension(ascFileName));
+            if (File.Exists(baseName + ".asc")) File.Delete(baseName + ".asc");
+            StreamWriter        wtr = File.CreateText(baseName + ".asc");
             wtr.WriteLine("ncols {0}",ncolumns);
             wtr.WriteLine("nrows {0}",nrows);
             wtr.WriteLine("xllcorner " + (xmin - celsizex/2.0).ToString(nfi));
@@ -1199,15 +1198,15 @@ namespace DHM
 
             if (verbose == true) Console.WriteLine("Writing DHM data to ESRI ASCII GRID file...");
 
-            noatil=0;
+            pointIndex=0;
             for (j=0; j<nrows; j++)
             {
                 for (i=0; i<ncolumns; i++)
                 {
                     wtr.Write(String.Format(nfi, "{0:0.000}", heights[i,j]));
                     wtr.Write(" ");
-                    if (verbose==true && noatil % 10000 == 0) Console.WriteLine("Writing data: point {0} of {1}...",noatil,npoints);
-                    noatil++;
+                    if (verbose==true && pointIndex % 10000 == 0) Console.WriteLine("Writing data: point {0} of {1}...",pointIndex,npoints);
+                    pointIndex++;
                 }
                 wtr.Write('\n');
             }
@@ -1281,24 +1280,22 @@ namespace DHM
             return rawdatas;
         }
 
-        public int writeToTIFF(string totFileName, bool verbose)
+        public int writeToTIFF(string tifFileName, bool verbose)
         {
-            string      dirName     = Path.GetDirectoryName(totFileName);
-            string      bareName    = Path.GetFileName(totFileName);
-            string      basename    = Path.Combine(dirName, Path.GetFileNameWithoutExtension(totFileName));
+            string      dirName     = Path.GetDirectoryName(tifFileName);
+            string      basename    = Path.Combine(dirName, Path.GetFileNameWithoutExtension(tifFileName));
             
             if (File.Exists(basename + ".tif")) File.Delete(basename + ".tif");
             if (File.Exists(basename + ".tfw")) File.Delete(basename + ".tfw");
             if (File.Exists(basename + ".aux")) File.Delete(basename + ".aux");
             if (File.Exists(basename + ".rrd")) File.Delete(basename + ".rrd");
 
-            return createFileRasterDataset(basename, (object)verbose);
+            return createFileRasterDataset(basename, verbose);
         }
-        public int writeToTIFF(string totFileName, ref Label verbose)
+        public int writeToTIFF(string tifFileName, ref Label verbose)
         {
-            string      dirName     = Path.GetDirectoryName(totFileName);
-            string      bareName    = Path.GetFileName(totFileName);
-            string      basename    = Path.Combine(dirName, Path.GetFileNameWithoutExtension(totFileName));
+            string      dirName     = Path.GetDirectoryName(tifFileName);
+            string      basename    = Path.Combine(dirName, Path.GetFileNameWithoutExtension(tifFileName));
             
             if (File.Exists(basename + ".tif")) File.Delete(basename + ".tif");
             if (File.Exists(basename + ".tfw")) File.Delete(basename + ".tfw");
@@ -1315,8 +1312,8 @@ namespace DHM
         {
             try
             {
-                FileStream          f5  = new FileStream(baseFileName + ".tif", FileMode.CreateNew);
-                BinaryWriter        f4  = new BinaryWriter(f5);
+                FileStream          tifStream  = new FileStream(baseFileName + ".tif", FileMode.CreateNew);
+                BinaryWriter        tifWriter  = new BinaryWriter(tifStream);
     
                 int                 strip_size; // Optimum number of rows in a strip
                 int                 num_strips; // Optimum number of strips
@@ -1326,7 +1323,7 @@ namespace DHM
                 int                 ssize;
                 int                 final_rows;
     
-                strip_size = (int)(512*512/(ncolumns*4));
+                strip_size = 512*512/(ncolumns*4);
                 if (strip_size > nrows) strip_size = nrows;
                 num_strips = 1+(nrows-1) / strip_size;
     
@@ -1351,14 +1348,14 @@ namespace DHM
                     }
                 }
     
-                TIFFfileHdr     m;
-                m.MI1       = 'I';  // BIG Endian MI1 and MI2 == 'M', LITLE Endian MI1 and MI2 == 'I'
-                m.MI2       = 'I';
-                m.revision  = 42;   // Revision 42 in all cases 
-                m.offset    = 8 + nrows*ncolumns*4;
+                TIFFfileHdr     header;
+                header.MI1       = 'I';  // BIG Endian MI1 and MI2 == 'M', LITLE Endian MI1 and MI2 == 'I'
+                header.MI2       = 'I';
+                header.revision  = 42;   // Revision 42 in all cases 
+                header.offset    = 8 + nrows*ncolumns*4;
     
-                byte[]  array = RawSerialize(m);
-                f4.Write(array, 0, Marshal.SizeOf(m));
+                byte[]  headerBytes = RawSerialize(header);
+                tifWriter.Write(headerBytes, 0, Marshal.SizeOf(header));
                 
                 // === WRITE IMAGE DATA ===
                 // === DEFINE NUMBER OF ENTRIES IN DIRECTORY ===
@@ -1411,7 +1408,7 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.StripOffsets;
                 DirArray[i].fieldType       = (short)FieldTypes.FTlong;
                 DirArray[i].fieldCount      = num_strips;           // one per strip
-                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_offset[0] : m.offset + 260;
+                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_offset[0] : header.offset + 260;
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.Orientation;
@@ -1429,14 +1426,14 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.RowsPerStrip;
                 DirArray[i].fieldType       = (short)FieldTypes.FTshort;
                 DirArray[i].fieldCount      = 1;
-                DirArray[i].value_offset.sVal1 = (short)(strip_size);
+                DirArray[i].value_offset.sVal1 = (short)strip_size;
                                             // number of uncompressed rows per strip
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.StripByteCounts;
                 DirArray[i].fieldType       = (short)FieldTypes.FTlong;
                 DirArray[i].fieldCount      = num_strips;
-                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_bytes[0] : m.offset + 260 + num_strips*4;
+                DirArray[i].value_offset.iVal = num_strips == 1 ? strip_bytes[0] : header.offset + 260 + num_strips*4;
                                             // number of bytes per strip
                 
                 i++;
@@ -1445,13 +1442,13 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.XResolution;
                 DirArray[i].fieldType       = (short)FieldTypes.FTrational;
                 DirArray[i].fieldCount      = 1;
-                DirArray[i].value_offset.iVal = m.offset + 222;     // 222 bytes in the file
+                DirArray[i].value_offset.iVal = header.offset + 222;     // 222 bytes in the file
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.YResolution;
                 DirArray[i].fieldType       = (short)FieldTypes.FTrational;
                 DirArray[i].fieldCount      = 1;
-                DirArray[i].value_offset.iVal = m.offset + 222;     // 222 bytes in the file
+                DirArray[i].value_offset.iVal = header.offset + 222;     // 222 bytes in the file
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.PlanarConfiguration;
@@ -1470,7 +1467,7 @@ namespace DHM
                 DirArray[i].Tag             = (short)TagNames.Software;
                 DirArray[i].fieldType       = (short)FieldTypes.FTascii;
                 DirArray[i].fieldCount      = 30;
-                DirArray[i].value_offset.iVal = m.offset + 230;     // String at 230
+                DirArray[i].value_offset.iVal = header.offset + 230;     // String at 230
                 
                 i++;
                 DirArray[i].Tag             = (short)TagNames.SampleFormat;
@@ -1479,7 +1476,7 @@ namespace DHM
                 DirArray[i].value_offset.sVal1 = 2;                 // signed integer
                 i++;
     
-                int             noatil, noatil1;
+                int             row, col;
                 int             height;
                 int             nodataVal;
                 nodataVal = 0;
@@ -1501,80 +1498,80 @@ namespace DHM
                 {
                     Label verbose = (Label)verb;
 
-                    for (noatil=0; noatil<nrows; noatil++)
+                    for (row=0; row<nrows; row++)
                     {
-                        verbose.Text = "Writing data: line " + (noatil+1).ToString() + " of " + nrows.ToString();
+                        verbose.Text = "Writing data: line " + (row+1).ToString() + " of " + nrows.ToString();
                         Application.DoEvents();
-                        for (noatil1=0; noatil1<ncolumns; noatil1++)
+                        for (col=0; col<ncolumns; col++)
                         {
-                            if (heights[noatil1,noatil] == NODATA)
+                            if (heights[col,row] == NODATA)
                             {
-                                f4.Write(nodataVal);
+                                tifWriter.Write(nodataVal);
                                 continue;
                             }
-                            if (heights[noatil1,noatil] > 0)
+                            if (heights[col,row] > 0)
                             {
-                                height = (int)(heights[noatil1,noatil]*100.0 + 0.5);
+                                height = (int)(heights[col,row]*100.0 + 0.5);
                             }
                             else
                             {
-                                height = (int)(heights[noatil1,noatil]*100.0 - 0.5);
+                                height = (int)(heights[col,row]*100.0 - 0.5);
                             }
-                            f4.Write(height);
+                            tifWriter.Write(height);
                         }
                     }
                 }
                 else if (verb.GetType().Name == "Boolean")
                 {
                     bool verbose = (bool)verb;
-                    for (noatil=0; noatil<nrows; noatil++)
+                    for (row=0; row<nrows; row++)
                     {
-                        if (verbose==true && noatil % 100 == 0)    Console.WriteLine("Writing data: line {0} of {1}...",noatil,nrows);
-                        for (noatil1=0; noatil1<ncolumns; noatil1++)
+                        if (verbose==true && row % 100 == 0)    Console.WriteLine("Writing data: line {0} of {1}...",row,nrows);
+                        for (col=0; col<ncolumns; col++)
                         {
-                            if (heights[noatil1,noatil] == NODATA)
+                            if (heights[col,row] == NODATA)
                             {
-                                f4.Write(nodataVal);
+                                tifWriter.Write(nodataVal);
                                 continue;
                             }
-                            if (heights[noatil1,noatil] > 0)
+                            if (heights[col,row] > 0)
                             {
-                                height = (int)(heights[noatil1,noatil]*100.0 + 0.5);
+                                height = (int)(heights[col,row]*100.0 + 0.5);
                             }
                             else
                             {
-                                height = (int)(heights[noatil1,noatil]*100.0 - 0.5);
+                                height = (int)(heights[col,row]*100.0 - 0.5);
                             }
-                            f4.Write(height);
+                            tifWriter.Write(height);
                         }
                     }
                 }
     
-                f4.Write(((short)tagCount));
+                tifWriter.Write((short)tagCount);
                 for (i=0; i<tagCount; i++)
                 {
-                    byte[]  a = RawSerialize(DirArray[i]);
-                    f4.Write(a, 0, Marshal.SizeOf(DirArray[i]));
+                    byte[]  entryBytes = RawSerialize(DirArray[i]);
+                    tifWriter.Write(entryBytes, 0, Marshal.SizeOf(DirArray[i]));
                 }
     
-                f4.Write(0);        // Offset of next directory
-                f4.Write(resUD);    // Write an int at 222
-                f4.Write(resF); // Write an int for Resolution x
+                tifWriter.Write(0);        // Offset of next directory
+                tifWriter.Write(resUD);    // Write an int at 222
+                tifWriter.Write(resF); // Write an int for Resolution x
                 
-                char[]  aa = new char[dhmvml.Length];
-                dhmvml.CopyTo(0, aa, 0, dhmvml.Length);
-                f4.Write(aa,0,dhmvml.Length);
+                char[]  softwareChars = new char[dhmvml.Length];
+                dhmvml.CopyTo(0, softwareChars, 0, dhmvml.Length);
+                tifWriter.Write(softwareChars,0,dhmvml.Length);
     
                 // === WRITE STRIP OFFSETS ARRAY ===
                 for (i=0; i<num_strips; i++)
                 {
-                    f4.Write(strip_offset[i]);
+                    tifWriter.Write(strip_offset[i]);
                 }
     
                 // === WRITE STRIP BYTECOUNTS ARRAY ===
                 for (i=0; i<num_strips; i++)
                 {
-                    f4.Write(strip_bytes[i]);
+                    tifWriter.Write(strip_bytes[i]);
                 }
     
                 StreamWriter tfw = File.CreateText(baseFileName + ".tfw");
@@ -1589,8 +1586,8 @@ namespace DHM
                 tfw.WriteLine(ymax.ToString(info));
                 tfw.Close();
 
-                f4.Close();
-                f5.Close();
+                tifWriter.Close();
+                tifStream.Close();
                 return 0;
 
             }
