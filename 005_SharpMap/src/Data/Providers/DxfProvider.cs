@@ -54,12 +54,10 @@ namespace SharpMap.Data.Providers
 
         public void Open()
         {
-            return;
         }
 
         public void Close()
         {
-            return;
         }
 
         public Geometry GetGeometryByID(uint oid)
@@ -84,47 +82,47 @@ namespace SharpMap.Data.Providers
             else if (dxe is DxfPolyline3DSpline)
             {
                 DxfPolyline3DSpline dxp = (DxfPolyline3DSpline)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 foreach(DxfVertex3D v in dxp.ApproximationPoints)
                 {
                     DxfVertex3D vtx = v;
-                    points_.Add(new Point(vtx.X, vtx.Y));
+                    points.Add(new Point(vtx.X, vtx.Y));
                 }
-                LineString linestring = new LineString(points_);
+                LineString linestring = new LineString(points);
                 geom = linestring;
             }
             else if (dxe is DxfPolyline2DSpline)
             {
                 DxfPolyline2DSpline dxp = (DxfPolyline2DSpline)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 foreach (DxfVertex2D v in dxp.ApproximationPoints)
                 {
                     DxfVertex2D vtx = v;
-                    points_.Add(new Point(vtx.X, vtx.Y));
+                    points.Add(new Point(vtx.X, vtx.Y));
                 }
-                LineString linestring = new LineString(points_);
+                LineString linestring = new LineString(points);
                 geom = linestring;
             }
             else if (dxe is DxfPolyline3D)
             {
                 DxfPolyline3D dxp = (DxfPolyline3D)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 foreach (DxfVertex3D v in dxp.Vertices)
                 {
                     DxfVertex3D vtx = v;
-                    points_.Add(new Point(vtx.X, vtx.Y));
+                    points.Add(new Point(vtx.X, vtx.Y));
                 }
-                LineString linestring = new LineString(points_);
+                LineString linestring = new LineString(points);
                 geom = linestring;
             }
             else if (dxe is DxfPolyline2D)
             {
                 DxfPolyline2D dxp = (DxfPolyline2D)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 for (int i = 0; i < dxp.Vertices.Count; i++)
                 {
                     DxfVertex2D vtx = dxp.Vertices[i];
-                    points_.Add(new Point(vtx.X, vtx.Y));
+                    points.Add(new Point(vtx.X, vtx.Y));
                     if (vtx.Bulge != 0)
                     {
                         DxfVertex2D vtx_next = dxp.Vertices[(i + 1) % dxp.Vertices.Count];
@@ -162,22 +160,22 @@ namespace SharpMap.Data.Providers
                         if (vtx.Bulge < 0)
                         {
                             for (double cur = angle_next; cur > angle + 0.05; cur -= 0.1 )
-                                points_.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
+                                points.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
                         }
                         else
                         {
                             for (double cur = angle; cur < angle_next - 0.05; cur += 0.1)
-                                points_.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
+                                points.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
                         }
                     }
                 }
-                LineString linestring = new LineString(points_);
+                LineString linestring = new LineString(points);
                 geom = linestring;
             }
             else if (dxe is DxfArc)
             {
                 DxfArc dxa = (DxfArc)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 double xc = dxa.Center.X;
                 double yc = dxa.Center.Y;
                 double radius = dxa.Radius;
@@ -187,22 +185,22 @@ namespace SharpMap.Data.Providers
                 if (angle_next < 0) angle_next += 2 * Math.PI;
                 if (angle > angle_next) angle -= 2 * Math.PI;
                 for (double cur = angle; cur < angle_next-0.05; cur += .1)
-                    points_.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
-                points_.Add(new Point(xc + Math.Cos(angle_next) * radius, yc + Math.Sin(angle_next) * radius));
-                LineString linestring = new LineString(points_);
+                    points.Add(new Point(xc + Math.Cos(cur) * radius, yc + Math.Sin(cur) * radius));
+                points.Add(new Point(xc + Math.Cos(angle_next) * radius, yc + Math.Sin(angle_next) * radius));
+                LineString linestring = new LineString(points);
                 geom = linestring;        
             }
             else if (dxe is DxfCircle)
             {
                 DxfCircle dxa = (DxfCircle)dxe;
-                Collection<Point> points_ = new Collection<Point>();
+                Collection<Point> points = new Collection<Point>();
                 double xc = dxa.Center.X;
                 double yc = dxa.Center.Y;
                 double radius = dxa.Radius;
                 for (double angle = 0; angle < Math.PI*2; angle += Math.PI*2/100)
-                    points_.Add(new Point(xc + Math.Cos(angle) * radius, yc + Math.Sin(angle) * radius));
-                points_.Add(new Point(xc + radius, yc));
-                LineString linestring = new LineString(points_);
+                    points.Add(new Point(xc + Math.Cos(angle) * radius, yc + Math.Sin(angle) * radius));
+                points.Add(new Point(xc + radius, yc));
+                LineString linestring = new LineString(points);
                 geom = linestring;        
             }
             else if (dxe is DxfInsert)
@@ -262,7 +260,6 @@ namespace SharpMap.Data.Providers
                 case 1:
                     return t * t * t / 6;
             }
-            ;
             return 0;
         }
 
@@ -306,31 +303,31 @@ namespace SharpMap.Data.Providers
         {
             if (controlpoints.Count > 4)
             {
-                List<DxfVertex2D> list1 = new List<DxfVertex2D>();
-                List<DxfVertex2D> list2 = new List<DxfVertex2D>();
+                List<DxfVertex2D> leadingPoints = new List<DxfVertex2D>();
+                List<DxfVertex2D> trailingPoints = new List<DxfVertex2D>();
                 for (int j1 = 0; j1 < controlpoints.Count - 1; j1++)
                 {
-                    list1.Add(controlpoints[j1]);
-                    list2.Add(controlpoints[j1 + 1]);
+                    leadingPoints.Add(controlpoints[j1]);
+                    trailingPoints.Add(controlpoints[j1 + 1]);
                 }
-                List<DxfVertex2D> list_1 = this.GetBezierCurve(list1);
-                List<DxfVertex2D> list_1_ = this.GetBezierCurve(list2);
-                List<DxfVertex2D> tmplist1 = new List<DxfVertex2D>();
+                List<DxfVertex2D> leadingCurve = this.GetBezierCurve(leadingPoints);
+                List<DxfVertex2D> trailingCurve = this.GetBezierCurve(trailingPoints);
+                List<DxfVertex2D> curve = new List<DxfVertex2D>();
 
                 for (int i = 1; i <= 12; i++)
                 {
-                    tmplist1.Add(new DxfVertex2D(list_1[i - 1].X * (1 - i / 12.0) + list_1_[i - 1].X * i / 12.0,
-                        list_1[i - 1].Y * (1 - i / 12.0) + list_1_[i - 1].Y * i / 12.0));
+                    curve.Add(new DxfVertex2D(leadingCurve[i - 1].X * (1 - i / 12.0) + trailingCurve[i - 1].X * i / 12.0,
+                        leadingCurve[i - 1].Y * (1 - i / 12.0) + trailingCurve[i - 1].Y * i / 12.0));
 
                 }
-                return tmplist1;
+                return curve;
             }
             else return this.Get3nBezierCurve(controlpoints);
         }
 
         private List<DxfVertex2D> Get3nBezierCurve(List<DxfVertex2D> controlpoints)
         {
-            List<DxfVertex2D> list1 = new List<DxfVertex2D>();
+            List<DxfVertex2D> curve = new List<DxfVertex2D>();
             for (int i = 1; i <= 12; i++)
             {
                 double X = 0, Y = 0;
@@ -339,9 +336,9 @@ namespace SharpMap.Data.Providers
                     X += bz(j, i / 12.0) * controlpoints[j].X;
                     Y += bz(j, i / 12.0) * controlpoints[j].Y;
                 }
-                list1.Add(new DxfVertex2D(X, Y));
+                curve.Add(new DxfVertex2D(X, Y));
             }
-            return list1;
+            return curve;
         }
 #endregion
 
@@ -363,15 +360,15 @@ namespace SharpMap.Data.Providers
 
         public FeatureDataRow GetFeature(uint RowID, FeatureDataTable dt)
         {
-            FeatureDataRow myAirportFeatureDataRow = (FeatureDataRow)_table.NewRow();
+            FeatureDataRow row = _table.NewRow();
 
-            myAirportFeatureDataRow.Geometry = ReadGeometry(RowID);
+            row.Geometry = ReadGeometry(RowID);
             DxfEntity e = dxf.Entities[(int)RowID];
-            myAirportFeatureDataRow["IDN"] = (int)RowID;
-            myAirportFeatureDataRow["EntityType"] = e.EntityType;
-            myAirportFeatureDataRow["SubType"] = e.GetType().ToString();
-            myAirportFeatureDataRow["Layer"] = e.Layer.Name;
-            myAirportFeatureDataRow["Color"] = e.Color.ToArgb();
+            row["IDN"] = (int)RowID;
+            row["EntityType"] = e.EntityType;
+            row["SubType"] = e.GetType().ToString();
+            row["Layer"] = e.Layer.Name;
+            row["Color"] = e.Color.ToArgb();
             string atts = "";
 #if WITH_ENTITY_DATA
             if (e is DxfInsert)
@@ -387,8 +384,8 @@ namespace SharpMap.Data.Providers
                 atts = "(SplineType = " + ((DxfPolyline2DSpline)e).SplineType.ToString() + ")";
             
 #endif
-            myAirportFeatureDataRow["Attributes"] = atts;
-            return myAirportFeatureDataRow;
+            row["Attributes"] = atts;
+            return row;
         }
 
         public Collection<uint> GetObjectIDsInView(BoundingBox bbox)
@@ -399,8 +396,7 @@ namespace SharpMap.Data.Providers
             while (RowID < GetFeatureCount())
             {
                 Geometry geom = ReadGeometry(RowID);
-                if (geom == null) { }
-                else
+                if (geom != null)
                 {
                     objectlist.Add(RowID);
                 }
@@ -418,8 +414,7 @@ namespace SharpMap.Data.Providers
             while (RowID < GetFeatureCount())
             {
                 Geometry geom =  ReadGeometry(RowID);
-                if (geom == null) { }
-                else
+                if (geom != null)
                 {
                     objectlist.Add(geom);
                 }
@@ -430,50 +425,48 @@ namespace SharpMap.Data.Providers
 
         public void ExecuteIntersectionQuery(BoundingBox bbox, FeatureDataSet ds)
         {
-            FeatureDataTable myAirportFeatureDataTable = _table.Clone();
-            FeatureDataRow myAirportFeatureDataRow;
+            FeatureDataTable resultTable = _table.Clone();
+            FeatureDataRow resultRow;
 
             uint RowID = 0;
 
             while (RowID < GetFeatureCount())
             {
                 FeatureDataRow featureRow = GetFeature(RowID);
-                if (featureRow.Geometry == null) { } 
-                else if (featureRow.Geometry.GetBoundingBox().Intersects(bbox))
+                if (featureRow.Geometry != null && featureRow.Geometry.GetBoundingBox().Intersects(bbox))
                 {
-                    myAirportFeatureDataRow = (FeatureDataRow)myAirportFeatureDataTable.NewRow();
-                    myAirportFeatureDataRow.Geometry = featureRow.Geometry;
-                    myAirportFeatureDataRow.ItemArray = featureRow.ItemArray;
-                    myAirportFeatureDataTable.AddRow(myAirportFeatureDataRow);
+                    resultRow = resultTable.NewRow();
+                    resultRow.Geometry = featureRow.Geometry;
+                    resultRow.ItemArray = featureRow.ItemArray;
+                    resultTable.AddRow(resultRow);
                 }
                 RowID++;
             }
 
-            ds.Tables.Add(myAirportFeatureDataTable);
+            ds.Tables.Add(resultTable);
         }
 
         public void ExecuteIntersectionQuery(Geometry geom, FeatureDataSet ds)
         {
-            FeatureDataTable myAirportFeatureDataTable = _table.Clone();
-            FeatureDataRow myAirportFeatureDataRow;
+            FeatureDataTable resultTable = _table.Clone();
+            FeatureDataRow resultRow;
 
             uint RowID = 0;
 
             while (RowID < GetFeatureCount())
             {
                 FeatureDataRow featureRow = GetFeature(RowID);
-                if (featureRow.Geometry == null) { } 
-                else if (featureRow.Geometry.Intersects(geom))
+                if (featureRow.Geometry != null && featureRow.Geometry.Intersects(geom))
                 {
-                    myAirportFeatureDataRow = (FeatureDataRow)myAirportFeatureDataTable.NewRow();
-                    myAirportFeatureDataRow.Geometry = featureRow.Geometry;
-                    myAirportFeatureDataRow.ItemArray = featureRow.ItemArray;
-                    myAirportFeatureDataTable.AddRow(myAirportFeatureDataRow);
+                    resultRow = resultTable.NewRow();
+                    resultRow.Geometry = featureRow.Geometry;
+                    resultRow.ItemArray = featureRow.ItemArray;
+                    resultTable.AddRow(resultRow);
                 }
                 RowID++;
             }
 
-            ds.Tables.Add(myAirportFeatureDataTable);
+            ds.Tables.Add(resultTable);
         }
 
         public BoundingBox GetExtents()
@@ -483,19 +476,19 @@ namespace SharpMap.Data.Providers
 
         public FeatureDataTable GetAllFeatures()
         {
-            FeatureDataTable myAirportFeatureDataTable = _table.Clone();
-            FeatureDataRow myAirportFeatureDataRow;
+            FeatureDataTable resultTable = _table.Clone();
+            FeatureDataRow resultRow;
 
             for(uint RowID = 0;RowID < GetFeatureCount();RowID++) 
             {
-                myAirportFeatureDataRow = (FeatureDataRow)myAirportFeatureDataTable.NewRow();
+                resultRow = resultTable.NewRow();
                 FeatureDataRow featureRow = GetFeature(RowID);
-                myAirportFeatureDataRow.Geometry = featureRow.Geometry;
-                myAirportFeatureDataRow.ItemArray = featureRow.ItemArray;
-                myAirportFeatureDataTable.AddRow(myAirportFeatureDataRow);
+                resultRow.Geometry = featureRow.Geometry;
+                resultRow.ItemArray = featureRow.ItemArray;
+                resultTable.AddRow(resultRow);
             }
 
-            return myAirportFeatureDataTable;
+            return resultTable;
         }
 
         #region IDisposable Members

@@ -248,7 +248,7 @@ namespace SharpMap.Data.Providers
                     }
             }
             // Adds a new table to the data set on every call.
-            ds.Tables.Add((FeatureDataTable)myTable);
+            ds.Tables.Add(myTable);
         }
 
         public void ExecuteIntersectionQuery(BoundingBox bbox, FeatureDataSet ds)
@@ -266,7 +266,7 @@ namespace SharpMap.Data.Providers
                         myTable.AddRow(myRow);
                     }
             }
-            ds.Tables.Add((FeatureDataTable)myTable);
+            ds.Tables.Add(myTable);
         }
         public int GetFeatureCount()
         {
