@@ -1,5 +1,5 @@
 // Stand-in for WW.Cad (a commercial DXF library, not served anywhere): the model types that
-// 005_SharpMap/src/Data/Providers/DxfProvider.cs uses, filled by DxfReader, which reads ASCII DXF.
+// SharpMap.Providers/src/Data/Providers/DxfProvider.cs uses, filled by DxfReader, which reads ASCII DXF.
 // Written from DxfProvider's calls only. Coordinates are as stored in the file: WCS for LINE,
 // POINT and 3D polylines, the entity's OCS for ARC, CIRCLE, INSERT, TEXT and 2D polylines
 // (which is the WCS for the usual extrusion 0,0,1). Arc angles are in radians.
